@@ -1,0 +1,29 @@
+/*
+ * Starts the program. An optional first argument names the settings folder; it is stored where
+ * ScrTextCollection reads it, as an installer would. Trace output goes to a log file in the
+ * user's application-data folder, and the main window runs until it is closed.
+ */
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Windows.Forms;
+using ElleTro.Library;
+using Utilities;
+
+namespace Paratext
+{
+	public static class Program
+	{
+		[STAThread]
+		public static void Main(string[] args)
+		{
+			if (args.Length > 0)
+				RegistryU.SetVal(@"HKEY_LOCAL_MACHINE\SOFTWARE\ScrChecks\1.0\Settings_Directory\", Path.GetFullPath(args[0]));
+			string logFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ScrChecks", "log.txt");
+			Trace.Listeners.Add(new LogTraceListener(logFile, 1000000));
+
+			Application.EnableVisualStyles();
+			Application.Run(new MainForm());
+		}
+	}
+}
