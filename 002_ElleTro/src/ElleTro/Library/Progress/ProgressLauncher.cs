@@ -103,6 +103,8 @@ namespace ElleTro.Library.Progress
                             throw exception;
                         }
                     }
+                    if (mgr.Cancelled)
+                        throw new ProgressCancelledException();
                     return true;
                 }
                 // Covers a dedicated thread that is no longer alive although completed was not
