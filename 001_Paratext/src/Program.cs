@@ -1,7 +1,8 @@
 /*
  * Starts the program. An optional first argument names the settings folder; it is stored where
  * ScrTextCollection reads it, as an installer would. Trace output goes to a log file in the
- * user's application-data folder, and the main window runs until it is closed.
+ * user's application-data folder. The projects of the settings folder are loaded, and the main
+ * window runs until it is closed; a settings folder that cannot be read is reported instead.
  */
 using System;
 using System.Diagnostics;
@@ -23,6 +24,15 @@ namespace Paratext
 			Trace.Listeners.Add(new LogTraceListener(logFile, 1000000));
 
 			Application.EnableVisualStyles();
+			try
+			{
+				ScrTextCollection.Initialize();
+			}
+			catch (ApplicationException e)
+			{
+				MessageBox.Show(e.Message);
+				return;
+			}
 			Application.Run(new MainForm());
 		}
 	}

@@ -135,8 +135,8 @@ namespace Paratext
 			{
 				if (name_.Length >= 1)
 				{
-					// Comparisons and ScrText construction use the lowercased name, but
-					// byChapterProjects keeps the name as found on disk.
+					// Comparisons use the lowercased name; the project is opened, and
+					// byChapterProjects keeps it, under the name as found on disk.
 					string lowerCase = name_.ToLower();
 					// skip the special original language texts and temp texts
 					if (lowerCase != "lxx"
@@ -156,7 +156,7 @@ namespace Paratext
 
 						try
 						{
-							ScrText scrText = new ScrText(lowerCase);
+							ScrText scrText = new ScrText(name_);
 
 							if (IsValid(scrText, lowerCase))
 							{

@@ -15,8 +15,7 @@ namespace Tests.Paratext
         [Fact]
         public void MainStoresTheSettingsFolderLogsAndRunsTheMainWindowUntilItCloses()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "settings-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            string folder = TestSettings.Folder;
             Form shown = null;
             EventHandler close = null;
             close = delegate
@@ -38,7 +37,25 @@ namespace Tests.Paratext
             Trace.Listeners.Remove(log);
             Assert.Contains("traced", log.LogData);
             log.Close();
-            Directory.Delete(folder);
+        }
+
+        [Fact]
+        public void MainWindowListsTheProjectsAndReportsThoseThatFailedToLoad()
+        {
+            Assert.NotNull(TestSettings.Folder);
+            using (MainForm main = new MainForm())
+            {
+                ListBox projects = main.Controls.OfType<ListBox>().Single();
+                Assert.Equal(new[] { "TST - Example project" }, projects.Items.Cast<object>().Select(o => o.ToString()));
+                Assert.Contains("broken.ssf", main.Controls.OfType<Label>().Single().Text);
+
+                ScrText copy = new ScrText("TST");
+                copy.Name = "TST2";
+                ScrTextCollection.Add(copy);
+                Assert.Equal(2, projects.Items.Count);
+                ScrTextCollection.Remove(copy);
+                Assert.Equal(1, projects.Items.Count);
+            }
         }
 
         /// <summary>Lets the display deliver the activation, for up to two seconds.</summary>

@@ -20,7 +20,7 @@ namespace Tests.Utilities
             {
                 console.Show();
                 Assert.Equal("3", Execute(console, "Print(1+2);").Trim());
-                Assert.Equal("MainForm", Execute(console, "Print(new MainForm().Name);").Trim());
+                Assert.Equal("MAT", Execute(console, "Print(new VerseRef(\"MAT 1:1\").Book);").Trim());
                 string error = Execute(console, "Prnt(1+2);");
                 Assert.StartsWith("Compile error:", error);
                 Assert.Contains("Prnt", error);
