@@ -1,0 +1,11 @@
+/*
+ * Stand-in for the MSHTML type library (Internet Explorer's document model, which this machine
+ * lacks): where a range is on the screen.
+ */
+namespace mshtml
+{
+    public interface IHTMLTextRangeMetrics
+    {
+        int offsetTop { get; }
+    }
+}
