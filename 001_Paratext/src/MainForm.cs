@@ -3,8 +3,13 @@
  * with the projects that failed to load reported below them, and a box for the scripture
  * reference that the windows work on. Its menu opens the program's tools. Ctrl+Tab in any of the
  * program's windows shows a SwitcherPopup over the open windows and activates the one chosen
- * when Ctrl is released. The window keeps its place through DialogRestorer.
+ * when Ctrl is released. The window keeps its place through DialogRestorer. The reference is shared
+ * with other programs through FocusSharer, and a reference they share moves the window to it. At
+ * its first showing the window offers to upgrade the projects kept one file a chapter. Safe mode
+ * (FunctionalityLimiter) hides the items its data file marks.
  */
+using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using ElleTro.Library;
@@ -42,8 +47,21 @@ namespace Paratext
 			Controls.Add(uiReference);
 
 			MenuStrip menu = new MenuStrip();
+			menu.Name = "menu";
+			ToolStripMenuItem project = new ToolStripMenuItem("&Project");
+			project.Name = "project";
+			project.DropDownItems.Add("Delete &Books...", null, delegate { DeleteBooks(); }).Name = "deleteBooks";
+			project.DropDownItems.Add("Delete Pro&ject", null, delegate { DeleteProject(); }).Name = "deleteProject";
+			menu.Items.Add(project);
 			ToolStripMenuItem tools = new ToolStripMenuItem("&Tools");
+			tools.Name = "tools";
 			tools.DropDownItems.Add("&Debug Console", null, delegate { new DebugConsole().Show(); });
+			ToolStripMenuItem safeMode = new ToolStripMenuItem("&Safe Mode");
+			safeMode.Name = "safeMode";
+			safeMode.CheckOnClick = true;
+			safeMode.Checked = FunctionalityLimiter.Default.SafeMode;
+			safeMode.CheckedChanged += delegate { FunctionalityLimiter.Default.SafeMode = safeMode.Checked; };
+			tools.DropDownItems.Add(safeMode);
 			menu.Items.Add(tools);
 			MainMenuStrip = menu;
 			Controls.Add(menu);
@@ -51,18 +69,28 @@ namespace Paratext
 			DialogRestorer.Register(this);
 			Application.AddMessageFilter(this);
 			ScrTextCollection.ScrTextCollectionChanged += ScrTextCollection_Changed;
+			FocusSharer.Instance.ReferenceReceived += FocusSharer_ReferenceReceived;
 			ListProjects();
+			FunctionalityLimiter.Default.SetupForm(this);
+		}
+
+		protected override void OnShown(EventArgs e)
+		{
+			base.OnShown(e);
+			UpgradeByChapterProjects();
 		}
 
 		protected override void OnFormClosed(FormClosedEventArgs e)
 		{
 			ScrTextCollection.ScrTextCollectionChanged -= ScrTextCollection_Changed;
+			FocusSharer.Instance.ReferenceReceived -= FocusSharer_ReferenceReceived;
 			Application.RemoveMessageFilter(this);
 			base.OnFormClosed(e);
 		}
 
 		/// <summary>
-		/// The reference in the box; text that does not parse leaves the last good reference.
+		/// The reference in the box; text that does not parse leaves the last good reference. A
+		/// reference set is shared with other programs.
 		/// </summary>
 		public VerseRef Reference
 		{
@@ -71,7 +99,20 @@ namespace Paratext
 			{
 				reference = value;
 				uiReference.Text = value.ToString();
+				FocusSharer.Instance.Reference = value;
 			}
+		}
+
+		/// <summary>
+		/// Moves to the reference another program shared, without sharing it back.
+		/// </summary>
+		private void FocusSharer_ReferenceReceived(object sender, EventArgs e)
+		{
+			VerseRef received = FocusSharer.Instance.Reference;
+			if (received == null)
+				return;
+			reference = received;
+			uiReference.Text = received.ToString();
 		}
 
 		/// <summary>
@@ -89,6 +130,56 @@ namespace Paratext
 				uiProjects.Items.Add(scrText);
 			if (uiProjects.Items.Count > 0)
 				uiProjects.SelectedIndex = 0;
+		}
+
+		/// <summary>
+		/// Asks whether to upgrade the projects kept one file a chapter, if there are any, and
+		/// upgrades them one by one; a project that fails is reported and stays as it was.
+		/// </summary>
+		private void UpgradeByChapterProjects()
+		{
+			List<string> names = ScrTextCollection.GetByChapterProjects();
+			if (names.Count == 0 || MessageBox.Show(this, "These projects keep one file a chapter: " + string.Join(", ", names)
+				+ ".\nUpgrade them to one file a book? A copy of each project folder is kept as a backup.",
+				"Upgrade projects", MessageBoxButtons.YesNo) != DialogResult.Yes)
+				return;
+			foreach (string name in names)
+			{
+				try
+				{
+					ScrTextCollection.UpgradeByChapterProject(name);
+				}
+				catch (Exception e)
+				{
+					MessageBox.Show(this, name + ": " + e.Message, "Upgrade projects");
+				}
+			}
+		}
+
+		/// <summary>
+		/// Deletes the books chosen of the selected project; their files go to the trash.
+		/// </summary>
+		private void DeleteBooks()
+		{
+			ScrText scrText = SelectedProject;
+			if (scrText == null)
+				return;
+			using (DeleteBooksForm form = new DeleteBooksForm(scrText))
+			{
+				if (form.ShowDialog(this) == DialogResult.OK)
+					scrText.DeleteBooks(form.SelectedBooks);
+			}
+		}
+
+		/// <summary>
+		/// Deletes the selected project, once the user confirms; its files go to the trash.
+		/// </summary>
+		private void DeleteProject()
+		{
+			ScrText scrText = SelectedProject;
+			if (scrText != null && MessageBox.Show(this, "Delete the project " + scrText + "? Its files go to the trash.",
+				"Delete Project", MessageBoxButtons.YesNo) == DialogResult.Yes)
+				scrText.DeleteProject();
 		}
 
 		private void ScrTextCollection_Changed(object sender, ScrTextCollectionChangedEventArgs e)

@@ -3,12 +3,15 @@
  * ScrTextCollection reads it, as an installer would. Trace output goes to a log file in the
  * user's application-data folder. The projects of the settings folder are loaded, and the main
  * window runs until it is closed; a settings folder that cannot be read is reported instead.
+ * Safe mode reads its data file, SafeMode.txt, in the settings folder. The registry key through
+ * which FocusSharer shares the reference is made if missing, as an installer would.
  */
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
 using ElleTro.Library;
+using Microsoft.Win32;
 using Utilities;
 
 namespace Paratext
@@ -18,6 +21,7 @@ namespace Paratext
 		[STAThread]
 		public static void Main(string[] args)
 		{
+			Registry.CurrentUser.CreateSubKey(@"Software\SantaFe\Focus\ScriptureReference").Close();
 			if (args.Length > 0)
 				RegistryU.SetVal(@"HKEY_LOCAL_MACHINE\SOFTWARE\ScrChecks\1.0\Settings_Directory\", Path.GetFullPath(args[0]));
 			string logFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ScrChecks", "log.txt");
@@ -33,6 +37,7 @@ namespace Paratext
 				MessageBox.Show(e.Message);
 				return;
 			}
+			FunctionalityLimiter.Default = new FunctionalityLimiter(Path.Combine(ScrTextCollection.SettingsDirectory, "SafeMode.txt"), false);
 			Application.Run(new MainForm());
 		}
 	}

@@ -918,7 +918,7 @@ namespace Paratext
 			// Zipped projects keep all books in one archive, so deleting that archive removes
 			// every book.
 			if (IsZipped)
-				FileUtilities.SHDeleteFile(Path.Combine(Directory, Name + ".ZIP"));
+				FileUtilities.SHDeleteFile(Path.Combine(Directory, Name + ".zip"));
 			else
 			{
 				// Also rewrites BooksPresent and saves the settings, which are removed below
@@ -928,29 +928,29 @@ namespace Paratext
 			}
 
 			// Removes the figures subfolder, then the RCS subfolder together with its version
-			// list, then the .bak files and the project folder itself.
-			if (FileUtilities.FolderExists(Directory + "\\figures"))
+			// list, then the .BAK files (as PutText names them) and the project folder itself.
+			if (FileUtilities.FolderExists(Path.Combine(Directory, "figures")))
 			{
-				FileUtilities.SHDeleteFiles(Directory + "\\figures", "*");
-				FileUtilities.RemoveFolder(Directory + "\\figures\\");
+				FileUtilities.SHDeleteFiles(Path.Combine(Directory, "figures"), "*");
+				FileUtilities.RemoveFolder(Path.Combine(Directory, "figures"));
 			}
 
-			if (FileUtilities.FolderExists(Directory + "\\RCS\\"))
+			if (FileUtilities.FolderExists(Path.Combine(Directory, "RCS")))
 			{
-				FileUtilities.SHDeleteFiles(Directory + "\\RCS", "*");
-				FileUtilities.RemoveFolder(Directory + "\\RCS\\");
-				FileUtilities.SHDeleteFile(Directory + "\\DraftVersions.lst");
+				FileUtilities.SHDeleteFiles(Path.Combine(Directory, "RCS"), "*");
+				FileUtilities.RemoveFolder(Path.Combine(Directory, "RCS"));
+				FileUtilities.SHDeleteFile(Path.Combine(Directory, "DraftVersions.lst"));
 			}
 
-			if (FileUtilities.FolderExists(Directory + "\\"))
+			if (FileUtilities.FolderExists(Directory))
 			{
-				FileUtilities.SHDeleteFiles(Directory, "*.bak");
-				FileUtilities.RemoveFolder(Directory + "\\");
+				FileUtilities.SHDeleteFiles(Directory, "*.BAK");
+				FileUtilities.RemoveFolder(Directory);
 			}
 
 			// The settings file and the collection entry are removed last, so a failed book
 			// deletion leaves the project fully registered.
-			FileUtilities.SHDeleteFile(Path.Combine(SettingsDirectory, Name + ".SSF"));
+			FileUtilities.SHDeleteFile(Path.Combine(SettingsDirectory, Name + ".ssf"));
 			ScrTextCollection.Remove(this);
 			return true;
 		}

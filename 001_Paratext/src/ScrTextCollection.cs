@@ -27,8 +27,8 @@ namespace Paratext
 		/// </summary>
 		static readonly Dictionary<string, ScrText> scrTexts = new Dictionary<string, ScrText>();
 		/// <summary>
-		/// Get records a name here the first time it returns that project; the stored value is
-		/// always true.
+		/// Get records a name here the first time it returns that project, once it has set the
+		/// project's books present from the files on disk; the stored value is always true.
 		/// </summary>
 		static readonly Dictionary<string, bool> scrTextsBooksPresentSet = new Dictionary<string, bool>();
 		/// <summary>
@@ -341,7 +341,10 @@ namespace Paratext
 
 			bool isPresent;
 			if (!scrTextsBooksPresentSet.TryGetValue(scrTextName, out isPresent))
+			{
+				scrText.SetBooksPresent();
 				scrTextsBooksPresentSet[scrTextName] = true;
+			}
 
 			return scrText;
 		}

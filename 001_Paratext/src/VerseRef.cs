@@ -43,6 +43,13 @@ namespace Paratext
 			versification = ScrVers.English;
 		}
 
+		/// <summary>
+		/// No book, chapter or verse yet (not Valid), in the English versification; Parse fills it.
+		/// </summary>
+		public VerseRef()
+		{
+		}
+
 		public VerseRef(int bookNum, int chapterNum, int verseNum, ScrVers versification)
 		{
 			this.bookNum = bookNum;
@@ -69,6 +76,34 @@ namespace Paratext
 			verseNum = other.verseNum;
 			verse = other.verse;
 			versification = other.versification;
+		}
+
+		/// <summary>
+		/// Takes book, chapter and verse from text such as "MAT 1:1", keeping the versification;
+		/// text that does not parse throws VerseRefException and leaves the reference as it was.
+		/// </summary>
+		public void Parse(string reference)
+		{
+			VerseRef parsed = new VerseRef(reference);
+			bookNum = parsed.bookNum;
+			chapterNum = parsed.chapterNum;
+			Verse = parsed.verse;
+		}
+
+		/// <summary>
+		/// True when the book is one of the canon and the chapter is 1 or more.
+		/// </summary>
+		public bool Valid
+		{
+			get { return Canon.BookNumberToId(bookNum) != "" && chapterNum >= 1; }
+		}
+
+		/// <summary>
+		/// English is the only versification there is, so no verse moves.
+		/// </summary>
+		public void ChangeVersification(ScrVers newVersification)
+		{
+			versification = newVersification;
 		}
 
 		public VerseRef Clone()

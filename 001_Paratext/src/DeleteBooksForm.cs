@@ -1,0 +1,68 @@
+/*
+ * The dialog of Project > Delete Books: it lists the books present in a project, by their
+ * 3-letter ids, each with a check box, and gives the books checked as a BookSet when the user
+ * presses Delete (DialogResult.OK).
+ */
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace Paratext
+{
+	public class DeleteBooksForm : Form
+	{
+		private readonly CheckedListBox uiBooks = new CheckedListBox();
+
+		public DeleteBooksForm(ScrText scrText)
+		{
+			Name = "DeleteBooksForm";
+			Text = "Delete Books: " + scrText.Name;
+			ClientSize = new Size(300, 320);
+			FormBorderStyle = FormBorderStyle.FixedDialog;
+			StartPosition = FormStartPosition.CenterParent;
+			MinimizeBox = false;
+			MaximizeBox = false;
+
+			uiBooks.Dock = DockStyle.Fill;
+			uiBooks.CheckOnClick = true;
+			uiBooks.IntegralHeight = false;
+			foreach (int bookNum in scrText.BooksPresentSet.SelectedBookNumbers())
+				uiBooks.Items.Add(Canon.BookNumberToId(bookNum));
+			Controls.Add(uiBooks);
+
+			FlowLayoutPanel buttons = new FlowLayoutPanel();
+			buttons.Name = "buttons";
+			buttons.Dock = DockStyle.Bottom;
+			buttons.FlowDirection = FlowDirection.RightToLeft;
+			buttons.AutoSize = true;
+			Button uiDelete = new Button();
+			Button uiCancel = new Button();
+			uiCancel.Name = "cancel";
+			uiCancel.Text = "Cancel";
+			uiCancel.DialogResult = DialogResult.Cancel;
+			uiDelete.Name = "delete";
+			uiDelete.Text = "Delete";
+			uiDelete.DialogResult = DialogResult.OK;
+			buttons.Controls.Add(uiCancel);
+			buttons.Controls.Add(uiDelete);
+			Controls.Add(buttons);
+			AcceptButton = uiDelete;
+			CancelButton = uiCancel;
+
+			FunctionalityLimiter.Default.SetupForm(this);
+		}
+
+		/// <summary>
+		/// The books checked.
+		/// </summary>
+		public BookSet SelectedBooks
+		{
+			get
+			{
+				BookSet books = new BookSet("");
+				foreach (string bookId in uiBooks.CheckedItems)
+					books.Add(bookId);
+				return books;
+			}
+		}
+	}
+}
