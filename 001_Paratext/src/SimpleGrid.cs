@@ -58,7 +58,7 @@ namespace Paratext
         {
             get
             {
-                return dataTable.DataSource as IContainer;
+                return dataTable.DataSource;
             }
             set
             {
@@ -312,7 +312,12 @@ namespace Paratext
             // uses.
             for (int i = 0; i < Columns.Count; i++)
             {
-                Columns[i].DisplayIndex = displayIndices[i];
+                if (Type.GetType("Mono.Runtime") == null)
+                    Columns[i].DisplayIndex = displayIndices[i];
+                else
+                    // Mono's grid shifts no other column: it sorts them by DisplayIndex, ties in
+                    // Columns order. So there the column for each slot in turn goes past the end.
+                    Columns[Array.IndexOf(displayIndices, i)].DisplayIndex = Columns.Count;
             }
         }
 
@@ -570,6 +575,20 @@ namespace Paratext
             {
                 base.OnCellClick(e);
             }
+        }
+
+        /// <summary>
+        /// Mono leaves the drop-down of a bound combo box cell on its first item, which leaving the
+        /// cell then writes back; .NET starts it on the cell's own value, as is done here.
+        /// </summary>
+        protected override void OnEditingControlShowing(DataGridViewEditingControlShowingEventArgs e)
+        {
+            ComboBox box = e.Control as ComboBox;
+            if (box != null)
+            {
+                box.SelectedIndex = box.FindStringExact(CurrentCell.FormattedValue as string);
+            }
+            base.OnEditingControlShowing(e);
         }
 
         private void SimpleGrid_CellBeginEdit(object sender, DataGridViewCellCancelEventArgs e)

@@ -120,6 +120,15 @@ namespace Paratext
             }
 
             DataSource = ibl;
+            // Mono gives these three to the cell template only, not, as .NET does, to the cells
+            // already in the grid.
+            foreach (DataGridViewRow row in DataGridView.Rows)
+            {
+                DataGridViewComboBoxCell cell = (DataGridViewComboBoxCell)row.Cells[Index];
+                cell.DisplayMember = DisplayMember;
+                cell.ValueMember = ValueMember;
+                cell.DataSource = ibl;
+            }
         }
 
         /// <summary>
@@ -134,7 +143,7 @@ namespace Paratext
             // The column must be in a grid here, since the Graphics comes from its DataGridView.
             using (Graphics g = this.DataGridView.CreateGraphics())
             {
-                foreach (Object item in this.Items)
+                foreach (Object item in (IBindingList)this.DataSource)
                 {
                     // Each entry's text is measured in the header font and truncated to whole
                     // pixels.

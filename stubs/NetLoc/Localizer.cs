@@ -10,5 +10,18 @@ namespace NetLoc
         {
             return english;
         }
+
+        /// <summary>
+        /// The key of an enum value; its English text is the value's name.
+        /// </summary>
+        public static LocKey EnumToLok(System.Enum value)
+        {
+            return new LocKey(value.GetType().Name + "." + value, value.ToString());
+        }
+
+        public static string Str(LocKey key)
+        {
+            return key.English;
+        }
     }
 }
