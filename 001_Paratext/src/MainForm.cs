@@ -14,6 +14,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using ElleTro.Library;
 using Library;
+using Paratext.ScriptureEditor;
 using Utilities;
 
 namespace Paratext
@@ -25,6 +26,7 @@ namespace Paratext
 		private readonly TextBox uiReference = new TextBox();
 		private readonly Label uiErrors = new Label();
 		private VerseRef reference = new VerseRef("MAT 1:1");
+		private static ScriptureViewSource viewSource;
 
 		public MainForm()
 		{
@@ -50,6 +52,7 @@ namespace Paratext
 			menu.Name = "menu";
 			ToolStripMenuItem project = new ToolStripMenuItem("&Project");
 			project.Name = "project";
+			project.DropDownItems.Add("&Open", null, delegate { OpenEditor(); }).Name = "open";
 			project.DropDownItems.Add("Delete &Books...", null, delegate { DeleteBooks(); }).Name = "deleteBooks";
 			project.DropDownItems.Add("Delete Pro&ject", null, delegate { DeleteProject(); }).Name = "deleteProject";
 			menu.Items.Add(project);
@@ -113,6 +116,41 @@ namespace Paratext
 				return;
 			reference = received;
 			uiReference.Text = received.ToString();
+			if (ReferenceChanged != null)
+				ReferenceChanged(this, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// Raised when the user types a reference in the box or another program shares one.
+		/// </summary>
+		public event EventHandler ReferenceChanged;
+
+		/// <summary>
+		/// The views of scripture the program's editors show.
+		/// </summary>
+		public static ScriptureViewSource ViewSource
+		{
+			get
+			{
+				if (viewSource == null)
+				{
+					viewSource = new ScriptureViewSource(true);
+					viewSource.DefaultView = viewSource.GetViewByName("Standard");
+				}
+				return viewSource;
+			}
+		}
+
+		/// <summary>
+		/// Opens the selected project in an editor window at the reference.
+		/// </summary>
+		public EditorForm OpenEditor()
+		{
+			if (SelectedProject == null)
+				return null;
+			EditorForm editor = new EditorForm(this, SelectedProject);
+			editor.Show();
+			return editor;
 		}
 
 		/// <summary>
@@ -197,7 +235,13 @@ namespace Paratext
 		{
 			try
 			{
-				Reference = new VerseRef(uiReference.Text);
+				VerseRef typed = new VerseRef(uiReference.Text);
+				if (!typed.Equals(reference))
+				{
+					Reference = typed;
+					if (ReferenceChanged != null)
+						ReferenceChanged(this, EventArgs.Empty);
+				}
 			}
 			catch (VerseRefException)
 			{

@@ -18,6 +18,14 @@ namespace Paratext
 		}
 
 		/// <summary>
+		/// The styles of the project's stylesheet, in its order.
+		/// </summary>
+		public static List<ScrTag> GetTags(ScrText scrText)
+		{
+			return scrText.ScrStylesheet.Tags;
+		}
+
+		/// <summary>
 		/// The markers, without backslash, of the project's paragraph styles.
 		/// </summary>
 		public static List<string> GetParagraphMarkers(ScrText scrText)

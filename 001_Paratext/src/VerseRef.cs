@@ -111,6 +111,21 @@ namespace Paratext
 			return new VerseRef(this);
 		}
 
+		/// <summary>
+		/// Moves to the next verse of the chapter; the versification's verse counts are not known,
+		/// so it never leaves the chapter.
+		/// </summary>
+		public void NextVerse()
+		{
+			VerseNum = verseNum + 1;
+		}
+
+		public int CompareTo(VerseRef other)
+		{
+			int result = BBBCCCVVV().CompareTo(other.BBBCCCVVV());
+			return result != 0 ? result : string.CompareOrdinal(Segment, other.Segment);
+		}
+
 		public int BookNum
 		{
 			get { return bookNum; }
@@ -123,6 +138,7 @@ namespace Paratext
 		public string Book
 		{
 			get { return Canon.BookNumberToId(bookNum); }
+			set { bookNum = Canon.BookIdToNumber(value); }
 		}
 
 		public int ChapterNum
@@ -134,6 +150,7 @@ namespace Paratext
 		public string Chapter
 		{
 			get { return chapterNum.ToString(); }
+			set { int.TryParse(value, out chapterNum); }
 		}
 
 		public int VerseNum

@@ -2,6 +2,8 @@
  * Stand-in for the NetLoc localization library: it has no translations, so every string is the
  * English text it is given.
  */
+using System.Windows.Forms;
+
 namespace NetLoc
 {
     public class Localizer
@@ -22,6 +24,11 @@ namespace NetLoc
         public static string Str(LocKey key)
         {
             return key.English;
+        }
+
+        /// <summary>Localizes a control's texts; in English they stay as they are.</summary>
+        public static void Ctrl(Control control)
+        {
         }
     }
 }

@@ -7,5 +7,8 @@ namespace mshtml
     public interface IHTMLTextRangeMetrics
     {
         int offsetTop { get; }
+        int offsetLeft { get; }
+        int boundingWidth { get; }
+        int boundingHeight { get; }
     }
 }

@@ -199,9 +199,10 @@ namespace onlyconnect
             set { SetAttr("class", value); }
         }
 
+        /// <summary>"!" for a comment, as the engine gives it.</summary>
         public string tagName
         {
-            get { return Name.ToUpperInvariant(); }
+            get { return NodeType == 8 ? "!" : Name.ToUpperInvariant(); }
         }
 
         public string innerHTML
@@ -273,6 +274,14 @@ namespace onlyconnect
         public object nodeValue
         {
             get { return NodeType == 1 ? null : Value; }
+            set
+            {
+                if (NodeType != 1)
+                {
+                    Value = Convert.ToString(value);
+                    Document.Changed();
+                }
+            }
         }
 
         public string nodeName

@@ -209,7 +209,28 @@ namespace onlyconnect
 
         public int offsetTop
         {
-            get { return document.Editor != null ? document.Editor.OffsetTop(Start) : 0; }
+            get { return Metrics().Top; }
+        }
+
+        public int offsetLeft
+        {
+            get { return Metrics().Left; }
+        }
+
+        public int boundingWidth
+        {
+            get { return Metrics().Width; }
+        }
+
+        public int boundingHeight
+        {
+            get { return Metrics().Height; }
+        }
+
+        /// <summary>Where the range is shown, relative to the editor's visible area.</summary>
+        private System.Drawing.Rectangle Metrics()
+        {
+            return document.Editor != null ? document.Editor.Bounds(Start, End) : System.Drawing.Rectangle.Empty;
         }
     }
 }

@@ -7,7 +7,7 @@ namespace onlyconnect
     public interface IHTMLDOMNode
     {
         int nodeType { get; }
-        object nodeValue { get; }
+        object nodeValue { get; set; }
         string nodeName { get; }
         IHTMLDOMNode parentNode { get; }
         IHTMLDOMChildrenCollection childNodes { get; }

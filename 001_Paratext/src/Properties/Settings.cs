@@ -13,5 +13,14 @@ namespace Paratext.Properties
 		{
 			get { return defaultInstance; }
 		}
+
+		/// <summary>The separator of chapter and verse in the reference a new note starts with.</summary>
+		[UserScopedSetting]
+		[DefaultSettingValue(":")]
+		public string NoteUtils_ReferenceSeparator
+		{
+			get { return (string)this["NoteUtils_ReferenceSeparator"]; }
+			set { this["NoteUtils_ReferenceSeparator"] = value; }
+		}
 	}
 }

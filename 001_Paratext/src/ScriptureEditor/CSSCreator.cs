@@ -9,10 +9,10 @@ using System.Text;
 using System.Globalization;
 using System.Drawing;
 
-using ScriptureUtils;
-using ScrStyleType = ScriptureUtils.ScrStyleType;
-using UsfmTag = ScriptureUtils.ScrTag;
-using ScrJustificationType = ScriptureUtils.ScrJustificationType;
+using Paratext;
+using ScrStyleType = Paratext.ScrStyleType;
+using UsfmTag = Paratext.ScrTag;
+using ScrJustificationType = Paratext.ScrJustificationType;
 
 namespace Paratext.ScriptureEditor
 {

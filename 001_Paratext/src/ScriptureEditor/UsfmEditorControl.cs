@@ -378,7 +378,8 @@ namespace Paratext.ScriptureEditor
 
 		private string PostprocessUsfm(string usfm)
 		{
-			return usfm;
+			// The transform writes its line breaks as the platform's; the USFM keeps CRLF.
+			return usfm.Replace("\r\n", "\n").Replace("\n", "\r\n");
 		}
 
 		private XmlDocument DefaultConvertUsfmToUsfx(ScrText scrText, string usfm)
