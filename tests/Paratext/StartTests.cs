@@ -46,15 +46,16 @@ namespace Tests.Paratext
             using (MainForm main = new MainForm())
             {
                 ListBox projects = main.Controls.OfType<ListBox>().Single();
-                Assert.Equal(new[] { "TST - Example project" }, projects.Items.Cast<object>().Select(o => o.ToString()));
+                Assert.Contains("TST - Example project", projects.Items.Cast<object>().Select(o => o.ToString()));
                 Assert.Contains("broken.ssf", main.Controls.OfType<Label>().Single().Text);
 
+                int count = projects.Items.Count;
                 ScrText copy = new ScrText("TST");
                 copy.Name = "TST2";
                 ScrTextCollection.Add(copy);
-                Assert.Equal(2, projects.Items.Count);
+                Assert.Equal(count + 1, projects.Items.Count);
                 ScrTextCollection.Remove(copy);
-                Assert.Equal(1, projects.Items.Count);
+                Assert.Equal(count, projects.Items.Count);
             }
         }
 

@@ -54,6 +54,44 @@ namespace Tests.Paratext
             }
         }
 
+        /// <summary>Runs the action, pressing the named button on each message box it shows.</summary>
+        public static void AnswerMessageBoxes(string button, Action action)
+        {
+            EventHandler answer = delegate
+            {
+                foreach (Form form in Application.OpenForms)
+                    if (form.GetType().Name == "MessageBoxForm")
+                        foreach (Control control in form.Controls)
+                            if (control is Button && control.Text.Replace("&", "") == button)
+                            {
+                                ((Button)control).PerformClick();
+                                return;
+                            }
+            };
+            Application.Idle += answer;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Application.Idle -= answer;
+            }
+        }
+
+        /// <summary>A copy of the example project under another name, added to the collection.</summary>
+        public static ScrText CopyOfExample(string name, bool editable)
+        {
+            string ssf = File.ReadAllText(Path.Combine(Folder, "TST.ssf")).Replace("<Name>TST</Name>", "<Name>" + name + "</Name>");
+            if (!editable)
+                ssf = ssf.Replace("<Editable>T</Editable>", "<Editable>F</Editable>");
+            File.WriteAllText(Path.Combine(Folder, name + ".ssf"), ssf);
+            CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example", "TST"), Path.Combine(Folder, name));
+            ScrText scrText = new ScrText(name);
+            ScrTextCollection.Add(scrText);
+            return scrText;
+        }
+
         public static void CopyFolder(string from, string to)
         {
             Directory.CreateDirectory(to);
