@@ -86,7 +86,7 @@ namespace Paratext
 			{
 				 //Find the hyphenated words file. It is assumed to be in the directory containing the scripture files.
 				
-				StreamReader r = File.OpenText(scrText.Directory + @"\hyphenatedWords.txt");
+				StreamReader r = File.OpenText(Path.Combine(scrText.Directory, "hyphenatedWords.txt"));
 				hyphenatedWordsFile= r.ReadToEnd();
 			}
 			catch (Exception e)
@@ -244,9 +244,9 @@ namespace Paratext
 			if (mappedText) //read the print draft copy of the book
 			{
 				// Reads a draft copy: "D:\proj\GEN.SFM" becomes
-				// "D:\proj\PrintDraft\GEN-draft.SFM". Only paths starting with a drive letter from
-				// C to Z are rewritten.
-				s = File.ReadAllText(Regex.Replace(scrText.FileName(vref.BookNum), @"^([C-Z]:\\.*?)([^\\]+)(\.\w+)$", @"$1PrintDraft\$2-draft$3"));
+				// "D:\proj\PrintDraft\GEN-draft.SFM", and "/proj/GEN.SFM" "/proj/PrintDraft/GEN-draft.SFM".
+				// Only paths starting with a drive letter from C to Z, or with "/", are rewritten.
+				s = File.ReadAllText(Regex.Replace(scrText.FileName(vref.BookNum), @"^([C-Z]:\\.*?|/.*?)([^\\/]+)(\.\w+)$", "$1PrintDraft" + Path.DirectorySeparatorChar + "$2-draft$3"));
 			}
 			else //verse reference format
 			{

@@ -205,7 +205,7 @@ namespace Paratext
 			{
 				error = string.Format(Localizer.Str("Out of order chapter number {0}"), badChapterNumber);
 			}
-			else if (this.chapterOffsetStatus < 0)
+			else if (this.chapterOffsetStatus < ChapterStatus.allOk)
 			{
 				error = string.Format(Localizer.Str("Could not find chapter {0}"), badChapterNumber);
 			}
@@ -393,7 +393,7 @@ namespace Paratext
 				if (92 == data[i])
 				{
 					int j;
-					for (j = 1; j <= marker_size; j++)
+					for (j = 1; j < marker_size; j++)
 					{
 						byte inData = 0, inVector = 0;
 						if (i + j < max)
@@ -401,15 +401,17 @@ namespace Paratext
 							inData = data[i + j];
 							inVector = chapterMarker[j];
 						}
+						if (inData != inVector)
+							break;
 					}
-					if (j >= max || data[i + j] != 32)
+					if (j < marker_size || i + j >= max || data[i + j] != 32)
 						continue;
 					j++;
 					int ch = 0;
-					while (j < max &&
-						(data[j] >= 48 && (data[j] <= 57)))
+					while (i + j < max &&
+						(data[i + j] >= 48 && (data[i + j] <= 57)))
 					{
-						ch = ch * 10 + data[j] - 48;
+						ch = ch * 10 + data[i + j] - 48;
 						j++;
 					}
 					int pos = i;

@@ -814,7 +814,7 @@ namespace Paratext
 		public static IEnumerable<string> GetLanguageNames()
 		{
 			var dir = ScrTextCollection.SettingsDirectory;
-			foreach (var curFile in Directory.GetFiles(dir, "*.LDS"))
+			foreach (var curFile in Directory.GetFiles(dir, "*.lds"))
 			{
 				var lf = Path.GetFileNameWithoutExtension (curFile);
 				if (lf != "")

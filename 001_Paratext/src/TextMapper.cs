@@ -40,7 +40,7 @@ namespace Paratext
 		{
 			// The table is always PrintDraftChanges.txt in the project directory;
 			// File.ReadAllLines throws if it is missing, and nothing here catches that.
-			return ReadMap(scrText.Directory + "\\PrintDraftChanges.txt", encoding);
+			return ReadMap(Path.Combine(scrText.Directory, "PrintDraftChanges.txt"), encoding);
 		}
 
 		public List<RegexReplacement> ReadMap(string changesFile, Encoding encoding)
