@@ -65,6 +65,9 @@ namespace Tests.Paratext
         public void ADeletedProjectGoesToTheTrashAndLeavesTheList()
         {
             ScrText scrText = CopyOfExample("DELP");
+            // Files the program does not know stay, and so keep the folder; the example has two.
+            foreach (string other in new[] { "hyphenatedWords.txt", "PrintDraftChanges.txt" })
+                File.Delete(Path.Combine(scrText.Directory, other));
             string backup = Path.ChangeExtension(scrText.FileName(40), ".BAK");
             File.WriteAllText(backup, "\\id MAT");
             ScrTextCollection.Add(scrText);
