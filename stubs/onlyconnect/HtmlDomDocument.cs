@@ -135,7 +135,7 @@ namespace onlyconnect
         }
 
         /// <summary>
-        /// Removes the characters between the points, and the nodes that lie wholly between them;
+        /// Removes the characters between the points, and the elements that lie wholly between them;
         /// the start point stays valid and is where the text was.
         /// </summary>
         internal DomPoint Delete(DomPoint start, DomPoint end)
@@ -147,7 +147,8 @@ namespace onlyconnect
             {
                 if (whole.Any(w => w.IsAncestorOf(n)))
                     continue;
-                if (DomPoint.Before(n).CompareTo(start) >= 0 && DomPoint.After(n).CompareTo(end) <= 0
+                // A comment between the characters stays: it holds markup, not text.
+                if (n.NodeType != 8 && DomPoint.Before(n).CompareTo(start) >= 0 && DomPoint.After(n).CompareTo(end) <= 0
                     && n != start.Node && n != end.Node && !n.IsAncestorOf(start.Node) && !n.IsAncestorOf(end.Node))
                     whole.Add(n);
             }

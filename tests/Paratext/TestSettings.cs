@@ -54,6 +54,14 @@ namespace Tests.Paratext
             }
         }
 
+        /// <summary>Runs the function, pressing the named button on each message box it shows.</summary>
+        public static T AnswerMessageBoxes<T>(string button, Func<T> action)
+        {
+            T result = default(T);
+            AnswerMessageBoxes(button, () => { result = action(); });
+            return result;
+        }
+
         /// <summary>Runs the action, pressing the named button on each message box it shows.</summary>
         public static void AnswerMessageBoxes(string button, Action action)
         {

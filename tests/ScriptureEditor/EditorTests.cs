@@ -89,5 +89,189 @@ namespace Tests.ScriptureEditor
                 editor.Close();
             }
         }
+
+        /// <summary>Gives the marker dropdown keys as the user types them in it.</summary>
+        static void ChooseMarker(params Keys[] keys)
+        {
+            MarkerDropdownControl dropdown = null;
+            foreach (Form form in Application.OpenForms)
+                foreach (Control control in form.Controls)
+                    dropdown = dropdown ?? control as MarkerDropdownControl;
+            Assert.NotNull(dropdown);
+            DataGridView grid = null;
+            foreach (Control control in dropdown.Controls)
+                grid = grid ?? FindGrid(control);
+            MethodInfo keyDown = typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
+            MethodInfo keyPress = typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance);
+            foreach (Keys key in keys)
+                keyDown.Invoke(grid, new object[] { new KeyEventArgs(key) });
+            keyPress.Invoke(grid, new object[] { new KeyPressEventArgs(' ') });
+        }
+
+        static DataGridView FindGrid(Control control)
+        {
+            if (control is DataGridView)
+                return (DataGridView)control;
+            foreach (Control child in control.Controls)
+                if (FindGrid(child) != null)
+                    return FindGrid(child);
+            return null;
+        }
+
+        static string Usfm(EditorForm editor)
+        {
+            return editor.Editor.EditorControl.Usfm;
+        }
+
+        [Fact]
+        public void ABackslashOffersCharacterMarkersAndTheChosenOneWrapsTheSelection()
+        {
+            Assert.NotNull(TestSettings.Folder);
+            using (MainForm main = new MainForm())
+            {
+                EditorForm editor = Open(main, "EDB", true, "MAT 2:1");
+                Select(editor, "King Herod", true);
+                Type(editor, "\\");
+                ChooseMarker(Keys.N, Keys.D);
+                Assert.Contains("\\nd King Herod\\nd*", Usfm(editor));
+                Assert.Contains("usfm_nd", Html(editor).GetDocumentSource());
+                Assert.Contains("King Herod", Text(editor));
+                Assert.DoesNotContain("\\", Text(editor));
+                editor.Editor.Revert();
+                editor.Close();
+            }
+        }
+
+        [Fact]
+        public void EnterOffersParagraphMarkersAndStartsTheParagraphChosen()
+        {
+            Assert.NotNull(TestSettings.Folder);
+            using (MainForm main = new MainForm())
+            {
+                EditorForm editor = Open(main, "EDC", true, "MAT 2:1");
+                Select(editor, "behold, ", false);
+                Type(editor, "\r");
+                ChooseMarker(Keys.Q, Keys.D1);
+                Assert.Contains("\r\n\\q1 wise men from the east", Usfm(editor));
+                Assert.Contains("class=\"usfm_q1\"", Html(editor).GetDocumentSource());
+                editor.Editor.Revert();
+                editor.Close();
+            }
+        }
+
+        [Fact]
+        public void InsertVerseNumberAddsTheNextVerseAndUndoTakesItBack()
+        {
+            Assert.NotNull(TestSettings.Folder);
+            using (MainForm main = new MainForm())
+            {
+                EditorForm editor = Open(main, "EDD", true, "MAT 2:2");
+                Select(editor, "For we saw", false);
+                Type(editor, " ");
+                Menu(editor, "Verse Number");
+                Assert.Contains("For we saw\r\n\\v 3 his star", Usfm(editor));
+                Assert.Equal("MAT 2:2", editor.Editor.Reference.ToString());
+
+                Menu(editor, "Undo");
+                Assert.DoesNotContain("\\v 3", Usfm(editor));
+                Assert.Contains("For we saw his star", Text(editor));
+                Menu(editor, "Redo");
+                Assert.Contains("\\v 3", Usfm(editor));
+                editor.Editor.Revert();
+                editor.Close();
+            }
+        }
+
+        [Fact]
+        public void AMarkerOutOfPlaceIsShownAsInvalid()
+        {
+            Assert.NotNull(TestSettings.Folder);
+            using (MainForm main = new MainForm())
+            {
+                EditorForm editor = Open(main, "EDE", true, "MAT 2:1");
+                Assert.DoesNotContain("status=\"invalid\"", Html(editor).GetDocumentSource());
+                editor.Editor.EditorControl.ChangeUsfm(Usfm(editor).Replace("King Herod", "\\fr King\\fr* Herod"));
+                Assert.Contains("class=\"usfm_fr\" status=\"invalid\"", Html(editor).GetDocumentSource());
+                editor.Editor.Revert();
+                editor.Close();
+            }
+        }
+
+        [Fact]
+        public void AReadOnlyProjectOpensWithoutALockAndRefusesTyping()
+        {
+            Assert.NotNull(TestSettings.Folder);
+            using (MainForm main = new MainForm())
+            {
+                EditorForm editor = Open(main, "EDF", false, "MAT 2:1");
+                Select(editor, "Now ", false);
+                Type(editor, "then ");
+                Assert.False(editor.Editor.Editable);
+                Assert.DoesNotContain("then", Text(editor));
+                ITextLock other = ScrTextLock.ObtainLock("EDF", "MAT", null);
+                Assert.NotNull(other);
+                other.Release();
+                editor.Close();
+            }
+        }
+
+        [Fact]
+        public void AnotherWriterGetsTheLockOfAnUnchangedChapter()
+        {
+            Assert.NotNull(TestSettings.Folder);
+            using (MainForm main = new MainForm())
+            {
+                EditorForm editor = Open(main, "EDG", true, "MAT 2:1");
+                Select(editor, "Now ", false);
+                Type(editor, "then ");
+                Assert.True(editor.Editor.Editable);
+                Assert.Null(TestSettings.AnswerMessageBoxes("Cancel", () => ScrTextLock.ObtainLock("EDG", "MAT", "2")));
+                Assert.True(editor.Editor.Editable);
+
+                editor.Editor.Revert();
+                ITextLock other = ScrTextLock.ObtainLock("EDG", "MAT", "2");
+                Assert.NotNull(other);
+                Assert.False(editor.Editor.Editable);
+                other.Release();
+                editor.Close();
+            }
+        }
+
+        [Fact]
+        public void ASelectionIsFoundAgainByItsVerseTextAndOffset()
+        {
+            Assert.NotNull(TestSettings.Folder);
+            using (MainForm main = new MainForm())
+            {
+                EditorForm editor = Open(main, "EDH", true, "MAT 3:1");
+                Select(editor, "wilderness of Judea", true);
+                ScriptureSelection selection = editor.Editor.Selection;
+                Assert.Equal("MAT 3:1", selection.VerseRef.ToString());
+                Assert.Equal("wilderness of Judea", selection.SelectedText);
+
+                editor.Editor.Reference = new VerseRef("MAT 3:3");
+                editor.Editor.Selection = selection;
+                Assert.Equal("wilderness of Judea", editor.Editor.SelectedText);
+                Assert.Throws<SelectionNotFoundException>(() =>
+                    editor.Editor.Selection = new ScriptureSelection(new VerseRef("MAT 3:2"), "nowhere", 3));
+                editor.Close();
+            }
+        }
+
+        [Fact]
+        public void UsfmRoundTripsThroughTheEditorsXhtml()
+        {
+            Assert.NotNull(TestSettings.Folder);
+            using (MainForm main = new MainForm())
+            {
+                EditorForm editor = Open(main, "EDI", true, "MAT 1:1");
+                string usfm = "\\c 1\r\n\\s Heading & <more>\r\n\\p\r\n\\v 1-2 Text \\nd Lord\\nd* and\\f + \\fr 1:1 \\ft a-b -- c\\f* more.\r\n"
+                    + "\\v 3 \\jmp Link|GEN 1:1\\jmp* \\zz unknown\r\n\\q1 \\v 4 Poem\\x*\r\n";
+                editor.Editor.EditorControl.Usfm = usfm;
+                Assert.Equal(UsfmEditorControl.EssentialUsfm(usfm), UsfmEditorControl.EssentialUsfm(Usfm(editor)));
+                editor.Editor.Revert();
+                editor.Close();
+            }
+        }
     }
 }

@@ -386,13 +386,22 @@ namespace Paratext.FormattedEditor
 			int index = text.IndexOf(mark);
 			if (index < 0)
 				return -1;
+			RemoveFromText((IHTMLDOMNode)htmlEditor.HtmlDocument2.GetBody(), mark);
 			// A line break reads as two characters but moves as one.
-			int offset = index - Regex.Matches(text.Substring(0, index), "\r\n").Count;
-			all.collapse(true);
-			all.move("character", offset);
-			all.moveEnd("character", 1);
-			all.text = "";
-			return offset;
+			return index - Regex.Matches(text.Substring(0, index), "\r\n").Count;
+		}
+
+		private static bool RemoveFromText(IHTMLDOMNode node, char mark)
+		{
+			if (node.nodeType == 3 && node.nodeValue.ToString().IndexOf(mark) >= 0)
+			{
+				node.nodeValue = node.nodeValue.ToString().Replace(mark.ToString(), "");
+				return true;
+			}
+			for (int i = 0; i < node.childNodes.length; i++)
+				if (RemoveFromText((IHTMLDOMNode)node.childNodes.item(i), mark))
+					return true;
+			return false;
 		}
 
 		#endregion
