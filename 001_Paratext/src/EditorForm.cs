@@ -4,6 +4,7 @@
  * Closing the window, like moving to another chapter, asks to save the changes.
  */
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Paratext.ScriptureEditor;
@@ -15,6 +16,7 @@ namespace Paratext
 	{
 		private readonly MainForm mainForm;
 		private readonly ScriptureEditorControl editor = new ScriptureEditorControl();
+		private readonly Dictionary<Keys, Action> shortcuts = new Dictionary<Keys, Action>();
 
 		public EditorForm(MainForm mainForm, ScrText scrText)
 		{
@@ -30,12 +32,12 @@ namespace Paratext
 			file.DropDownItems.Add("&Print", null, delegate { editor.DoPrint(false); });
 			menu.Items.Add(file);
 			ToolStripMenuItem edit = new ToolStripMenuItem("&Edit");
-			edit.DropDownItems.Add(new ToolStripMenuItem("&Undo", null, delegate { editor.Undo(); }, Keys.Control | Keys.Z));
-			edit.DropDownItems.Add(new ToolStripMenuItem("&Redo", null, delegate { editor.Redo(); }, Keys.Control | Keys.Y));
+			edit.DropDownItems.Add(Item("&Undo", Keys.Control | Keys.Z, editor.Undo));
+			edit.DropDownItems.Add(Item("&Redo", Keys.Control | Keys.Y, editor.Redo));
 			edit.DropDownItems.Add(new ToolStripSeparator());
-			edit.DropDownItems.Add(new ToolStripMenuItem("Cu&t", null, delegate { editor.Cut(); }, Keys.Control | Keys.X));
-			edit.DropDownItems.Add(new ToolStripMenuItem("&Copy", null, delegate { editor.Copy(); }, Keys.Control | Keys.C));
-			edit.DropDownItems.Add(new ToolStripMenuItem("&Paste", null, delegate { editor.Paste(); }, Keys.Control | Keys.V));
+			edit.DropDownItems.Add(Item("Cu&t", Keys.Control | Keys.X, editor.Cut));
+			edit.DropDownItems.Add(Item("&Copy", Keys.Control | Keys.C, editor.Copy));
+			edit.DropDownItems.Add(Item("&Paste", Keys.Control | Keys.V, editor.Paste));
 			edit.DropDownOpening += delegate
 			{
 				edit.DropDownItems[0].Enabled = editor.CanUndo;
@@ -45,11 +47,11 @@ namespace Paratext
 			};
 			menu.Items.Add(edit);
 			ToolStripMenuItem insert = new ToolStripMenuItem("&Insert");
-			insert.DropDownItems.Add(new ToolStripMenuItem("&Verse Number", null, delegate { editor.InsertVerseNumber(); }, Keys.Control | Keys.K));
+			insert.DropDownItems.Add(Item("&Verse Number", Keys.Control | Keys.K, delegate { editor.InsertVerseNumber(); }));
 			menu.Items.Add(insert);
 			ToolStripMenuItem view = new ToolStripMenuItem("&View");
-			view.DropDownItems.Add(new ToolStripMenuItem("Zoom &In", null, delegate { editor.Zoom *= 1.25; }, Keys.Control | Keys.Oemplus));
-			view.DropDownItems.Add(new ToolStripMenuItem("Zoom &Out", null, delegate { editor.Zoom /= 1.25; }, Keys.Control | Keys.OemMinus));
+			view.DropDownItems.Add(Item("Zoom &In", Keys.Control | Keys.Oemplus, delegate { editor.Zoom *= 1.25; }));
+			view.DropDownItems.Add(Item("Zoom &Out", Keys.Control | Keys.OemMinus, delegate { editor.Zoom /= 1.25; }));
 			menu.Items.Add(view);
 			MainMenuStrip = menu;
 			Controls.Add(menu);
@@ -63,6 +65,27 @@ namespace Paratext
 		public ScriptureEditorControl Editor
 		{
 			get { return editor; }
+		}
+
+		/// <summary>A menu item with its shortcut, which the window answers itself.</summary>
+		private ToolStripMenuItem Item(string text, Keys shortcut, Action command)
+		{
+			shortcuts[shortcut] = command;
+			return new ToolStripMenuItem(text, null, delegate { command(); }, shortcut);
+		}
+
+		/// <summary>
+		/// The menu's shortcut keys; Mono finds them only in menus that have been opened.
+		/// </summary>
+		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+		{
+			Action command;
+			if (shortcuts.TryGetValue(keyData, out command))
+			{
+				command();
+				return true;
+			}
+			return base.ProcessCmdKey(ref msg, keyData);
 		}
 
 		private void mainForm_ReferenceChanged(object sender, EventArgs e)
