@@ -48,6 +48,8 @@ namespace Paratext
 			menu.Items.Add(edit);
 			ToolStripMenuItem insert = new ToolStripMenuItem("&Insert");
 			insert.DropDownItems.Add(Item("&Verse Number", Keys.Control | Keys.K, delegate { editor.InsertVerseNumber(); }));
+			insert.DropDownItems.Add(new ToolStripMenuItem("&Footnote", null, delegate { editor.InsertNote(); }));
+			insert.DropDownOpening += delegate { insert.DropDownItems[1].Enabled = editor.CanInsertNote; };
 			menu.Items.Add(insert);
 			ToolStripMenuItem view = new ToolStripMenuItem("&View");
 			view.DropDownItems.Add(Item("Zoom &In", Keys.Control | Keys.Oemplus, delegate { editor.Zoom *= 1.25; }));

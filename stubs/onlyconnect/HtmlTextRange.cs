@@ -6,6 +6,7 @@
  * and leaves it collapsed after the new content.
  */
 using System;
+using System.Linq;
 using System.Text;
 
 namespace onlyconnect
@@ -36,7 +37,12 @@ namespace onlyconnect
             }
             set
             {
+                // The selection shown, when inside the text replaced, goes after the new text.
+                HtmlTextRange shown = document.Selection;
+                bool within = shown != null && shown != this && shown.Start.CompareTo(Start) >= 0 && shown.End.CompareTo(End) <= 0;
                 Start = End = document.InsertText(document.Delete(Start, End), value ?? "");
+                if (within)
+                    shown.Start = shown.End = End;
             }
         }
 
@@ -150,6 +156,13 @@ namespace onlyconnect
             {
                 p = new DomPoint(node, index + 1);
                 moved++;
+            }
+            if (moved < count && document.Body != null)
+            {
+                // Past the last character is the end of the innermost element that ends the document.
+                HtmlDomNode last = document.Body.Descendants().LastOrDefault(n => n.IsElement && !new[] { "br", "img", "hr" }.Contains(n.LowerName));
+                if (last != null && new DomPoint(last, last.Children.Count).CompareTo(p) > 0)
+                    p = new DomPoint(last, last.Children.Count);
             }
             while (moved > count && document.PrevChar(p, out node, out index))
             {

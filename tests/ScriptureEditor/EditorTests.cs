@@ -13,7 +13,7 @@ namespace Tests.ScriptureEditor
     public class EditorTests
     {
         /// <summary>A copy of the example project in an editor window at the main window's reference.</summary>
-        static EditorForm Open(MainForm main, string project, bool editable, string reference)
+        internal static EditorForm Open(MainForm main, string project, bool editable, string reference)
         {
             ScrText scrText = TestSettings.CopyOfExample(project, editable);
             main.Reference = new VerseRef(reference);
@@ -23,18 +23,18 @@ namespace Tests.ScriptureEditor
             return editor;
         }
 
-        static HtmlEditor Html(EditorForm editor)
+        internal static HtmlEditor Html(EditorForm editor)
         {
             return editor.Editor.EditorControl.HtmlEditor;
         }
 
-        static string Text(EditorForm editor)
+        internal static string Text(EditorForm editor)
         {
             return ((IHTMLBodyElement)Html(editor).HtmlDocument2.GetBody()).createTextRange().text;
         }
 
         /// <summary>Types the text as the user's keyboard would.</summary>
-        static void Type(EditorForm editor, string text)
+        internal static void Type(EditorForm editor, string text)
         {
             MethodInfo keyPress = typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance);
             foreach (char c in text)
@@ -42,7 +42,7 @@ namespace Tests.ScriptureEditor
         }
 
         /// <summary>Selects the text in the document, or puts the caret after it when select is false.</summary>
-        static void Select(EditorForm editor, string text, bool select)
+        internal static void Select(EditorForm editor, string text, bool select)
         {
             IHTMLTxtRange range = ((IHTMLBodyElement)Html(editor).HtmlDocument2.GetBody()).createTextRange();
             int index = range.text.IndexOf(text);
@@ -53,7 +53,7 @@ namespace Tests.ScriptureEditor
             range.select();
         }
 
-        static void Menu(EditorForm editor, string item)
+        internal static void Menu(EditorForm editor, string item)
         {
             foreach (ToolStripMenuItem top in editor.MainMenuStrip.Items)
                 foreach (ToolStripItem sub in top.DropDownItems)
@@ -91,7 +91,7 @@ namespace Tests.ScriptureEditor
         }
 
         /// <summary>Gives the marker dropdown keys as the user types them in it.</summary>
-        static void ChooseMarker(params Keys[] keys)
+        internal static void ChooseMarker(params Keys[] keys)
         {
             MarkerDropdownControl dropdown = null;
             foreach (Form form in Application.OpenForms)
@@ -118,7 +118,7 @@ namespace Tests.ScriptureEditor
             return null;
         }
 
-        static string Usfm(EditorForm editor)
+        internal static string Usfm(EditorForm editor)
         {
             return editor.Editor.EditorControl.Usfm;
         }
@@ -165,18 +165,18 @@ namespace Tests.ScriptureEditor
             Assert.NotNull(TestSettings.Folder);
             using (MainForm main = new MainForm())
             {
-                EditorForm editor = Open(main, "EDD", true, "MAT 2:2");
-                Select(editor, "For we saw", false);
+                EditorForm editor = Open(main, "EDD", true, "MAT 2:3");
+                Select(editor, "heard it,", false);
                 Type(editor, " ");
                 Menu(editor, "Verse Number");
-                Assert.Contains("For we saw\r\n\\v 3 his star", Usfm(editor));
-                Assert.Equal("MAT 2:2", editor.Editor.Reference.ToString());
+                Assert.Contains("heard it,\r\n\\v 4 he was", Usfm(editor));
+                Assert.Equal("MAT 2:4", editor.Editor.Reference.ToString());
 
                 Menu(editor, "Undo");
-                Assert.DoesNotContain("\\v 3", Usfm(editor));
-                Assert.Contains("For we saw his star", Text(editor));
+                Assert.DoesNotContain("\\v 4", Usfm(editor));
+                Assert.Contains("heard it, he was", Text(editor));
                 Menu(editor, "Redo");
-                Assert.Contains("\\v 3", Usfm(editor));
+                Assert.Contains("\\v 4", Usfm(editor));
                 editor.Editor.Revert();
                 editor.Close();
             }

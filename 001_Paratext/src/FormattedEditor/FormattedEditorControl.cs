@@ -207,7 +207,14 @@ namespace Paratext.FormattedEditor
 			}
 			int caret = CaretOffset();
 			Render(marked);
-			if (!RestoreMarks())
+			bool restored = RestoreMarks();
+			// A mark typed inside a marker changes what the text means; it is shown again without marks.
+			if (canConvertBack && !Equals(ConvertXhtmlToSource(BodyXhtml()), source))
+			{
+				Render(source);
+				restored = false;
+			}
+			if (!restored)
 				MoveCaret(caret);
 			if (AfterReformat != null)
 				AfterReformat(this, EventArgs.Empty);

@@ -53,7 +53,7 @@ namespace Paratext.ScriptureEditor
                 // The space bar has been pressed, so check if the preceding text is \fig, in which case properties popup
                 // should be shown to insert image.
                 IHTMLSelectionObject selObj = htmlEditor.HtmlDocument2.GetSelection();
-                if (!(selObj is IHTMLTxtRange))
+                if (!(selObj.createRange() is IHTMLTxtRange))
                     return S_FALSE;
                 var selRange = (IHTMLTxtRange)selObj.createRange();
                 selRange.collapse(true);

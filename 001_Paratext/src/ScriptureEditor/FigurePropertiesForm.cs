@@ -1,7 +1,7 @@
 /*
  * Edits the parts of a \fig marker: description, picture file, size, location, copyright,
  * caption and reference, kept as the marker's seven fields separated by '|'. The picture is
- * chosen from the project's figures folder.
+ * chosen from the project's figures folder, and shown from there.
  */
 using System;
 using System.Drawing;
@@ -28,12 +28,15 @@ namespace Paratext.ScriptureEditor
 			for (int i = 0; i < labels.Length; i++)
 			{
 				Controls.Add(new Label { Text = Localizer.Str(labels[i]), Location = new Point(8, 10 + 24 * i), Size = new Size(120, 20) });
-				fields[i] = new TextBox { Location = new Point(130, 8 + 24 * i), Size = new Size(i == 1 ? 250 : 280, 20) };
+				fields[i] = new TextBox { Location = new Point(130, 8 + 24 * i), Size = new Size(i == 1 ? 210 : 280, 20) };
 				Controls.Add(fields[i]);
 			}
-			Button browse = new Button { Text = "...", Location = new Point(384, 7 + 24), Size = new Size(26, 22) };
+			Button browse = new Button { Text = "...", Location = new Point(344, 7 + 24), Size = new Size(26, 22) };
 			browse.Click += browse_Click;
 			Controls.Add(browse);
+			Button show = new Button { Text = Localizer.Str("Show"), Location = new Point(372, 7 + 24), Size = new Size(40, 22) };
+			show.Click += delegate { using (FigureDisplayForm form = new FigureDisplayForm(scrText, fields[1].Text)) form.ShowDialog(this); };
+			Controls.Add(show);
 			Button ok = new Button { Text = Localizer.Str("OK"), DialogResult = DialogResult.OK, Location = new Point(250, ClientSize.Height - 34) };
 			Button cancel = new Button { Text = Localizer.Str("Cancel"), DialogResult = DialogResult.Cancel, Location = new Point(335, ClientSize.Height - 34) };
 			Controls.Add(ok);

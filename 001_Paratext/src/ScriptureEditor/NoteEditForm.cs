@@ -398,8 +398,17 @@ namespace Paratext.ScriptureEditor
 				e.Handled = true;
 		}
 
+		/// <summary>
+		/// The note's annotations are marked in its USFX, and the annotation handlers get their map,
+		/// as the scripture editor's do.
+		/// </summary>
 		private void uiUsfmEditorControl_ProcessUsfx(object sender, ProcessXmlEventArgs args)
 		{
+			Annotator annotator = new Annotator();
+			annotator.AnnotationSources.AddRange(annotationSources);
+			var aMap = annotator.AnnotateUsfxFragment(args.XmlDocument.CreateNavigator(), scrText.Name, verseRef, offset);
+			annotationClickEditHandler.AnnotationMap = aMap;
+			annotationToolTipEditHandler.AnnotationMap = aMap;
 		}
 
 		private void NoteEditForm_FormClosed(object sender, FormClosedEventArgs e)
@@ -638,6 +647,7 @@ namespace Paratext.ScriptureEditor
 			if (e.EventType.Equals("mouseup") && NoteUtils.IsElementCaller((IHTMLElement)e.SrcElement))
 			{
 				NoteUtils.ShowNodeEditForm((IHTMLElement)e.SrcElement, scriptureEditor);
+				scriptureEditor.Reformat();
 			}
 
 			return 1;

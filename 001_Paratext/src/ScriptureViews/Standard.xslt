@@ -119,6 +119,15 @@
 		</span>
 	</xsl:template>
 
+	<!-- An annotation the Annotator spliced in; the annotation handlers read its id from its last comment. -->
+	<xsl:template match="annot">
+		<span class="annot_{@style}">
+			<xsl:if test="@icon"><img src="{@icon}"/></xsl:if>
+			<xsl:apply-templates/>
+			<xsl:comment><xsl:value-of select="@id"/></xsl:comment>
+		</span>
+	</xsl:template>
+
 	<!-- FigureEditHandler finds a figure by its first child, the comment "figure:<fields>". -->
 	<xsl:template match="figure">
 		<xsl:variable name="fields" select="concat(@desc, '|', @file, '|', @size, '|', @loc, '|', @copy, '|', @cap, '|', @ref)"/>
