@@ -53,6 +53,7 @@ namespace Paratext
 			ToolStripMenuItem project = new ToolStripMenuItem("&Project");
 			project.Name = "project";
 			project.DropDownItems.Add("&Open", null, delegate { OpenEditor(); }).Name = "open";
+			project.DropDownItems.Add("&Text Collection", null, delegate { OpenTextCollection(); }).Name = "textCollection";
 			project.DropDownItems.Add("Delete &Books...", null, delegate { DeleteBooks(); }).Name = "deleteBooks";
 			project.DropDownItems.Add("Delete Pro&ject", null, delegate { DeleteProject(); }).Name = "deleteProject";
 			menu.Items.Add(project);
@@ -151,6 +152,18 @@ namespace Paratext
 			EditorForm editor = new EditorForm(this, SelectedProject);
 			editor.Show();
 			return editor;
+		}
+
+		/// <summary>
+		/// Opens a text collection window, starting with the selected project, at the reference.
+		/// </summary>
+		public TextCollectionForm OpenTextCollection()
+		{
+			if (SelectedProject == null)
+				return null;
+			TextCollectionForm collection = new TextCollectionForm(this, SelectedProject);
+			collection.Show();
+			return collection;
 		}
 
 		/// <summary>
