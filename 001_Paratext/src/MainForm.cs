@@ -53,6 +53,7 @@ namespace Paratext
 			ToolStripMenuItem project = new ToolStripMenuItem("&Project");
 			project.Name = "project";
 			project.DropDownItems.Add("&Open", null, delegate { OpenEditor(); }).Name = "open";
+			project.DropDownItems.Add("Compare &With...", null, delegate { CompareWith(); }).Name = "compareWith";
 			project.DropDownItems.Add("Delete &Books...", null, delegate { DeleteBooks(); }).Name = "deleteBooks";
 			project.DropDownItems.Add("Delete Pro&ject", null, delegate { DeleteProject(); }).Name = "deleteProject";
 			menu.Items.Add(project);
@@ -151,6 +152,23 @@ namespace Paratext
 			EditorForm editor = new EditorForm(this, SelectedProject);
 			editor.Show();
 			return editor;
+		}
+
+		/// <summary>
+		/// Asks for a second project and opens a window comparing the selected project with it.
+		/// </summary>
+		public CompareForm CompareWith()
+		{
+			if (SelectedProject == null)
+				return null;
+			using (ChooseProjectForm form = new ChooseProjectForm(SelectedProject))
+			{
+				if (form.ShowDialog(this) != DialogResult.OK || form.SelectedProject == null)
+					return null;
+				CompareForm compare = new CompareForm(this, SelectedProject, form.SelectedProject);
+				compare.Show();
+				return compare;
+			}
 		}
 
 		/// <summary>

@@ -120,6 +120,65 @@ namespace Paratext
 			VerseNum = verseNum + 1;
 		}
 
+		/// <summary>
+		/// Moves to verse 1 of the next chapter, or of the next book's first chapter after the
+		/// book's last chapter; false (and no move) after the last book.
+		/// </summary>
+		public bool NextChapter()
+		{
+			if (chapterNum < LastChapter)
+			{
+				chapterNum++;
+				VerseNum = 1;
+				return true;
+			}
+			return NextBook();
+		}
+
+		/// <summary>
+		/// Moves to verse 1 of the previous chapter, or of the previous book's last chapter at the
+		/// book's first chapter; false (and no move) in the first book's first chapter.
+		/// </summary>
+		public bool PreviousChapter()
+		{
+			if (chapterNum > 1)
+			{
+				chapterNum--;
+				VerseNum = 1;
+				return true;
+			}
+			if (!PreviousBook())
+				return false;
+			chapterNum = LastChapter;
+			return true;
+		}
+
+		/// <summary>
+		/// Moves to 1:1 of the next book of the canon; false (and no move) after the last one.
+		/// </summary>
+		public bool NextBook()
+		{
+			if (bookNum >= Canon.LastBook)
+				return false;
+			bookNum++;
+			chapterNum = 1;
+			VerseNum = 1;
+			return true;
+		}
+
+		/// <summary>
+		/// Moves to 1:1 of the previous book of the canon; false (and no move) in the first one.
+		/// </summary>
+		public bool PreviousBook()
+		{
+			if (bookNum <= 1)
+				return false;
+			bookNum--;
+			chapterNum = 1;
+			VerseNum = 1;
+			return true;
+		}
+
 		public int CompareTo(VerseRef other)
 		{
 			int result = BBBCCCVVV().CompareTo(other.BBBCCCVVV());

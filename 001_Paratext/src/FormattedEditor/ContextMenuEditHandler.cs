@@ -24,7 +24,7 @@ namespace Paratext.FormattedEditor
 				return S_FALSE;
 			ContextMenuStrip menu = new ContextMenuStrip();
 			if (CreateContextMenu != null)
-				CreateContextMenu(this, new CreateContextMenuEventArgs(menu));
+				CreateContextMenu(this, new CreateContextMenuEventArgs(menu, editorControl, e));
 			if (menu.Items.Count > 0)
 				menu.Show(htmlEditor, new Point(e.ClientX, e.ClientY));
 			return S_OK;

@@ -358,13 +358,18 @@ namespace Paratext.FormattedEditor
 			range.select();
 		}
 
-		/// <summary>Finds the selection marks in the text shown, takes them out and selects between them.</summary>
+		/// <summary>
+		/// Finds the selection marks in the text shown and where they are, shows the source again
+		/// without them (so that the last text converted is the source, as a subclass that keeps
+		/// what it converted needs) and selects between those places.
+		/// </summary>
 		private bool RestoreMarks()
 		{
 			int anchor = RemoveMark(anchorMark);
 			int caret = RemoveMark(caretMark);
 			if (caret < 0)
 				return false;
+			Render(source);
 			IHTMLTxtRange range = ((IHTMLBodyElement)htmlEditor.HtmlDocument2.GetBody()).createTextRange();
 			range.collapse(true);
 			if (anchor >= 0 && anchor < caret)

@@ -143,13 +143,14 @@ public class ScrDiffControl :
     optionalHandlers.Add(new RemovedTextToolTipEditHandler(
       uiScrEditor1.EditorControl));
 
-    // The right pane loads first, with no put text and no handlers. The left pane loads last, with
-    // the putter and the tooltip handler. Its reference is then copied to the right pane so both
-    // show the same passage.
-    uiScrEditor2.LoadText(scrText, view, verseRef, byChapter, this.newGetText, 
-      null, null);
+    // The left pane loads first, with the putter and the tooltip handler, since the right pane's
+    // converter diffs the left pane's text and this editor renders at once. The right pane loads
+    // last, with no put text and no handlers. The left reference is then copied to the right pane
+    // so both show the same passage.
     uiScrEditor1.LoadText(scrText, view, verseRef, byChapter, this.newGetText, 
       newPutText, optionalHandlers);
+    uiScrEditor2.LoadText(scrText, view, verseRef, byChapter, this.newGetText, 
+      null, null);
     uiScrEditor2.Reference = uiScrEditor1.Reference;
   }
 
@@ -765,7 +766,8 @@ public class ScrDiffControl :
     {
       if (node.nodeType == 3)
         seenTextNode = true;
-      if (node.nodeValue.ToString().StartsWith("diffid:"))
+      if (node.nodeType == 8 && 
+      node.nodeValue.ToString().StartsWith("diffid:"))
       {
         if (seenTextNode)
         {

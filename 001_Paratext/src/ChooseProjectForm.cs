@@ -1,0 +1,61 @@
+/*
+ * The dialog of Project > Compare With...: it lists the projects other than the one being
+ * compared, and gives the one chosen when the user presses Compare (DialogResult.OK).
+ */
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace Paratext
+{
+	public class ChooseProjectForm : Form
+	{
+		private readonly ListBox uiProjects = new ListBox();
+
+		public ChooseProjectForm(ScrText scrText)
+		{
+			Name = "ChooseProjectForm";
+			Text = "Compare " + scrText.Name + " with";
+			ClientSize = new Size(300, 320);
+			FormBorderStyle = FormBorderStyle.FixedDialog;
+			StartPosition = FormStartPosition.CenterParent;
+			MinimizeBox = false;
+			MaximizeBox = false;
+
+			uiProjects.Dock = DockStyle.Fill;
+			uiProjects.IntegralHeight = false;
+			foreach (ScrText other in ScrTextCollection.ScrTexts)
+				if (other != scrText)
+					uiProjects.Items.Add(other);
+			if (uiProjects.Items.Count > 0)
+				uiProjects.SelectedIndex = 0;
+			Controls.Add(uiProjects);
+
+			FlowLayoutPanel buttons = new FlowLayoutPanel();
+			buttons.Name = "buttons";
+			buttons.Dock = DockStyle.Bottom;
+			buttons.FlowDirection = FlowDirection.RightToLeft;
+			buttons.AutoSize = true;
+			Button uiCompare = new Button();
+			Button uiCancel = new Button();
+			uiCancel.Name = "cancel";
+			uiCancel.Text = "Cancel";
+			uiCancel.DialogResult = DialogResult.Cancel;
+			uiCompare.Name = "compare";
+			uiCompare.Text = "Compare";
+			uiCompare.DialogResult = DialogResult.OK;
+			buttons.Controls.Add(uiCancel);
+			buttons.Controls.Add(uiCompare);
+			Controls.Add(buttons);
+			AcceptButton = uiCompare;
+			CancelButton = uiCancel;
+		}
+
+		/// <summary>
+		/// The project chosen, or null.
+		/// </summary>
+		public ScrText SelectedProject
+		{
+			get { return uiProjects.SelectedItem as ScrText; }
+		}
+	}
+}
