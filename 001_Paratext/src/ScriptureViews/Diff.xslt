@@ -5,9 +5,10 @@
 	(N = how many characters of TEXT are shown as text), with the ids cv<chapter>_<verse>, so
 	Diff-Reverse.xslt gets the USFM of the shown side back. A change gets the comment
 	"diffid:<id>" as its last child: changed text is a span of class diffadd (or diffremove) around
-	the text, a changed marker such a span around its comment. Text of the other side (an element
-	with difftext) is a span of class removedtext (or addedtext): the text, the tooltip comment, the
-	id comment; when that side is hidden (HideDiffOp), the span holds the id comment only.
+	the text, and a changed marker is such a span around its comment (and number). Text of the
+	other side (an element with difftext) is a span of class removedtext (or addedtext) holding the
+	text, the tooltip comment and the id comment; when that side is hidden (HideDiffOp), the span
+	holds the id comment only (undoing the change puts the old text there).
 	HideUnchangedPara hides the paragraphs without a change, ExtraParaStyle is added to the style
 	of each paragraph, and a chapter without a change says so (UnchangedChapterPre, number,
 	UnchangedChapterPost) when unchanged paragraphs are hidden.
