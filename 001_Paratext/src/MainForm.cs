@@ -45,6 +45,15 @@ namespace Paratext
 			ToolStripMenuItem tools = new ToolStripMenuItem("&Tools");
 			tools.DropDownItems.Add("&Debug Console", null, delegate { new DebugConsole().Show(); });
 			menu.Items.Add(tools);
+			ToolStripMenuItem help = new ToolStripMenuItem("&Help");
+			// The updates the feed offers, or that there are none; a feed that cannot be read is reported.
+			help.DropDownItems.Add("Check for &Updates", null, delegate
+			{
+				if (!UpdaterForm.CheckForUpdateSync(UpdateInfo.Priorities.Optional))
+					MessageBox.Show("The update feed \"" + UpdateInfo.UpdateUrl + "\" could not be read.", "Check for Updates",
+						MessageBoxButtons.OK, MessageBoxIcon.Warning);
+			});
+			menu.Items.Add(help);
 			MainMenuStrip = menu;
 			Controls.Add(menu);
 

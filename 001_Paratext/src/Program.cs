@@ -1,8 +1,10 @@
 /*
  * Starts the program. An optional first argument names the settings folder; it is stored where
  * ScrTextCollection reads it, as an installer would. Trace output goes to a log file in the
- * user's application-data folder. The projects of the settings folder are loaded, and the main
- * window runs until it is closed; a settings folder that cannot be read is reported instead.
+ * user's application-data folder. Updates that the last run downloaded are installed, which
+ * restarts the program. The projects of the settings folder are loaded, the check for updates
+ * starts in the background when an update feed is set, and the main window runs until it is
+ * closed; a settings folder that cannot be read is reported instead.
  */
 using System;
 using System.Diagnostics;
@@ -24,6 +26,7 @@ namespace Paratext
 			Trace.Listeners.Add(new LogTraceListener(logFile, 1000000));
 
 			Application.EnableVisualStyles();
+			SetupUpdates();
 			try
 			{
 				ScrTextCollection.Initialize();
@@ -33,7 +36,21 @@ namespace Paratext
 				MessageBox.Show(e.Message);
 				return;
 			}
+			if (!string.IsNullOrEmpty(UpdateInfo.UpdateUrl))
+				BITSUpdater.CheckForUpdateAsync();
 			Application.Run(new MainForm());
+		}
+
+		/// <summary>
+		/// Tells the updater the feed's address and the program's product and version, downloads into
+		/// the user's application-data folder, and installs what the last run downloaded.
+		/// </summary>
+		private static void SetupUpdates()
+		{
+			string version = typeof(Program).Assembly.GetName().Version.ToString();
+			UpdateInfo.Setup("Scripture Projects", Properties.Settings.Default.UpdateUrl, new UpdateInfo.Product("ScrChecks", version));
+			BITSUpdater.Setup("ScrChecks updates", Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ScrChecks", "Updates"));
+			BITSUpdater.ApplyDownloadedUpdates(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PtwUpdate.exe"));
 		}
 	}
 }

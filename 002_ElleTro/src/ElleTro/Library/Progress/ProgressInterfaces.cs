@@ -10,7 +10,9 @@ namespace ElleTro.Library.Progress
     {
         NonCancelable = 0,
         Cancelable = 1,
-        Abortable = 2
+        Abortable = 2,
+        /// <summary>No cancel at all: the same popup as NonCancelable.</summary>
+        None = NonCancelable
     }
 
     public interface ProgressDisplay
