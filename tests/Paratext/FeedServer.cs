@@ -77,13 +77,20 @@ namespace Tests.Paratext
                 byte[] body;
                 lock (Files)
                     Files.TryGetValue(context.Request.Url.AbsolutePath.TrimStart('/'), out body);
-                context.Response.StatusCode = body == null ? 404 : 200;
-                if (body != null)
+                try
                 {
-                    context.Response.ContentLength64 = body.Length;
-                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.StatusCode = body == null ? 404 : 200;
+                    if (body != null)
+                    {
+                        context.Response.ContentLength64 = body.Length;
+                        context.Response.OutputStream.Write(body, 0, body.Length);
+                    }
+                    context.Response.Close();
                 }
-                context.Response.Close();
+                catch (Exception)
+                {
+                    // the client has gone
+                }
             }
         }
 
