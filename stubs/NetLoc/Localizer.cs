@@ -8,6 +8,8 @@ namespace NetLoc
 {
     public class Localizer
     {
+        private static readonly Localizer defaultLocalizer = new Localizer();
+
         public static string Str(string english)
         {
             return english;
@@ -26,7 +28,19 @@ namespace NetLoc
             return key.English;
         }
 
-        /// <summary>Localizes a control's texts; in English they stay as they are.</summary>
+        /// <summary>The localizer of the user interface language.</summary>
+        public static Localizer Default
+        {
+            get { return defaultLocalizer; }
+        }
+
+        /// <summary>The user interface language: always English.</summary>
+        public string LanguageId
+        {
+            get { return "en"; }
+        }
+
+        /// <summary>Translates the control's texts: there is nothing to translate them to.</summary>
         public static void Ctrl(Control control)
         {
         }

@@ -5,7 +5,7 @@ using System.Configuration;
 
 namespace Paratext.Properties
 {
-	internal sealed class Settings : ApplicationSettingsBase
+	public sealed class Settings : ApplicationSettingsBase
 	{
 		private static Settings defaultInstance = (Settings)Synchronized(new Settings());
 
@@ -41,6 +41,17 @@ namespace Paratext.Properties
 		{
 			get { return (SavedScrTextLists)this["SavedScrTextLists"]; }
 			set { this["SavedScrTextLists"] = value; }
+		}
+
+		/// <summary>
+		/// Address of the update feed; empty, as it is by default, turns the check for updates off.
+		/// </summary>
+		[UserScopedSetting]
+		[DefaultSettingValue("")]
+		public string UpdateUrl
+		{
+			get { return (string)this["UpdateUrl"]; }
+			set { this["UpdateUrl"] = value; }
 		}
 	}
 }
