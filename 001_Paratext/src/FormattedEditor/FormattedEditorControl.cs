@@ -207,14 +207,7 @@ namespace Paratext.FormattedEditor
 			}
 			int caret = CaretOffset();
 			Render(marked);
-			bool restored = RestoreMarks();
-			// A mark typed inside a marker changes what the text means; it is shown again without marks.
-			if (canConvertBack && !Equals(ConvertXhtmlToSource(BodyXhtml()), source))
-			{
-				Render(source);
-				restored = false;
-			}
-			if (!restored)
+			if (!RestoreMarks())
 				MoveCaret(caret);
 			if (AfterReformat != null)
 				AfterReformat(this, EventArgs.Empty);
@@ -374,9 +367,10 @@ namespace Paratext.FormattedEditor
 		{
 			int anchor = RemoveMark(anchorMark);
 			int caret = RemoveMark(caretMark);
+			// The source is shown again without the marks, even where a mark fell inside a marker.
+			Render(source);
 			if (caret < 0)
 				return false;
-			Render(source);
 			IHTMLTxtRange range = ((IHTMLBodyElement)htmlEditor.HtmlDocument2.GetBody()).createTextRange();
 			range.collapse(true);
 			if (anchor >= 0 && anchor < caret)
