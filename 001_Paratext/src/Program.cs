@@ -28,6 +28,7 @@ namespace Paratext
 				RegistryU.SetVal(@"HKEY_LOCAL_MACHINE\SOFTWARE\ScrChecks\1.0\Settings_Directory\", Path.GetFullPath(args[0]));
 			string logFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ScrChecks", "log.txt");
 			Trace.Listeners.Add(new LogTraceListener(logFile, 1000000));
+			Trace.AutoFlush = true;
 
 			Application.EnableVisualStyles();
 			SetupUpdates();

@@ -33,9 +33,12 @@ namespace Tests.Paratext
             Assert.IsType<MainForm>(shown);
             Assert.Equal(folder, RegistryU.GetString(@"HKEY_LOCAL_MACHINE\SOFTWARE\ScrChecks\1.0\Settings_Directory\"));
             LogTraceListener log = Trace.Listeners.OfType<LogTraceListener>().Single();
-            Trace.WriteLine("traced");
+            string line = "traced " + Guid.NewGuid();
+            Trace.WriteLine(line);
+            // The line is in the file while the program runs, as another program reads the log.
+            using (StreamReader reader = new StreamReader(new FileStream(log.LogFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                Assert.Contains(line, reader.ReadToEnd());
             Trace.Listeners.Remove(log);
-            Assert.Contains("traced", log.LogData);
             log.Close();
         }
 
@@ -73,18 +76,23 @@ namespace Tests.Paratext
         }
 
         [Fact]
-        public void SwitchWindowsActivatesTheWindowAfterTheCurrentOne()
+        public void CtrlHeldWithTabTwiceActivatesTheSecondWindowAfterTheCurrentOneWrappingAroundOnRelease()
         {
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             using (DebugConsole console = new DebugConsole())
             {
                 main.Show();
                 console.Show();
-                // No Ctrl is held, so the switcher closes at once on the window after the current.
-                main.SwitchWindows(main);
-                Assert.True(BecomesActive(console));
-                main.SwitchWindows(console);
-                Assert.True(BecomesActive(main));
+                using (EditorForm editor = ScriptureEditor.EditorTests.Open(main, "SWT", false, "MAT 1:1"))
+                {
+                    console.Activate();
+                    Assert.True(BecomesActive(console));
+                    // The user's keyboard, through the display: the switcher stays while Ctrl is held.
+                    Process.Start("xdotool", "keydown ctrl key Tab sleep 0.3 key Tab sleep 0.3 keyup ctrl");
+                    Assert.True(BecomesActive(main));
+                    editor.Close();
+                }
                 main.Close();
             }
         }

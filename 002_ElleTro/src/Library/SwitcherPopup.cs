@@ -1,8 +1,11 @@
 /*
  * Shows a borderless list of choices with one highlighted, moves the highlight on each press of
  * the switch key, and closes once the modifier key is released. The designer timer checks the
- * modifier every 50 ms, and the caller reads SelectedIndex after the form closes.
+ * modifier every 50 ms; under Mono, whose X11 driver forgets a modifier held when focus moves to
+ * the popup, the modifier's key-up closes it instead. The caller reads SelectedIndex after the
+ * form closes.
  */
+using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -42,6 +45,7 @@ namespace Library
             }
 
             SelectItem(initialIndex);
+            uiTimer.Enabled = Type.GetType("Mono.Runtime") == null;
         }
 
         public int SelectedIndex
@@ -65,6 +69,13 @@ namespace Library
         private void uiTimer_Tick(object sender, System.EventArgs e)
         {
             if ((ModifierKeys & modifierKey) == Keys.None) Close();
+        }
+
+        protected override void OnKeyUp(KeyEventArgs e)
+        {
+            base.OnKeyUp(e);
+            Keys released = e.KeyCode == Keys.ControlKey ? Keys.Control : e.KeyCode == Keys.ShiftKey ? Keys.Shift : e.KeyCode == Keys.Menu ? Keys.Alt : Keys.None;
+            if (!uiTimer.Enabled && released == modifierKey) Close();
         }
 
         private void SwitcherPopup_KeyDown(object sender, KeyEventArgs e)
