@@ -30,24 +30,7 @@ namespace Paratext
 				uiProjects.SelectedIndex = 0;
 			Controls.Add(uiProjects);
 
-			FlowLayoutPanel buttons = new FlowLayoutPanel();
-			buttons.Name = "buttons";
-			buttons.Dock = DockStyle.Bottom;
-			buttons.FlowDirection = FlowDirection.RightToLeft;
-			buttons.AutoSize = true;
-			Button uiCompare = new Button();
-			Button uiCancel = new Button();
-			uiCancel.Name = "cancel";
-			uiCancel.Text = "Cancel";
-			uiCancel.DialogResult = DialogResult.Cancel;
-			uiCompare.Name = "compare";
-			uiCompare.Text = "Compare";
-			uiCompare.DialogResult = DialogResult.OK;
-			buttons.Controls.Add(uiCancel);
-			buttons.Controls.Add(uiCompare);
-			Controls.Add(buttons);
-			AcceptButton = uiCompare;
-			CancelButton = uiCancel;
+			DialogButtons.Add(this, "compare", "Compare");
 		}
 
 		/// <summary>

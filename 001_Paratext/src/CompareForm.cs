@@ -7,7 +7,6 @@
  * highlighted. Closing the window, like moving to another chapter, asks to save the changes.
  */
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Paratext.ScriptureEditor;
@@ -16,17 +15,14 @@ using Utilities;
 
 namespace Paratext
 {
-	public class CompareForm : Form
+	public class CompareForm : ProjectForm
 	{
-		private readonly MainForm mainForm;
 		private readonly ScrText newText;
 		private readonly ScrText oldText;
 		private readonly ScrDiffControl diff = new ScrDiffControl();
-		private readonly Dictionary<Keys, Action> shortcuts = new Dictionary<Keys, Action>();
 
-		public CompareForm(MainForm mainForm, ScrText newText, ScrText oldText)
+		public CompareForm(MainForm mainForm, ScrText newText, ScrText oldText) : base(mainForm)
 		{
-			this.mainForm = mainForm;
 			this.newText = newText;
 			this.oldText = oldText;
 			Name = "CompareForm";
@@ -62,20 +58,13 @@ namespace Paratext
 			diff.Setup(newText, oldText, newText, newText.Editable ? newText : null, mainForm.Reference, true, true, false,
 				MainForm.ViewSource.GetViewByName("Diff"));
 			diff.ReferenceChanged += delegate { mainForm.Reference = diff.Reference; };
-			mainForm.ReferenceChanged += mainForm_ReferenceChanged;
+			FollowMainForm();
 			DialogRestorer.Register(this);
 		}
 
 		public ScrDiffControl Diff
 		{
 			get { return diff; }
-		}
-
-		/// <summary>A menu item with its shortcut, which the window answers itself.</summary>
-		private ToolStripMenuItem Item(string text, Keys shortcut, Action command)
-		{
-			shortcuts[shortcut] = command;
-			return new ToolStripMenuItem(text, null, delegate { command(); }, shortcut);
 		}
 
 		/// <summary>A menu item that is checked and unchecked by clicking it.</summary>
@@ -85,20 +74,6 @@ namespace Paratext
 			item.CheckOnClick = true;
 			item.CheckedChanged += delegate { changed(item.Checked); };
 			return item;
-		}
-
-		/// <summary>
-		/// The menu's shortcut keys; Mono finds them only in menus that have been opened.
-		/// </summary>
-		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
-		{
-			Action command;
-			if (shortcuts.TryGetValue(keyData, out command))
-			{
-				command();
-				return true;
-			}
-			return base.ProcessCmdKey(ref msg, keyData);
 		}
 
 		private void Found(bool found)
@@ -156,22 +131,14 @@ namespace Paratext
 			panes.SplitterDistance = panes.Width / 2;
 		}
 
-		private void mainForm_ReferenceChanged(object sender, EventArgs e)
+		protected override void FollowReference(VerseRef reference)
 		{
-			diff.Reference = mainForm.Reference;
+			diff.Reference = reference;
 		}
 
-		protected override void OnFormClosing(FormClosingEventArgs e)
+		protected override bool PromptAndSave()
 		{
-			base.OnFormClosing(e);
-			if (!e.Cancel && diff.PromptAndSave())
-				e.Cancel = true;
-		}
-
-		protected override void OnFormClosed(FormClosedEventArgs e)
-		{
-			mainForm.ReferenceChanged -= mainForm_ReferenceChanged;
-			base.OnFormClosed(e);
+			return diff.PromptAndSave();
 		}
 	}
 }

@@ -29,24 +29,7 @@ namespace Paratext
 				uiBooks.Items.Add(Canon.BookNumberToId(bookNum));
 			Controls.Add(uiBooks);
 
-			FlowLayoutPanel buttons = new FlowLayoutPanel();
-			buttons.Name = "buttons";
-			buttons.Dock = DockStyle.Bottom;
-			buttons.FlowDirection = FlowDirection.RightToLeft;
-			buttons.AutoSize = true;
-			Button uiDelete = new Button();
-			Button uiCancel = new Button();
-			uiCancel.Name = "cancel";
-			uiCancel.Text = "Cancel";
-			uiCancel.DialogResult = DialogResult.Cancel;
-			uiDelete.Name = "delete";
-			uiDelete.Text = "Delete";
-			uiDelete.DialogResult = DialogResult.OK;
-			buttons.Controls.Add(uiCancel);
-			buttons.Controls.Add(uiDelete);
-			Controls.Add(buttons);
-			AcceptButton = uiDelete;
-			CancelButton = uiCancel;
+			DialogButtons.Add(this, "delete", "Delete");
 
 			FunctionalityLimiter.Default.SetupForm(this);
 		}

@@ -4,7 +4,6 @@
  * Closing the window, like moving to another chapter, asks to save the changes.
  */
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using Paratext.ScriptureEditor;
@@ -12,15 +11,12 @@ using Utilities;
 
 namespace Paratext
 {
-	public class EditorForm : Form
+	public class EditorForm : ProjectForm
 	{
-		private readonly MainForm mainForm;
 		private readonly ScriptureEditorControl editor = new ScriptureEditorControl();
-		private readonly Dictionary<Keys, Action> shortcuts = new Dictionary<Keys, Action>();
 
-		public EditorForm(MainForm mainForm, ScrText scrText)
+		public EditorForm(MainForm mainForm, ScrText scrText) : base(mainForm)
 		{
-			this.mainForm = mainForm;
 			Name = "EditorForm";
 			Text = scrText.ToString();
 			ClientSize = new Size(640, 480);
@@ -60,7 +56,7 @@ namespace Paratext
 
 			editor.LoadText(scrText, MainForm.ViewSource.GetViewByName("Standard"), mainForm.Reference, true);
 			editor.ReferenceChanged += delegate { mainForm.Reference = editor.Reference; };
-			mainForm.ReferenceChanged += mainForm_ReferenceChanged;
+			FollowMainForm();
 			DialogRestorer.Register(this);
 		}
 
@@ -69,43 +65,14 @@ namespace Paratext
 			get { return editor; }
 		}
 
-		/// <summary>A menu item with its shortcut, which the window answers itself.</summary>
-		private ToolStripMenuItem Item(string text, Keys shortcut, Action command)
+		protected override void FollowReference(VerseRef reference)
 		{
-			shortcuts[shortcut] = command;
-			return new ToolStripMenuItem(text, null, delegate { command(); }, shortcut);
+			editor.Reference = reference;
 		}
 
-		/// <summary>
-		/// The menu's shortcut keys; Mono finds them only in menus that have been opened.
-		/// </summary>
-		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+		protected override bool PromptAndSave()
 		{
-			Action command;
-			if (shortcuts.TryGetValue(keyData, out command))
-			{
-				command();
-				return true;
-			}
-			return base.ProcessCmdKey(ref msg, keyData);
-		}
-
-		private void mainForm_ReferenceChanged(object sender, EventArgs e)
-		{
-			editor.Reference = mainForm.Reference;
-		}
-
-		protected override void OnFormClosing(FormClosingEventArgs e)
-		{
-			base.OnFormClosing(e);
-			if (!e.Cancel && editor.PromptAndSave())
-				e.Cancel = true;
-		}
-
-		protected override void OnFormClosed(FormClosedEventArgs e)
-		{
-			mainForm.ReferenceChanged -= mainForm_ReferenceChanged;
-			base.OnFormClosed(e);
+			return editor.PromptAndSave();
 		}
 	}
 }

@@ -1,7 +1,8 @@
 /*
  * One piece of text found by a scripture check's walk through a chapter: its text, its verse and
  * offset in the verse's USFM, the paragraph, note and character styles it is in, what kind of
- * text it is, whether it starts a paragraph or a note, and its neighbours.
+ * text it is, and its neighbours. The parser also tells whether it starts a paragraph or a note,
+ * which nothing reads.
  */
 using GALBEDEX.ScriptureChecks;
 
@@ -19,8 +20,6 @@ namespace Paratext
 			NoteTag = noteTag;
 			CharTag = charTag;
 			TextType = type;
-			IsParaStart = isParaStart;
-			IsNoteStart = isNoteStart;
 		}
 
 		public string Text { get; private set; }
@@ -36,10 +35,6 @@ namespace Paratext
 		public ScrTag CharTag { get; private set; }
 
 		public TextType TextType { get; private set; }
-
-		public bool IsParaStart { get; private set; }
-
-		public bool IsNoteStart { get; private set; }
 
 		/// <summary>
 		/// The locale of text not in the project's language, such as a figure's file name.

@@ -30,21 +30,7 @@ namespace Paratext
 			uiTexts.CheckOnClick = true;
 			uiTexts.IntegralHeight = false;
 			Controls.Add(uiTexts);
-			FlowLayoutPanel buttons = new FlowLayoutPanel();
-			buttons.Dock = DockStyle.Bottom;
-			buttons.FlowDirection = FlowDirection.RightToLeft;
-			buttons.AutoSize = true;
-			Button cancel = new Button();
-			cancel.Text = "Cancel";
-			cancel.DialogResult = DialogResult.Cancel;
-			Button ok = new Button();
-			ok.Text = "OK";
-			ok.DialogResult = DialogResult.OK;
-			buttons.Controls.Add(cancel);
-			buttons.Controls.Add(ok);
-			Controls.Add(buttons);
-			AcceptButton = ok;
-			CancelButton = cancel;
+			DialogButtons.Add(this, "ok", "OK");
 			uiSaved.Dock = DockStyle.Top;
 			Controls.Add(uiSaved);
 

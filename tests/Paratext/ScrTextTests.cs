@@ -93,7 +93,6 @@ namespace Tests.Paratext
             List<ParatextTextToken> tokens = new ScrParser(scrText, false).GetTextTokens(40, 1, true);
             Assert.Equal("1", tokens.Single(t => t.TextType == TextType.ChapterNumber).Text);
             ParatextTextToken note = tokens.First(t => t.TextType == TextType.Note);
-            Assert.True(note.IsNoteStart);
             Assert.Equal("1", note.VerseRef.Verse);
             ParatextTextToken heading = tokens.First(t => t.Text.StartsWith("The genealogy"));
             Assert.Equal(TextType.Other, heading.TextType);

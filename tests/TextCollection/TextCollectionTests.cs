@@ -207,17 +207,15 @@ namespace Tests.TextCollection
         }
 
         [Fact]
-        public void ModifyTextCollectionAddsTheTextsChosenAndKeepsTheTextShownInFull()
+        public void ModifyTextCollectionAddsTheTextsChosen()
         {
             Assert.NotNull(TestSettings.Folder);
             using (MainForm main = new MainForm())
             {
                 TextCollectionForm form = Open(main, "MAT 2:1", "TCF", "TCG");
                 ScrText added = TestSettings.CopyOfExample("TCH", true);
-                Click(form, "TCG", MouseButtons.Left);
                 Modify(form, "TCF", dialog => Check(dialog, "TCG", "TCH"));
                 Assert.Equal(new[] { "TCG", "TCH" }, Names(form));
-                Assert.Equal("TCG", Single(form).ScriptureText.Name);
                 Assert.Same(added, form.Collection.Items[1].ScrText);
                 form.Close();
             }
@@ -276,39 +274,35 @@ namespace Tests.TextCollection
         }
 
         [Fact]
-        public void MoveUpAndDownMoveTheTextClickedAndKeepTheTextShownInFull()
+        public void MoveUpAndDownMoveTheTextClicked()
         {
             Assert.NotNull(TestSettings.Folder);
             using (MainForm main = new MainForm())
             {
                 TextCollectionForm form = Open(main, "MAT 2:1", "TCN", "TCO", "TCP");
-                Click(form, "TCO", MouseButtons.Left);
                 ContextMenu(form, "TCP", "Move Up");
                 Assert.Equal(new[] { "TCN", "TCP", "TCO" }, Names(form));
-                Assert.Equal("TCO", Single(form).ScriptureText.Name);
                 ContextMenu(form, "TCN", "Move Down");
                 Assert.Equal(new[] { "TCP", "TCN", "TCO" }, Names(form));
                 ContextMenu(form, "TCO", "Move Down");
                 Assert.Equal(new[] { "TCP", "TCN", "TCO" }, Names(form));
-                Assert.Equal("TCO", Single(form).ScriptureText.Name);
                 form.Close();
             }
         }
 
         [Fact]
-        public void CloseRemovesTheTextClickedAndKeepsTheTextShownInFull()
+        public void CloseRemovesTheTextClicked()
         {
             Assert.NotNull(TestSettings.Folder);
             using (MainForm main = new MainForm())
             {
                 TextCollectionForm form = Open(main, "MAT 2:1", "TCQ", "TCR", "TCS");
-                Click(form, "TCR", MouseButtons.Left);
                 ContextMenu(form, "TCQ", "Close");
                 Assert.Equal(new[] { "TCR", "TCS" }, Names(form));
+                // Closing the last text while it is shown in full shows the text before it.
+                Click(form, "TCS", MouseButtons.Left);
+                ContextMenu(form, "TCS", "Close");
                 Assert.Equal("TCR", Single(form).ScriptureText.Name);
-                ContextMenu(form, "TCR", "Close");
-                Assert.Equal(new[] { "TCS" }, Names(form));
-                Assert.Equal("TCS", Single(form).ScriptureText.Name);
                 form.Close();
             }
         }

@@ -106,11 +106,8 @@ namespace Paratext.TextCollection
 
 			ToolStripMenuItem close = new ToolStripMenuItem(Localizer.Str("Close"), null, (s, ev) =>
 			{
-				// Reload clamps curItem if the removal left it pointing past the end. A text shown
-				// after the closed one stays shown.
+				// Reload clamps curItem if the removal left it pointing past the end.
 				items.RemoveAt(itemNum);
-				if (curItem > itemNum)
-					curItem--;
 				Reload();
 			});
 			e.ContextMenuStrip.Items.Add(close);
@@ -140,9 +137,6 @@ namespace Paratext.TextCollection
 					// [B,A,C].
 					items.Insert(itemNum - 1, items[itemNum]);
 					items.RemoveAt(itemNum + 1);
-					// The text shown in full stays shown, whichever of the two it is.
-					if (curItem == itemNum || curItem == itemNum - 1)
-						curItem = 2 * itemNum - 1 - curItem;
 					Reload();
 				}
 			});
@@ -156,8 +150,6 @@ namespace Paratext.TextCollection
 					// example, [A,B,C] with itemNum 0 becomes [A,B,A,C], then [B,A,C].
 					items.Insert(itemNum + 2, items[itemNum]);
 					items.RemoveAt(itemNum);
-					if (curItem == itemNum || curItem == itemNum + 1)
-						curItem = 2 * itemNum + 1 - curItem;
 					Reload();
 				}
 			});
@@ -440,9 +432,6 @@ namespace Paratext.TextCollection
 						if (!found)
 							newItems.Add(new TextCollectionItem(newText, 1.0));
 					}
-					// The text shown in full stays shown if it is still chosen.
-					if (curItem >= 0 && curItem < items.Count && newItems.Contains(items[curItem]))
-						curItem = newItems.IndexOf(items[curItem]);
 					items = newItems;
 					Reload();
 				}
