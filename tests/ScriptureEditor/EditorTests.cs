@@ -33,12 +33,22 @@ namespace Tests.ScriptureEditor
             return ((IHTMLBodyElement)Html(editor).HtmlDocument2.GetBody()).createTextRange().text;
         }
 
-        /// <summary>Types the text as the user's keyboard would.</summary>
         internal static void Type(EditorForm editor, string text)
         {
+            Type(Html(editor), text);
+        }
+
+        /// <summary>Types the text as the user's keyboard would: Enter goes down before its character comes.</summary>
+        internal static void Type(HtmlEditor html, string text)
+        {
+            MethodInfo keyDown = typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
             MethodInfo keyPress = typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance);
             foreach (char c in text)
-                keyPress.Invoke(Html(editor), new object[] { new KeyPressEventArgs(c) });
+            {
+                if (c == '\r')
+                    keyDown.Invoke(html, new object[] { new KeyEventArgs(Keys.Enter) });
+                keyPress.Invoke(html, new object[] { new KeyPressEventArgs(c) });
+            }
         }
 
         /// <summary>Selects the text in the document, or puts the caret after it when select is false.</summary>
@@ -254,6 +264,47 @@ namespace Tests.ScriptureEditor
                 Assert.Equal("wilderness of Judea", editor.Editor.SelectedText);
                 Assert.Throws<SelectionNotFoundException>(() =>
                     editor.Editor.Selection = new ScriptureSelection(new VerseRef("MAT 3:2"), "nowhere", 3));
+                editor.Close();
+            }
+        }
+
+        [Fact]
+        public void UndoTakesBackAnUnknownMarkerTyped()
+        {
+            Assert.NotNull(TestSettings.Folder);
+            using (MainForm main = new MainForm())
+            {
+                EditorForm editor = Open(main, "EDJ", true, "MAT 2:1");
+                editor.Editor.UseMarkerPopup = false;
+                Select(editor, "King Her", false);
+                Type(editor, "\\zz ");
+                Assert.Contains("\\zz", Usfm(editor));
+                for (int i = 0; i < 4; i++)
+                    Menu(editor, "Undo");
+                Assert.DoesNotContain("\\zz", Usfm(editor));
+                editor.Editor.Revert();
+                editor.Close();
+            }
+        }
+
+        [Fact]
+        public void ZoomInEnlargesTheTextShownAndZoomOutShrinksIt()
+        {
+            Assert.NotNull(TestSettings.Folder);
+            using (MainForm main = new MainForm())
+            {
+                EditorForm editor = Open(main, "EDK", true, "MAT 2:1");
+                Func<int> width = delegate
+                {
+                    Select(editor, "King Herod", true);
+                    return ((mshtml.IHTMLTextRangeMetrics)Html(editor).HtmlDocument2.GetSelection().createRange()).boundingWidth;
+                };
+                int before = width();
+                Menu(editor, "Zoom In");
+                Assert.True(width() > before);
+                Menu(editor, "Zoom Out");
+                Menu(editor, "Zoom Out");
+                Assert.True(width() < before);
                 editor.Close();
             }
         }

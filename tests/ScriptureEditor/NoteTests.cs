@@ -48,9 +48,7 @@ namespace Tests.ScriptureEditor
 
         static void TypeInNote(NoteEditForm form, string text)
         {
-            MethodInfo keyPress = typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance);
-            foreach (char c in text)
-                keyPress.Invoke(form.EditorControl.HtmlEditor, new object[] { new KeyPressEventArgs(c) });
+            EditorTests.Type(form.EditorControl.HtmlEditor, text);
         }
 
         [Fact]
@@ -77,6 +75,22 @@ namespace Tests.ScriptureEditor
         }
 
         [Fact]
+        public void EnterInTheNoteInsertsNothing()
+        {
+            Assert.NotNull(TestSettings.Folder);
+            using (MainForm main = new MainForm())
+            {
+                EditorForm editor = EditorTests.Open(main, "NTE", true, "MAT 2:3");
+                EditorTests.Select(editor, "he was troubled,", false);
+                OnDialog<NoteEditForm>(form => TypeInNote(form, "Or\r alarmed"));
+                EditorTests.Menu(editor, "Footnote");
+                Assert.Contains("\\ft Or alarmed\\f*", EditorTests.Usfm(editor));
+                editor.Editor.Revert();
+                editor.Close();
+            }
+        }
+
+        [Fact]
         public void FigTypedWithASpaceInsertsTheFigureFilledInAndAClickEditsIt()
         {
             Assert.NotNull(TestSettings.Folder);
@@ -92,6 +106,10 @@ namespace Tests.ScriptureEditor
                 OnDialog<FigurePropertiesForm>(form => form.Controls[1].Text = "The star");
                 Mouse(editor, "OnMouseUp", "with him.");
                 Assert.Contains("\\fig The star|star.jpg|col||||MAT 2.3\\fig*", EditorTests.Usfm(editor));
+
+                OnDialog<FigurePropertiesForm>(form => form.Controls[1].Text = "A bright star");
+                Mouse(editor, "OnMouseUp", "with him.");
+                Assert.Contains("\\fig A bright star|star.jpg|col||||MAT 2.3\\fig*", EditorTests.Usfm(editor));
                 editor.Editor.Revert();
                 editor.Close();
             }

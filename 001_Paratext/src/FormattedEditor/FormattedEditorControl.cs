@@ -336,8 +336,13 @@ namespace Paratext.FormattedEditor
 			{
 				rendering = false;
 			}
-			if (canConvertBack)
-				CheckRoundtripIntegrity(shown, ConvertXhtmlToSource(BodyXhtml()));
+			if (!canConvertBack)
+				return;
+			object back = ConvertXhtmlToSource(BodyXhtml());
+			CheckRoundtripIntegrity(shown, back);
+			// The source shown is kept as the document gives it back, which is no step of its own to undo.
+			if (ReferenceEquals(shown, source))
+				source = back;
 		}
 
 		/// <summary>How many characters of the text come before the caret.</summary>
@@ -414,12 +419,23 @@ namespace Paratext.FormattedEditor
 
 		#region Event handling
 
+		/// <summary>A change a handler makes from a click (such as a note's or a figure's dialog) is taken back and shown formatted.</summary>
 		int IHTMLEditDesigner.PreHandleEvent(int inEvtDispId, IHTMLEventObj e)
 		{
+			string before = e.EventType == "mouseup" && editable ? BodyXhtml() : null;
+			int result = S_FALSE;
 			foreach (EditHandler handler in editHandlers.ToArray())
 				if (handler.PreHandleEvent(inEvtDispId, e) == S_OK)
-					return S_OK;
-			return S_FALSE;
+				{
+					result = S_OK;
+					break;
+				}
+			if (before != null && BodyXhtml() != before)
+			{
+				TakeSource();
+				Reformat();
+			}
+			return result;
 		}
 
 		int IHTMLEditDesigner.TranslateAccelerator(int inEvtDispId, IHTMLEventObj e)

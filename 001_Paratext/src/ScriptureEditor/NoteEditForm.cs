@@ -647,7 +647,6 @@ namespace Paratext.ScriptureEditor
 			if (e.EventType.Equals("mouseup") && NoteUtils.IsElementCaller((IHTMLElement)e.SrcElement))
 			{
 				NoteUtils.ShowNodeEditForm((IHTMLElement)e.SrcElement, scriptureEditor);
-				scriptureEditor.Reformat();
 			}
 
 			return 1;
