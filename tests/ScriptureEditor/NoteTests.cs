@@ -91,7 +91,7 @@ namespace Tests.ScriptureEditor
         }
 
         [Fact]
-        public void FigTypedWithASpaceInsertsTheFigureFilledInAndAClickEditsIt()
+        public void FigTypedWithASpaceInsertsTheFigureFilledInAndEachClickEditsIt()
         {
             Assert.NotNull(TestSettings.Folder);
             using (MainForm main = new MainForm())
