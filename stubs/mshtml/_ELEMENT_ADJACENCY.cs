@@ -6,9 +6,6 @@ namespace mshtml
 {
     public enum _ELEMENT_ADJACENCY
     {
-        ELEM_ADJ_BeforeBegin = 0,
-        ELEM_ADJ_AfterBegin = 1,
-        ELEM_ADJ_BeforeEnd = 2,
-        ELEM_ADJ_AfterEnd = 3
+        ELEM_ADJ_AfterBegin = 1
     }
 }

@@ -6,7 +6,6 @@ namespace onlyconnect
 {
     public enum HRESULT
     {
-        S_OK = 0,
-        S_FALSE = 1
+        S_OK = 0
     }
 }

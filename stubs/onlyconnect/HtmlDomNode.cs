@@ -222,23 +222,6 @@ namespace onlyconnect
             set { ReplaceChildren(new[] { new HtmlDomNode(Document, 3, "#text", value) }); }
         }
 
-        public string outerHTML
-        {
-            get
-            {
-                StringBuilder sb = new StringBuilder();
-                Write(sb);
-                return sb.ToString();
-            }
-            set
-            {
-                HtmlDomNode parent = Parent;
-                int index = Index;
-                Remove();
-                parent.InsertChildren(index, HtmlParser.Parse(Document, value));
-            }
-        }
-
         /// <summary>where is beforeBegin, afterBegin, beforeEnd or afterEnd.</summary>
         public void insertAdjacentHTML(string where, string html)
         {
@@ -255,11 +238,6 @@ namespace onlyconnect
         public object getAttribute(string strAttributeName, int lFlags)
         {
             return GetAttr(strAttributeName);
-        }
-
-        public void setAttribute(string strAttributeName, object AttributeValue, int lFlags)
-        {
-            SetAttr(strAttributeName, Convert.ToString(AttributeValue));
         }
 
         #endregion
@@ -297,11 +275,6 @@ namespace onlyconnect
         public IHTMLDOMChildrenCollection childNodes
         {
             get { return new HtmlChildren(Children); }
-        }
-
-        public IHTMLDOMNode firstChild
-        {
-            get { return Children.Count > 0 ? Children[0] : null; }
         }
 
         public IHTMLDOMNode lastChild

@@ -106,13 +106,8 @@ namespace onlyconnect
         public void MoveAdjacentToElement(IHTMLElement pElement, int eAdj)
         {
             HtmlDomNode element = (HtmlDomNode)pElement;
-            switch (eAdj)
-            {
-                case 0: Point = DomPoint.Before(element); break;
-                case 1: Point = new DomPoint(element, 0); break;
-                case 2: Point = new DomPoint(element, element.Children.Count); break;
-                default: Point = DomPoint.After(element); break;
-            }
+            // 0: before the element's start tag; 1: after it.
+            Point = eAdj == 0 ? DomPoint.Before(element) : new DomPoint(element, 0);
         }
 
         void mshtml.IMarkupPointer.MoveAdjacentToElement(mshtml.IHTMLElement pElement, mshtml._ELEMENT_ADJACENCY eAdj)

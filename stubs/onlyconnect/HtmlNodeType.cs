@@ -7,7 +7,6 @@ namespace onlyconnect
     public enum HtmlNodeType
     {
         ELEMENT_NODE = 1,
-        TEXT_NODE = 3,
-        COMMENT_NODE = 8
+        TEXT_NODE = 3
     }
 }

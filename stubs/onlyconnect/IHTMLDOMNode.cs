@@ -11,7 +11,6 @@ namespace onlyconnect
         string nodeName { get; }
         IHTMLDOMNode parentNode { get; }
         IHTMLDOMChildrenCollection childNodes { get; }
-        IHTMLDOMNode firstChild { get; }
         IHTMLDOMNode lastChild { get; }
         IHTMLDOMNode nextSibling { get; }
         IHTMLDOMNode previousSibling { get; }

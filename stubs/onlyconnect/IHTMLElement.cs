@@ -13,9 +13,7 @@ namespace onlyconnect
         string tagName { get; }
         string innerHTML { get; set; }
         string innerText { get; set; }
-        string outerHTML { get; set; }
         void insertAdjacentHTML(string where, string html);
         object getAttribute(string strAttributeName, int lFlags);
-        void setAttribute(string strAttributeName, object AttributeValue, int lFlags);
     }
 }
