@@ -350,7 +350,8 @@ td {
 		/// <summary>
 		/// Each row gets id equal to its index and starts as "unselected". The closing
 		/// SetSelectedIndex call gets the current index, so it only restores the highlight and
-		/// returns early, without scrolling or raising an event.
+		/// returns early, without scrolling or raising an event; an index past the last row (its
+		/// item removed) clears the selection instead.
 		/// </summary>
 		public void ReloadItems()
 		{
@@ -368,7 +369,7 @@ td {
 			rowsHtml.AppendLine("</table>");
 			
 			uiHtmlEditor.HtmlDocument2.GetBody().innerHTML = rowsHtml.ToString();
-			SetSelectedIndex(selectedIndex);
+			SetSelectedIndex(selectedIndex < items.Count ? selectedIndex : -1);
 		}
 		
 		/// <summary>

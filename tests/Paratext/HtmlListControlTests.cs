@@ -104,8 +104,8 @@ namespace Tests.Paratext
             {
                 HtmlListControl list = ShowList(form);
                 list.SelectedIndex = 2;
-                list.SelectedIndex = -1;
                 list.Items.RemoveAt(2);
+                Assert.Equal(-1, list.SelectedIndex);
                 Assert.Equal(new[] { "unselected:Genesis", "unselected:Exodus" }, Rows(list));
                 list.Items.Clear();
                 Assert.Empty(Rows(list));
