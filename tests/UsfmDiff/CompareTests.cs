@@ -19,23 +19,24 @@ namespace Tests.UsfmDiff
     {
         /// <summary>
         /// Two copies of the example project, the new one changed in a few words of MAT 2 (one
-        /// removed, two replaced) and one of MAT 3; MAT 1 and Mark are the same in both.
+        /// removed, two replaced) and one of MAT 3, and the words given added at the end of MAT 2;
+        /// MAT 1 and Mark are the same in both.
         /// </summary>
-        static ScrText[] Projects(string name)
+        static ScrText[] Projects(string name, string added = "")
         {
             Assert.NotNull(TestSettings.Folder);
             ScrText oldText = TestSettings.CopyOfExample(name + "O", true);
             ScrText newText = TestSettings.CopyOfExample(name + "N", true);
             string book = newText.FileName(40);
             File.WriteAllText(book, File.ReadAllText(book).Replace("King Herod, behold", "Herod, behold")
-                .Replace("wise men from", "learned men from").Replace("For we saw", "For we have seen").Replace("Repent,", "Turn back,"));
+                .Replace("wise men from", "learned men from").Replace("For we saw", "For we have seen").Replace("Repent,", "Turn back,").Replace("with him.", "with him" + added + "."));
             return new[] { newText, oldText };
         }
 
         /// <summary>A compare window of the two projects at the main window's reference.</summary>
-        static CompareForm Open(MainForm main, string name, string reference)
+        static CompareForm Open(MainForm main, string name, string reference, string added = "")
         {
-            ScrText[] projects = Projects(name);
+            ScrText[] projects = Projects(name, added);
             main.Reference = new VerseRef(reference);
             CompareForm form = new CompareForm(main, projects[0], projects[1]);
             form.Show();
@@ -159,6 +160,24 @@ namespace Tests.UsfmDiff
                 Assert.Equal("MAT 2:2", form.Diff.Reference.ToString());
                 Menu(form, "First Difference");
                 Assert.Equal("MAT 2:1", form.Diff.Reference.ToString());
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void PreviousDifferenceFromTheNextChapterStopsAtTheLastChangeOfTheChapter()
+        {
+            Assert.NotNull(TestSettings.Folder);
+            using (MainForm main = new MainForm())
+            {
+                CompareForm form = Open(main, "CMG", "MAT 3:2", " too");
+                List<string> seen = new List<string>();
+                for (int i = 0; i < 3; i++)
+                {
+                    Menu(form, "Previous Difference");
+                    seen.Add(form.Diff.Reference.ToString());
+                }
+                Assert.Equal(new[] { "MAT 2:3", "MAT 2:2", "MAT 2:1" }, seen);
                 form.Close();
             }
         }

@@ -746,8 +746,8 @@ public class ScrDiffControl :
 
   /// <summary>
   /// Walks backwards from the element before the caret. A diffid comment counts only after a text
-  /// node has been passed and when a forward walk from it reaches a text node; it is then selected
-  /// in both panes.
+  /// node has been passed (or when it is that element) and when a forward walk from it reaches a
+  /// text node; it is then selected in both panes.
   /// </summary>
   private bool PrevDiffElement()
   {
@@ -760,9 +760,11 @@ public class ScrDiffControl :
     if (nextElement == null)
       return false;
 
-    bool seenTextNode = false;
+    // A diffid comment before the caret, as after a chapter's last change, is a change of its own.
+    bool seenTextNode = ((onlyconnect.IHTMLDOMNode)nextElement).nodeType == 8 &&
+      ((onlyconnect.IHTMLDOMNode)nextElement).nodeValue.ToString().StartsWith("diffid:");
     foreach (onlyconnect.IHTMLDOMNode node in HtmlUtilities.ReverseDOM(
-      nextElement as onlyconnect.IHTMLDOMNode, false))
+      nextElement as onlyconnect.IHTMLDOMNode, seenTextNode))
     {
       if (node.nodeType == 3)
         seenTextNode = true;
