@@ -79,6 +79,8 @@ namespace Paratext
 			foreach (ScrText scrText in allTexts)
 				if (!chosen.Contains(scrText))
 					uiTexts.Items.Add(scrText, false);
+			// Mono does not draw again a row checked as it is added to the list shown, so all is drawn again.
+			uiTexts.Invalidate();
 		}
 
 		/// <summary>

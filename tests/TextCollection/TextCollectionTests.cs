@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -7,6 +8,7 @@ using System.Windows.Forms;
 using onlyconnect;
 using Paratext;
 using Paratext.FormattedEditor;
+using Paratext.Properties;
 using Paratext.ScriptureEditor;
 using Paratext.TextCollection;
 using Tests.Paratext;
@@ -310,6 +312,34 @@ namespace Tests.TextCollection
                 Assert.Equal(new[] { "TCS" }, Names(form));
                 Assert.Equal("TCS", Single(form).ScriptureText.Name);
                 form.Close();
+            }
+        }
+
+        [Fact]
+        public void AListChosenAgainIsDrawnAsItIsChecked()
+        {
+            Assert.NotNull(TestSettings.Folder);
+            List<ScrText> texts = new[] { "TCU", "TCV", "TCW" }.Select(name => TestSettings.CopyOfExample(name, true)).ToList();
+            SavedScrTextList saved = new SavedScrTextList();
+            saved.Name = "Three texts " + Guid.NewGuid().ToString("N");
+            saved.ScrTextNames.AddRange(texts.Select(text => text.Name));
+            Settings.Default.SavedScrTextLists.Add(saved);
+            using (ScrTextListSelectionForm dialog = new ScrTextListSelectionForm(texts, texts.Take(1).ToList()))
+            {
+                dialog.Show();
+                Application.DoEvents();
+                Find<ComboBox>(dialog).SelectedItem = saved;
+                Application.DoEvents();
+
+                // The check box of each row as shown on the screen.
+                CheckedListBox list = Find<CheckedListBox>(dialog);
+                Rectangle box = list.RectangleToScreen(list.GetItemRectangle(0));
+                box.Width = box.Height;
+                Bitmap screen = new Bitmap(box.Width, box.Height * 3);
+                using (Graphics g = Graphics.FromImage(screen))
+                    g.CopyFromScreen(box.Location, Point.Empty, screen.Size);
+                Func<int, string> row = i => string.Concat(Enumerable.Range(0, box.Width * box.Height).Select(p => screen.GetPixel(p % box.Width, i * box.Height + p / box.Width).ToArgb()));
+                Assert.Equal(row(0), row(2));
             }
         }
     }
