@@ -2,7 +2,6 @@
  * The dialog of Project > Compare With...: it lists the projects other than the one being
  * compared, and gives the one chosen when the user presses Compare (DialogResult.OK).
  */
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace Paratext
@@ -15,11 +14,7 @@ namespace Paratext
 		{
 			Name = "ChooseProjectForm";
 			Text = "Compare " + scrText.Name + " with";
-			ClientSize = new Size(300, 320);
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			StartPosition = FormStartPosition.CenterParent;
-			MinimizeBox = false;
-			MaximizeBox = false;
+			StandardDialog.Fix(this);
 
 			uiProjects.Dock = DockStyle.Fill;
 			uiProjects.IntegralHeight = false;
@@ -30,7 +25,7 @@ namespace Paratext
 				uiProjects.SelectedIndex = 0;
 			Controls.Add(uiProjects);
 
-			DialogButtons.Add(this, "compare", "Compare");
+			StandardDialog.AddButtons(this, "compare", "Compare");
 		}
 
 		/// <summary>

@@ -3,7 +3,6 @@
  * 3-letter ids, each with a check box, and gives the books checked as a BookSet when the user
  * presses Delete (DialogResult.OK).
  */
-using System.Drawing;
 using System.Windows.Forms;
 
 namespace Paratext
@@ -16,11 +15,7 @@ namespace Paratext
 		{
 			Name = "DeleteBooksForm";
 			Text = "Delete Books: " + scrText.Name;
-			ClientSize = new Size(300, 320);
-			FormBorderStyle = FormBorderStyle.FixedDialog;
-			StartPosition = FormStartPosition.CenterParent;
-			MinimizeBox = false;
-			MaximizeBox = false;
+			StandardDialog.Fix(this);
 
 			uiBooks.Dock = DockStyle.Fill;
 			uiBooks.CheckOnClick = true;
@@ -29,7 +24,7 @@ namespace Paratext
 				uiBooks.Items.Add(Canon.BookNumberToId(bookNum));
 			Controls.Add(uiBooks);
 
-			DialogButtons.Add(this, "delete", "Delete");
+			StandardDialog.AddButtons(this, "delete", "Delete");
 
 			FunctionalityLimiter.Default.SetupForm(this);
 		}

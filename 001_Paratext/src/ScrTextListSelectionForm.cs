@@ -30,7 +30,7 @@ namespace Paratext
 			uiTexts.CheckOnClick = true;
 			uiTexts.IntegralHeight = false;
 			Controls.Add(uiTexts);
-			DialogButtons.Add(this, "ok", "OK");
+			StandardDialog.AddButtons(this, "ok", "OK");
 			uiSaved.Dock = DockStyle.Top;
 			Controls.Add(uiSaved);
 

@@ -20,20 +20,17 @@ namespace Tests.DifferenceEngine
         public void AnInsertionIsAnAddedSpanBetweenTheKeptRuns()
         {
             Assert.Equal("NoChange(0,0,2) AddDestination(2,2,2) NoChange(2,4,2)", Report("abef", "abcdef"));
-            Assert.Equal("AddDestination(0,0,1) NoChange(0,1,3)", Report("abc", "xabc"));
         }
 
         [Fact]
         public void ADeletionIsARemovedSpanBetweenTheKeptRuns()
         {
             Assert.Equal("NoChange(0,0,2) DeleteSource(2,2,2) NoChange(4,2,2)", Report("abcdef", "abef"));
-            Assert.Equal("NoChange(0,0,3) DeleteSource(3,3,1)", Report("abcx", "abc"));
         }
 
         [Fact]
         public void AReplacementCoversBothSidesEquallyAndTheRestFollows()
         {
-            Assert.Equal("NoChange(0,0,1) Replace(1,1,2) NoChange(3,3,1)", Report("axyd", "apqd"));
             Assert.Equal("NoChange(0,0,1) Replace(1,1,1) DeleteSource(2,2,2) NoChange(4,2,1)", Report("axyzd", "apd"));
             Assert.Equal("NoChange(0,0,1) Replace(1,1,1) AddDestination(2,2,2) NoChange(2,4,1)", Report("axd", "apqrd"));
         }

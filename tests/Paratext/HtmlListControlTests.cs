@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using onlyconnect;
 using Paratext;
@@ -35,12 +34,6 @@ namespace Tests.Paratext
                 .ToArray();
         }
 
-        /// <summary>Gives the editor a key or mouse event as the user's keyboard and mouse would.</summary>
-        static void Raise(Control control, string method, EventArgs e)
-        {
-            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
-        }
-
         [Fact]
         public void ItemsShowAsRowsAndTheSelectedOneIsMarked()
         {
@@ -64,20 +57,20 @@ namespace Tests.Paratext
                 list.SelectedIndexChanged += delegate { changes++; };
                 HtmlEditor editor = list.HtmlEditor;
 
-                Raise(editor, "OnKeyDown", new KeyEventArgs(Keys.Down));
+                TestSettings.Raise(editor, "OnKeyDown", new KeyEventArgs(Keys.Down));
                 Assert.Equal(0, list.SelectedIndex);
-                Raise(editor, "OnKeyDown", new KeyEventArgs(Keys.Next));
+                TestSettings.Raise(editor, "OnKeyDown", new KeyEventArgs(Keys.Next));
                 Assert.Equal(2, list.SelectedIndex);
-                Raise(editor, "OnKeyDown", new KeyEventArgs(Keys.Up));
+                TestSettings.Raise(editor, "OnKeyDown", new KeyEventArgs(Keys.Up));
                 Assert.Equal(1, list.SelectedIndex);
-                Raise(editor, "OnKeyDown", new KeyEventArgs(Keys.PageUp));
+                TestSettings.Raise(editor, "OnKeyDown", new KeyEventArgs(Keys.PageUp));
                 Assert.Equal(0, list.SelectedIndex);
-                Raise(editor, "OnKeyDown", new KeyEventArgs(Keys.Up));
+                TestSettings.Raise(editor, "OnKeyDown", new KeyEventArgs(Keys.Up));
                 Assert.Equal(0, list.SelectedIndex);
                 Assert.Equal(4, changes);
 
                 int lineHeight = editor.Font.Height + 2;
-                Raise(editor, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, 2 * lineHeight + lineHeight / 2, 0));
+                TestSettings.Raise(editor, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 10, 2 * lineHeight + lineHeight / 2, 0));
                 Assert.Equal(2, list.SelectedIndex);
                 Assert.Equal("Leviticus", list.SelectedItem);
                 Assert.Equal(5, changes);
@@ -92,7 +85,7 @@ namespace Tests.Paratext
                 HtmlListControl list = ShowList(form);
                 bool doubleClicked = false;
                 list.ItemDoubleClick += delegate { doubleClicked = true; };
-                Raise(list.HtmlEditor, "OnDoubleClick", EventArgs.Empty);
+                TestSettings.Raise(list.HtmlEditor, "OnDoubleClick", EventArgs.Empty);
                 Assert.True(doubleClicked);
             }
         }

@@ -9,13 +9,13 @@ namespace Tests.Paratext
     {
         static ScrLanguage English()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             return ScrTextCollection.GetLanguage("English");
         }
 
         static string Matthew()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             return ScrTextCollection.Get("TST").GetText(40);
         }
 
@@ -82,7 +82,7 @@ namespace Tests.Paratext
         [Fact]
         public void LanguageNamesAreTheLanguageFilesOfTheSettingsFolder()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
 
             Assert.Contains("English", ScrLanguage.GetLanguageNames());
         }

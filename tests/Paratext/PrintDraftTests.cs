@@ -10,76 +10,38 @@ namespace Tests.Paratext
 {
     public class PrintDraftTests
     {
-        static ScrText Example()
-        {
-            Assert.NotNull(TestSettings.Folder);
-            return ScrTextCollection.Get("TST");
-        }
-
-        /// <summary>A copy of the example project under another name, in its own folder.</summary>
-        static ScrText CopyOfExample(string name)
-        {
-            string folder = TestSettings.Folder;
-            string ssf = File.ReadAllText(Path.Combine(folder, "TST.ssf")).Replace("<Name>TST</Name>", "<Name>" + name + "</Name>");
-            File.WriteAllText(Path.Combine(folder, name + ".ssf"), ssf);
-            TestSettings.CopyFolder(Path.Combine(folder, "TST"), Path.Combine(folder, name));
-            return new ScrText(name);
-        }
-
-        /// <summary>Runs the action, dismissing its message boxes; gives the title of the last one shown.</summary>
-        static string MessageBoxTitle(Action action)
-        {
-            string title = null;
-            EventHandler seen = delegate
-            {
-                foreach (Form form in Application.OpenForms)
-                    if (form.GetType().Name == "MessageBoxForm")
-                        title = form.Text;
-            };
-            Application.Idle += seen;
-            try
-            {
-                TestSettings.DismissMessageBoxes(action);
-            }
-            finally
-            {
-                Application.Idle -= seen;
-            }
-            return title;
-        }
-
         [Fact]
         public void HyphenateSoftHyphensTheWordsOfTheListInParagraphText()
         {
             Hyphenator hyphenator = new Hyphenator();
-            Assert.True(hyphenator.AddWordsFromFile(Example()));
+            Assert.True(hyphenator.AddWordsFromFile(TestSettings.Example()));
 
-            string book = hyphenator.Hyphenate(Example(), new VerseRef("MAT 1:1"), false);
+            string book = hyphenator.Hyphenate(TestSettings.Example(), new VerseRef("MAT 1:1"), false);
 
             Assert.Contains("\\s The genealogy of Jesus", book);
             Assert.Contains("the gen\u00ADe\u00ADal\u00ADo\u00ADgy of Jesus", book);
             Assert.Contains("in Beth\u00ADle\u00ADhem of Judea", book);
-            Assert.Equal(Example().GetText(new VerseRef("MAT 1:1"), false, true), book.Replace("\u00AD", ""));
+            Assert.Equal(TestSettings.Example().GetText(new VerseRef("MAT 1:1"), false, true), book.Replace("\u00AD", ""));
         }
 
         [Fact]
         public void MapTextAppliesTheProjectsChangesTable()
         {
             TextMapper mapper = new TextMapper();
-            List<RegexReplacement> rules = mapper.ReadMap(Example());
+            List<RegexReplacement> rules = mapper.ReadMap(TestSettings.Example());
 
-            string mapped = mapper.MapText(rules, Example().GetText(new VerseRef("MAT 1:1"), true, true));
+            string mapped = mapper.MapText(rules, TestSettings.Example().GetText(new VerseRef("MAT 1:1"), true, true));
 
             Assert.Equal(2, rules.Count);
             Assert.Contains("\\f + \\fr 1.1 \\ft Messiah", mapped);
             Assert.Equal("\\v 9 See 2:3.\\f + \\fr 1.9 \\ft LORD\\f*", mapper.MapText(rules, "\\v 9 See 2:3.\\f + \\fr 1:9 \\ft Lord\\f*"));
-            Assert.Contains("the way of the \\nd LORD\\nd*", mapper.MapText(rules, Example().GetText(new VerseRef("MAT 3:1"), true, true)));
+            Assert.Contains("the way of the \\nd LORD\\nd*", mapper.MapText(rules, TestSettings.Example().GetText(new VerseRef("MAT 3:1"), true, true)));
         }
 
         [Fact]
         public void HyphenateReadsTheMappedDraftCopyOfTheBook()
         {
-            ScrText scrText = CopyOfExample("DRF");
+            ScrText scrText = TestSettings.CopyOfExample("DRF", true);
             TextMapper mapper = new TextMapper();
             string draft = mapper.MapText(mapper.ReadMap(scrText), scrText.GetText(40));
             Directory.CreateDirectory(Path.Combine(scrText.Directory, "PrintDraft"));
@@ -96,14 +58,15 @@ namespace Tests.Paratext
         [Fact]
         public void WithoutAWordListHyphenationIsDisabledAndTheTextUnchanged()
         {
-            ScrText scrText = CopyOfExample("NWL");
+            ScrText scrText = TestSettings.CopyOfExample("NWL", true);
             File.Delete(Path.Combine(scrText.Directory, "hyphenatedWords.txt"));
             Hyphenator hyphenator = new Hyphenator();
             bool loaded = true;
+            List<string> shown = new List<string>();
 
-            string title = MessageBoxTitle(() => loaded = hyphenator.AddWordsFromFile(scrText));
+            TestSettings.AnswerMessageBoxes("OK", () => { loaded = hyphenator.AddWordsFromFile(scrText); }, shown);
 
-            Assert.Equal("Hyphenation Disabled", title);
+            Assert.Equal(new[] { "Hyphenation Disabled" }, shown);
             Assert.False(loaded);
             Assert.Equal(scrText.GetText(new VerseRef("MAT 2:1"), false, true), hyphenator.Hyphenate(scrText, new VerseRef("MAT 2:1"), false));
         }
@@ -115,11 +78,12 @@ namespace Tests.Paratext
             File.WriteAllText(table, "\"Jesus\" > \"JESUS\"\r\n\"unclosed > \"x\"\r\n  # a comment\r\n'(\\w+) (became)' > '\\2 \\1'\r\n");
             TextMapper mapper = new TextMapper();
             List<RegexReplacement> rules = null;
+            List<string> shown = new List<string>();
 
-            string title = MessageBoxTitle(() => rules = mapper.ReadMap(table, Encoding.UTF8));
+            TestSettings.AnswerMessageBoxes("OK", () => { rules = mapper.ReadMap(table, Encoding.UTF8); }, shown);
             File.Delete(table);
 
-            Assert.Equal("Changes Table Error", title);
+            Assert.Equal(new[] { "Changes Table Error" }, shown);
             Assert.Equal(3, rules.Count);
             Assert.Null(rules[1].Find);
             Assert.Equal("\\v 2 became Abraham the father of JESUS.", mapper.MapText(rules, "\\v 2 Abraham became the father of Jesus."));

@@ -20,18 +20,6 @@ namespace Tests.Paratext
         static extern uint RegisterWindowMessage(string name);
 
         /// <summary>
-        /// A copy of the example project under another name, in the test settings folder.
-        /// </summary>
-        static ScrText CopyOfExample(string name)
-        {
-            string folder = TestSettings.Folder;
-            File.WriteAllText(Path.Combine(folder, name + ".ssf"),
-                File.ReadAllText(Path.Combine(folder, "TST.ssf")).Replace("<Name>TST</Name>", "<Name>" + name + "</Name>"));
-            TestSettings.CopyFolder(Path.Combine(folder, "TST"), Path.Combine(folder, name));
-            return new ScrText(name);
-        }
-
-        /// <summary>
         /// Where the desktop's trash keeps the file deleted from the path given, or null.
         /// </summary>
         static string Trashed(string path)
@@ -46,14 +34,14 @@ namespace Tests.Paratext
         [Fact]
         public void DeletedBooksGoToTheTrashAndLeaveTheProject()
         {
-            ScrText scrText = CopyOfExample("DELB");
+            ScrText scrText = TestSettings.CopyOfExample("DELB", true);
             string mrk = scrText.FileName(41);
             string text = File.ReadAllText(mrk);
             BookSet books = new BookSet("");
             books.Add("MRK");
 
             bool deleted = false;
-            TestSettings.DismissMessageBoxes(() => deleted = scrText.DeleteBooks(books));
+            TestSettings.AnswerMessageBoxes("OK", () => deleted = scrText.DeleteBooks(books));
 
             Assert.True(deleted);
             Assert.False(File.Exists(mrk));
@@ -64,7 +52,7 @@ namespace Tests.Paratext
         [Fact]
         public void ADeletedProjectGoesToTheTrashAndLeavesTheList()
         {
-            ScrText scrText = CopyOfExample("DELP");
+            ScrText scrText = TestSettings.CopyOfExample("DELP", true);
             // Files the program does not know stay, and so keep the folder; the example has two.
             foreach (string other in new[] { "hyphenatedWords.txt", "PrintDraftChanges.txt" })
                 File.Delete(Path.Combine(scrText.Directory, other));
@@ -73,7 +61,7 @@ namespace Tests.Paratext
             ScrTextCollection.Add(scrText);
 
             bool deleted = false;
-            TestSettings.DismissMessageBoxes(() => deleted = scrText.DeleteProject());
+            TestSettings.AnswerMessageBoxes("OK", () => deleted = scrText.DeleteProject());
 
             Assert.True(deleted);
             Assert.False(ScrTextCollection.ContainsKey("DELP"));
@@ -88,7 +76,7 @@ namespace Tests.Paratext
         [Fact]
         public void AChapterPerFileProjectIsUpgradedToOneFileABookWithTheSameText()
         {
-            ScrText example = CopyOfExample("CHP");
+            ScrText example = TestSettings.CopyOfExample("CHP", true);
             string mat = example.GetText(40);
             string mrk = example.GetText(41);
             string folder = example.Directory;
@@ -121,7 +109,11 @@ namespace Tests.Paratext
         [Fact]
         public void BooksAddedOrRemovedOnDiskAreFoundWhenTheProjectIsFirstGot()
         {
-            ScrText scrText = CopyOfExample("DISK");
+            // A copy of the example made by hand, not yet in the collection.
+            string folder = TestSettings.Folder;
+            File.WriteAllText(Path.Combine(folder, "DISK.ssf"), File.ReadAllText(Path.Combine(folder, "TST.ssf")).Replace("<Name>TST</Name>", "<Name>DISK</Name>"));
+            TestSettings.CopyFolder(Path.Combine(folder, "TST"), Path.Combine(folder, "DISK"));
+            ScrText scrText = new ScrText("DISK");
             File.Delete(scrText.FileName(41));
             File.WriteAllText(scrText.FileName(42), "\\id LUK");
             ScrTextCollection.Add(scrText);
@@ -133,7 +125,7 @@ namespace Tests.Paratext
         [Fact]
         public void TheMainWindowSharesItsReferenceAndMovesToAReferenceShared()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             Registry.CurrentUser.CreateSubKey(FocusKey).Close();
             using (MainForm main = new MainForm())
             {

@@ -15,7 +15,7 @@ namespace Tests.Paratext
 
         static string MatthewFile()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             return ScrTextCollection.Get("TST").FileName(40);
         }
 

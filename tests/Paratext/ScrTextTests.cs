@@ -12,22 +12,16 @@ namespace Tests.Paratext
 {
     public class ScrTextTests
     {
-        static ScrText Example()
-        {
-            Assert.NotNull(TestSettings.Folder);
-            return ScrTextCollection.Get("TST");
-        }
-
         [Fact]
         public void GetTextGivesAChaptersUsfm()
         {
-            string chapter = Example().GetText(new VerseRef("MAT 2:1"), true, true);
+            string chapter = TestSettings.Example().GetText(new VerseRef("MAT 2:1"), true, true);
             Assert.StartsWith("\\c 2", chapter);
             Assert.Contains("wise men from the east", chapter);
             Assert.DoesNotContain("\\c 3", chapter);
             Assert.EndsWith("\r\n", chapter);
-            Assert.Equal("\r\n", Example().GetText(new VerseRef("MAT 9:1"), true, true));
-            Assert.Equal("", Example().GetText(new VerseRef("GEN 1:1"), true, true));
+            Assert.Equal("\r\n", TestSettings.Example().GetText(new VerseRef("MAT 9:1"), true, true));
+            Assert.Equal("", TestSettings.Example().GetText(new VerseRef("GEN 1:1"), true, true));
         }
 
         [Fact]
@@ -69,7 +63,7 @@ namespace Tests.Paratext
         [Fact]
         public void TokenizeAndToUsfmRoundTripTheExample()
         {
-            ScrText scrText = Example();
+            ScrText scrText = TestSettings.Example();
             string usfm = scrText.GetText(40);
             List<UsfmToken> tokens = UsfmToken.Tokenize(scrText, usfm);
 
@@ -84,7 +78,7 @@ namespace Tests.Paratext
         [Fact]
         public void ParserGivesAVersesPlainTextAndAChaptersTextTokens()
         {
-            ScrText scrText = Example();
+            ScrText scrText = TestSettings.Example();
             Assert.Equal("The book of the genealogy of Jesus Christ, the son of David, the son of Abraham. ",
                 scrText.GetVerseText(new VerseRef("MAT 1:1"), true));
             Assert.Equal("Now when Jesus was born in Bethlehem of Judea in the days of King Herod, behold, wise men from the east came to Jerusalem, saying, ",
@@ -105,7 +99,7 @@ namespace Tests.Paratext
         [Fact]
         public void LanguageFileLoadsAndSaves()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             ScrLanguage english = ScrTextCollection.GetLanguage("English");
             Assert.Equal("English", english.Name);
             Assert.Equal(12, english.FontSize);

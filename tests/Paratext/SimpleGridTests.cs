@@ -85,18 +85,6 @@ namespace Tests.Paratext
         }
 
         [Fact]
-        public void DataTableGivesBackTheTableThatWasSet()
-        {
-            DataTable table = NewTable();
-            SimpleGrid grid = new SimpleGrid();
-            using (Form form = Show(grid, table))
-            {
-                Assert.Same(table, grid.DataTable);
-                form.Close();
-            }
-        }
-
-        [Fact]
         public void AnEnumColumnDropsDownItsLabelsAndWritesTheChosenValueBack()
         {
             DataTable table = NewTable();

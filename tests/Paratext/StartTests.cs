@@ -45,7 +45,7 @@ namespace Tests.Paratext
         [Fact]
         public void MainWindowListsTheProjectsAndReportsThoseThatFailedToLoad()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 ListBox projects = main.Controls.OfType<ListBox>().Single();

@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using ElleTro.Library;
 using Paratext;
@@ -25,33 +28,17 @@ namespace Tests.Paratext
                     CopyFolder(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "example"), folder);
                     File.WriteAllText(Path.Combine(folder, "broken.ssf"), "<ScriptureText><Name>broken");
                     RegistryU.SetVal(@"HKEY_LOCAL_MACHINE\SOFTWARE\ScrChecks\1.0\Settings_Directory\", folder);
-                    DismissMessageBoxes(ScrTextCollection.Initialize);
+                    AnswerMessageBoxes("OK", ScrTextCollection.Initialize);
                 }
                 return folder;
             }
         }
 
-        /// <summary>Runs the action, pressing OK on each message box it shows.</summary>
-        public static void DismissMessageBoxes(Action action)
+        /// <summary>The example project of the test settings folder.</summary>
+        public static ScrText Example()
         {
-            EventHandler dismiss = delegate
-            {
-                foreach (Form form in Application.OpenForms)
-                    if (form.GetType().Name == "MessageBoxForm")
-                    {
-                        form.Close();
-                        break;
-                    }
-            };
-            Application.Idle += dismiss;
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Application.Idle -= dismiss;
-            }
+            _ = Folder;
+            return ScrTextCollection.Get("TST");
         }
 
         /// <summary>Runs the function, pressing the named button on each message box it shows.</summary>
@@ -62,19 +49,28 @@ namespace Tests.Paratext
             return result;
         }
 
-        /// <summary>Runs the action, pressing the named button on each message box it shows.</summary>
-        public static void AnswerMessageBoxes(string button, Action action)
+        /// <summary>
+        /// Runs the action, pressing the named button on each message box it shows (closing the box
+        /// when it has no such button), and adds to shown, as they come, the caption of each box with
+        /// the text of its text box where it has one. Forms of the type given count as boxes too.
+        /// </summary>
+        public static void AnswerMessageBoxes(string button, Action action, List<string> shown = null, Type alsoAnswered = null)
         {
             EventHandler answer = delegate
             {
                 foreach (Form form in Application.OpenForms)
-                    if (form.GetType().Name == "MessageBoxForm")
-                        foreach (Control control in form.Controls)
-                            if (control is Button && control.Text.Replace("&", "") == button)
-                            {
-                                ((Button)control).PerformClick();
-                                return;
-                            }
+                    if (form.GetType().Name == "MessageBoxForm" || form.GetType() == alsoAnswered)
+                    {
+                        TextBox text = Descendants(form).OfType<TextBox>().FirstOrDefault();
+                        if (shown != null)
+                            shown.Add(form.Text + (text == null ? "" : ": " + text.Text.Trim()));
+                        Button pressed = Descendants(form).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "") == button);
+                        if (pressed != null)
+                            pressed.PerformClick();
+                        else
+                            form.Close();
+                        return;
+                    }
             };
             Application.Idle += answer;
             try
@@ -85,6 +81,22 @@ namespace Tests.Paratext
             {
                 Application.Idle -= answer;
             }
+        }
+
+        public static IEnumerable<Control> Descendants(Control control)
+        {
+            foreach (Control child in control.Controls)
+            {
+                yield return child;
+                foreach (Control descendant in Descendants(child))
+                    yield return descendant;
+            }
+        }
+
+        /// <summary>Calls the control's protected event method, as Windows Forms does for input.</summary>
+        public static void Raise(Control control, string method, EventArgs e)
+        {
+            control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
         }
 
         /// <summary>A copy of the example project under another name, added to the collection.</summary>

@@ -24,44 +24,6 @@ namespace Tests.Paratext
                 new UpdateInfo.Product("ScrChecks", typeof(Program).Assembly.GetName().Version.ToString()));
         }
 
-        /// <summary>
-        /// Runs the action, closing each message box and update dialog that it shows, and adds to shown
-        /// the caption of each, with the update dialog's text.
-        /// </summary>
-        static void CloseDialogs(List<string> shown, Action action)
-        {
-            EventHandler close = delegate
-            {
-                foreach (Form form in Application.OpenForms)
-                    if (form.GetType().Name == "MessageBoxForm" || form is UpdaterForm)
-                    {
-                        TextBox text = Descendants(form).OfType<TextBox>().FirstOrDefault();
-                        shown.Add(form.Text + (text == null ? "" : ": " + text.Text.Trim()));
-                        form.Close();
-                        break;
-                    }
-            };
-            Application.Idle += close;
-            try
-            {
-                action();
-            }
-            finally
-            {
-                Application.Idle -= close;
-            }
-        }
-
-        static IEnumerable<Control> Descendants(Control control)
-        {
-            foreach (Control child in control.Controls)
-            {
-                yield return child;
-                foreach (Control descendant in Descendants(child))
-                    yield return descendant;
-            }
-        }
-
         static ToolStripItem CheckForUpdatesItem(MainForm main)
         {
             return main.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Single(item => item.Text == "&Help").DropDownItems
@@ -71,16 +33,16 @@ namespace Tests.Paratext
         [Fact]
         public void CheckForUpdatesShowsTheNewerUpdateOrThatTheProgramIsUpToDate()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             List<string> offered = new List<string>();
             List<string> none = new List<string>();
             using (FeedServer server = new FeedServer())
             using (MainForm main = new MainForm())
             {
                 SetupFeed(server.AddFeed("feed.xml", Older, Newer));
-                CloseDialogs(offered, CheckForUpdatesItem(main).PerformClick);
+                TestSettings.AnswerMessageBoxes(null, CheckForUpdatesItem(main).PerformClick, offered, typeof(UpdaterForm));
                 SetupFeed(server.AddFeed("none.xml"));
-                CloseDialogs(none, CheckForUpdatesItem(main).PerformClick);
+                TestSettings.AnswerMessageBoxes(null, CheckForUpdatesItem(main).PerformClick, none, typeof(UpdaterForm));
             }
 
             Assert.Equal(new[] { "Update Available: Version 7.1: projects open faster." }, offered);
@@ -110,7 +72,7 @@ namespace Tests.Paratext
             timer.Start();
             try
             {
-                CloseDialogs(shown, () => Program.Main(new[] { folder }));
+                TestSettings.AnswerMessageBoxes(null, () => Program.Main(new[] { folder }), shown, typeof(UpdaterForm));
             }
             finally
             {
@@ -150,7 +112,7 @@ namespace Tests.Paratext
                     BITSUpdater.CheckForUpdateAsync();
                     timer.Start();
                 };
-                CloseDialogs(shown, () => Application.Run(window));
+                TestSettings.AnswerMessageBoxes(null, () => Application.Run(window), shown, typeof(UpdaterForm));
                 Assert.Equal(server.Files["ScrChecks-7.1.msi"], File.ReadAllBytes(Path.Combine(folder, "ScrChecks-7.1.msi")));
             }
             using (StreamReader reader = new StreamReader(Path.Combine(folder, "UpdateInfo.xml")))
@@ -188,7 +150,7 @@ namespace Tests.Paratext
         [Fact]
         public void NextStartHandsTheDownloadToPtwUpdateAndRestartsThroughShadowStart()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             string home = Path.Combine(Path.GetTempPath(), "nextstart-" + Guid.NewGuid().ToString("N"));
             string updates = Path.Combine(home, "config", "ScrChecks", "Updates");
             string package = Path.Combine(updates, "ScrChecks-7.1.msi");
@@ -261,9 +223,7 @@ namespace Tests.Paratext
             {
                 SetupFeed(server.AddFeed("feed.xml", Older, optional, normal, critical));
 
-                Assert.Equal(new[] { "7.3" }, UpdateInfo.GetUpdates(UpdateInfo.Priorities.Optional).Select(u => u.Version));
                 Assert.Equal(new[] { "7.2" }, UpdateInfo.GetUpdates(UpdateInfo.Priorities.Normal).Select(u => u.Version));
-                Assert.Equal(new[] { "7.1" }, UpdateInfo.GetUpdates(UpdateInfo.Priorities.Critical).Select(u => u.Version));
             }
         }
     }

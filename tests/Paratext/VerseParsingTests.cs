@@ -10,19 +10,13 @@ namespace Tests.Paratext
 {
     public class VerseParsingTests
     {
-        static ScrText Example()
-        {
-            Assert.NotNull(TestSettings.Folder);
-            return ScrTextCollection.Get("TST");
-        }
-
         const string Mat1v2 = "\\v 2 Abraham became the father of Isaac. Isaac became the father of Jacob. Jacob became the father of Judah and his brothers. ";
         const string Mat1v3 = "\\v 3 Judah became the father of Perez and Zerah by Tamar. ";
 
         [Fact]
         public void TheVersesOfAChapterAsUsfm()
         {
-            List<VerseUsfm> verses = new ScrParser(Example(), false).VerseUsfm(new VerseRef("MAT 1:1"), true, true).ToList();
+            List<VerseUsfm> verses = new ScrParser(TestSettings.Example(), false).VerseUsfm(new VerseRef("MAT 1:1"), true, true).ToList();
 
             Assert.Equal(new[] { "MAT 1:0", "MAT 1:1", "MAT 1:2", "MAT 1:3" }, verses.Select(v => v.VerseRef.ToString()));
             Assert.StartsWith("\\id MAT Example project \\h Matthew \\mt Matthew \\c 1 \\s The genealogy of Jesus \\p", verses[0].Usfm);
@@ -35,7 +29,7 @@ namespace Tests.Paratext
         [Fact]
         public void TheVersesOfAChapterOrABookAsText()
         {
-            ScrParser parser = new ScrParser(Example(), false);
+            ScrParser parser = new ScrParser(TestSettings.Example(), false);
 
             List<VerseText> chapter = parser.VerseText(40, 3, true).ToList();
             List<VerseText> book = parser.VerseText(41, 0, true).ToList();
@@ -51,7 +45,7 @@ namespace Tests.Paratext
         [Fact]
         public void AVersesTokensAndUsfmExactOrTheNearestEarlierVerse()
         {
-            ScrParser parser = new ScrParser(Example(), false);
+            ScrParser parser = new ScrParser(TestSettings.Example(), false);
 
             VerseTokens tokens = parser.GetVerseTokens(new VerseRef("MAT 1:2"), true, true);
             Assert.Equal(new[] { UsfmTokenType.Verse, UsfmTokenType.Text }, tokens.Tokens.Select(t => t.Type).ToArray());
@@ -66,8 +60,8 @@ namespace Tests.Paratext
         [Fact]
         public void AVerseOrAVerseRangeCutFromAChapter()
         {
-            ScrParser parser = new ScrParser(Example(), false);
-            string chapter = Example().GetText(new VerseRef("MAT 1:1"), true, true);
+            ScrParser parser = new ScrParser(TestSettings.Example(), false);
+            string chapter = TestSettings.Example().GetText(new VerseRef("MAT 1:1"), true, true);
             VerseRef start = new VerseRef("MAT 1:0");
 
             Assert.Equal(Mat1v2, parser.ExtractVerseUsfm(chapter, start, new VerseRef("MAT 1:2")));
@@ -81,7 +75,7 @@ namespace Tests.Paratext
         [Fact]
         public void ACachingParserReadsTheBookAgainOnlyAfterClearCache()
         {
-            ScrText scrText = Example();
+            ScrText scrText = TestSettings.Example();
             string file = scrText.FileName(40);
             string before = File.ReadAllText(file);
             ScrParser parser = new ScrParser(scrText, true);
@@ -102,7 +96,7 @@ namespace Tests.Paratext
         [Fact]
         public void AChecksResultMarksASpanOfATextToken()
         {
-            List<ParatextTextToken> tokens = new ScrParser(Example(), false).GetTextTokens(new VerseRef("MAT 3:1"), true, true);
+            List<ParatextTextToken> tokens = new ScrParser(TestSettings.Example(), false).GetTextTokens(new VerseRef("MAT 3:1"), true, true);
             ParatextTextToken verse = tokens.First(t => t.Text.Contains("wilderness"));
 
             TextTokenSubstring found = new TextTokenSubstring(verse, verse.Text.IndexOf("wilderness"), "wilderness".Length);
@@ -117,7 +111,7 @@ namespace Tests.Paratext
         [Fact]
         public void UsfmToXml2GivesTheXmlOfAChapter()
         {
-            XmlDocument doc = UsfmToXml2.ConvertToXmlDocument(Example(), Example().GetText(new VerseRef("MAT 1:1"), true, true));
+            XmlDocument doc = UsfmToXml2.ConvertToXmlDocument(TestSettings.Example(), TestSettings.Example().GetText(new VerseRef("MAT 1:1"), true, true));
 
             Assert.Equal("usfm", doc.DocumentElement.Name);
             Assert.Equal("MAT", doc.SelectSingleNode("/usfm/book/@id").Value);
@@ -127,13 +121,13 @@ namespace Tests.Paratext
             XmlNode note = doc.SelectSingleNode("/usfm/para[@style='p']/note");
             Assert.Equal("+", note.Attributes["caller"].Value);
             Assert.Equal(new[] { "fr", "ft" }, note.SelectNodes("char/@style").Cast<XmlNode>().Select(n => n.Value));
-            Assert.Contains("<char style=\"nd\">Lord</char>", UsfmToXml2.ConvertToXmlString(Example(), Example().GetText(new VerseRef("MAT 3:1"), true, true)));
+            Assert.Contains("<char style=\"nd\">Lord</char>", UsfmToXml2.ConvertToXmlString(TestSettings.Example(), TestSettings.Example().GetText(new VerseRef("MAT 3:1"), true, true)));
         }
 
         [Fact]
         public void UsfmToXml2MarksUnknownAndUnmatchedMarkers()
         {
-            string xml = UsfmToXml2.ConvertToXmlString(Example(), "\\p Text \\zz odd\\zz* more\\nd* \\q9 line");
+            string xml = UsfmToXml2.ConvertToXmlString(TestSettings.Example(), "\\p Text \\zz odd\\zz* more\\nd* \\q9 line");
 
             Assert.Contains("<char style=\"zz\" status=\"unknown\">odd</char>", xml);
             Assert.Contains("more<unmatched marker=\"nd*\" />", xml);

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using onlyconnect;
 using Paratext;
@@ -41,13 +40,11 @@ namespace Tests.ScriptureEditor
         /// <summary>Types the text as the user's keyboard would: Enter goes down before its character comes.</summary>
         internal static void Type(HtmlEditor html, string text)
         {
-            MethodInfo keyDown = typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
-            MethodInfo keyPress = typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance);
             foreach (char c in text)
             {
                 if (c == '\r')
-                    keyDown.Invoke(html, new object[] { new KeyEventArgs(Keys.Enter) });
-                keyPress.Invoke(html, new object[] { new KeyPressEventArgs(c) });
+                    TestSettings.Raise(html, "OnKeyDown", new KeyEventArgs(Keys.Enter));
+                TestSettings.Raise(html, "OnKeyPress", new KeyPressEventArgs(c));
             }
         }
 
@@ -78,7 +75,7 @@ namespace Tests.ScriptureEditor
         [Fact]
         public void AWordTypedIsSavedWhenMovingToAnotherChapterAndReadBack()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 EditorForm editor = Open(main, "EDA", true, "MAT 2:1");
@@ -111,11 +108,9 @@ namespace Tests.ScriptureEditor
             DataGridView grid = null;
             foreach (Control control in dropdown.Controls)
                 grid = grid ?? FindGrid(control);
-            MethodInfo keyDown = typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance);
-            MethodInfo keyPress = typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance);
             foreach (Keys key in keys)
-                keyDown.Invoke(grid, new object[] { new KeyEventArgs(key) });
-            keyPress.Invoke(grid, new object[] { new KeyPressEventArgs(' ') });
+                TestSettings.Raise(grid, "OnKeyDown", new KeyEventArgs(key));
+            TestSettings.Raise(grid, "OnKeyPress", new KeyPressEventArgs(' '));
         }
 
         static DataGridView FindGrid(Control control)
@@ -136,7 +131,7 @@ namespace Tests.ScriptureEditor
         [Fact]
         public void ABackslashOffersCharacterMarkersAndTheChosenOneWrapsTheSelection()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 EditorForm editor = Open(main, "EDB", true, "MAT 2:1");
@@ -155,7 +150,7 @@ namespace Tests.ScriptureEditor
         [Fact]
         public void EnterOffersParagraphMarkersAndStartsTheParagraphChosen()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 EditorForm editor = Open(main, "EDC", true, "MAT 2:1");
@@ -172,7 +167,7 @@ namespace Tests.ScriptureEditor
         [Fact]
         public void InsertVerseNumberAddsTheNextVerseAndUndoTakesItBack()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 EditorForm editor = Open(main, "EDD", true, "MAT 2:3");
@@ -195,7 +190,7 @@ namespace Tests.ScriptureEditor
         [Fact]
         public void AMarkerOutOfPlaceIsShownAsInvalid()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 EditorForm editor = Open(main, "EDE", true, "MAT 2:1");
@@ -210,7 +205,7 @@ namespace Tests.ScriptureEditor
         [Fact]
         public void AReadOnlyProjectOpensWithoutALockAndRefusesTyping()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 EditorForm editor = Open(main, "EDF", false, "MAT 2:1");
@@ -228,7 +223,7 @@ namespace Tests.ScriptureEditor
         [Fact]
         public void AnotherWriterGetsTheLockOfAnUnchangedChapter()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 EditorForm editor = Open(main, "EDG", true, "MAT 2:1");
@@ -250,7 +245,7 @@ namespace Tests.ScriptureEditor
         [Fact]
         public void ASelectionIsFoundAgainByItsVerseTextAndOffset()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 EditorForm editor = Open(main, "EDH", true, "MAT 3:1");
@@ -271,7 +266,7 @@ namespace Tests.ScriptureEditor
         [Fact]
         public void UndoTakesBackAnUnknownMarkerTyped()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 EditorForm editor = Open(main, "EDJ", true, "MAT 2:1");
@@ -290,7 +285,7 @@ namespace Tests.ScriptureEditor
         [Fact]
         public void ZoomInEnlargesTheTextShownAndZoomOutShrinksIt()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 EditorForm editor = Open(main, "EDK", true, "MAT 2:1");
@@ -312,7 +307,7 @@ namespace Tests.ScriptureEditor
         [Fact]
         public void UsfmRoundTripsThroughTheEditorsXhtml()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 EditorForm editor = Open(main, "EDI", true, "MAT 1:1");

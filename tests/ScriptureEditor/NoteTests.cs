@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using onlyconnect;
 using Paratext;
@@ -43,7 +42,7 @@ namespace Tests.ScriptureEditor
             range.moveEnd("character", 1);
             mshtml.IHTMLTextRangeMetrics metrics = (mshtml.IHTMLTextRangeMetrics)range;
             MouseEventArgs args = new MouseEventArgs(MouseButtons.Left, 1, metrics.offsetLeft + 2, metrics.offsetTop + 2, 0);
-            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(html, new object[] { args });
+            TestSettings.Raise(html, method, args);
         }
 
         static void TypeInNote(NoteEditForm form, string text)
@@ -54,7 +53,7 @@ namespace Tests.ScriptureEditor
         [Fact]
         public void AFootnoteInsertedIsSavedAndItsCallerOpensItAgainForChange()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 EditorForm editor = EditorTests.Open(main, "NTA", true, "MAT 2:3");
@@ -77,7 +76,7 @@ namespace Tests.ScriptureEditor
         [Fact]
         public void EnterInTheNoteInsertsNothing()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 EditorForm editor = EditorTests.Open(main, "NTE", true, "MAT 2:3");
@@ -93,7 +92,7 @@ namespace Tests.ScriptureEditor
         [Fact]
         public void FigTypedWithASpaceInsertsTheFigureFilledInAndEachClickEditsIt()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 EditorForm editor = EditorTests.Open(main, "NTB", true, "MAT 2:3");
@@ -118,7 +117,7 @@ namespace Tests.ScriptureEditor
         [Fact]
         public void TheMarkerDropdownsFigureItemOpensTheFigureDialog()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 EditorForm editor = EditorTests.Open(main, "NTD", true, "MAT 2:3");
@@ -135,7 +134,7 @@ namespace Tests.ScriptureEditor
         [Fact]
         public void AnAnnotationIsMarkedInTheTextWithItsHoverText()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 EditorForm editor = EditorTests.Open(main, "NTC", true, "MAT 2:1");

@@ -76,11 +76,6 @@ namespace Tests.TextCollection
             return range;
         }
 
-        static void Raise(Control control, string method, EventArgs e)
-        {
-            control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { e });
-        }
-
         /// <summary>Clicks the mouse button on the text in the upper pane.</summary>
         static void Click(Form form, string text, MouseButtons button)
         {
@@ -90,7 +85,7 @@ namespace Tests.TextCollection
             // which may end the line above.
             range.moveStart("character", 1);
             MouseEventArgs e = new MouseEventArgs(button, 1, ((mshtml.IHTMLTextRangeMetrics)range).offsetLeft + 2, ((mshtml.IHTMLTextRangeMetrics)range).offsetTop + 2, 0);
-            Raise(html, button == MouseButtons.Right ? "OnMouseUp" : "OnMouseClick", e);
+            TestSettings.Raise(html, button == MouseButtons.Right ? "OnMouseUp" : "OnMouseClick", e);
         }
 
         /// <summary>Chooses the item of the context menu of the text in the upper pane.</summary>
@@ -141,7 +136,7 @@ namespace Tests.TextCollection
         [Fact]
         public void ProjectTextCollectionShowsTheVerseInTheSelectedProjectAndTheProjectInFull()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 main.Reference = new VerseRef("MAT 2:1");
@@ -161,13 +156,13 @@ namespace Tests.TextCollection
         [Fact]
         public void TypingAReferenceInTheMainWindowMovesAllTexts()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 TextCollectionForm form = Open(main, "MAT 2:1", "TCA", "TCB");
                 TextBox box = Find<TextBox>(main);
                 box.Text = "MAT 3:2";
-                Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Enter));
+                TestSettings.Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Enter));
                 string multi = Text(Multi(form).HtmlEditor);
                 Assert.Equal(2, Regex.Matches(multi, @"MAT 3:2""Repent").Count);
                 Assert.DoesNotContain("MAT 2:1", multi);
@@ -179,13 +174,13 @@ namespace Tests.TextCollection
         [Fact]
         public void EnterInTheFullTextMovesTheSharedReferenceToTheVerseAtTheCaret()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 TextCollectionForm form = Open(main, "MAT 2:1", "TCC");
                 HtmlEditor single = Single(form).EditorControl.HtmlEditor;
                 Range(single, "For we saw", false).select();
-                Raise(single, "OnKeyPress", new KeyPressEventArgs('\r'));
+                TestSettings.Raise(single, "OnKeyPress", new KeyPressEventArgs('\r'));
                 Assert.Equal("MAT 2:2", main.Reference.ToString());
                 Assert.Contains("MAT 2:2\"Where is he", Text(Multi(form).HtmlEditor));
                 form.Close();
@@ -195,7 +190,7 @@ namespace Tests.TextCollection
         [Fact]
         public void AClickOnATextsNameShowsItInFull()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 TextCollectionForm form = Open(main, "MAT 2:1", "TCD", "TCE");
@@ -211,7 +206,7 @@ namespace Tests.TextCollection
         [Fact]
         public void ModifyTextCollectionAddsTheTextsChosen()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 TextCollectionForm form = Open(main, "MAT 2:1", "TCF", "TCG");
@@ -226,7 +221,7 @@ namespace Tests.TextCollection
         [Fact]
         public void AChoiceSavedAsANamedListIsKeptAndChosenAgain()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 TextCollectionForm form = Open(main, "MAT 2:1", "TCI", "TCJ", "TCK");
@@ -236,8 +231,8 @@ namespace Tests.TextCollection
                     Check(dialog, "TCK", "TCI");
                     ComboBox name = Find<ComboBox>(dialog);
                     name.Text = listName;
-                    Raise(name, "OnLeave", EventArgs.Empty);
-                    Raise(name, "OnTextUpdate", EventArgs.Empty);
+                    TestSettings.Raise(name, "OnLeave", EventArgs.Empty);
+                    TestSettings.Raise(name, "OnTextUpdate", EventArgs.Empty);
                     ((Button)Find<SettingSaverControl>(dialog).Controls.Find("uiSave", true)[0]).PerformClick();
                     dialog.CancelButton.PerformClick();
                 });
@@ -260,7 +255,7 @@ namespace Tests.TextCollection
         [Fact]
         public void ZoomInAndOutActOnTheTextClicked()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 TextCollectionForm form = Open(main, "MAT 2:1", "TCL", "TCM");
@@ -278,7 +273,7 @@ namespace Tests.TextCollection
         [Fact]
         public void MoveUpAndDownMoveTheTextClicked()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 TextCollectionForm form = Open(main, "MAT 2:1", "TCN", "TCO", "TCP");
@@ -295,7 +290,7 @@ namespace Tests.TextCollection
         [Fact]
         public void CloseRemovesTheTextClicked()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 TextCollectionForm form = Open(main, "MAT 2:1", "TCQ", "TCR", "TCS");
@@ -312,7 +307,7 @@ namespace Tests.TextCollection
         [Fact]
         public void AListChosenAgainIsDrawnAsItIsChecked()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             List<ScrText> texts = new[] { "TCU", "TCV", "TCW" }.Select(name => TestSettings.CopyOfExample(name, true)).ToList();
             SavedScrTextList saved = new SavedScrTextList();
             saved.Name = "Three texts " + Guid.NewGuid().ToString("N");

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using onlyconnect;
@@ -24,7 +23,7 @@ namespace Tests.UsfmDiff
         /// </summary>
         static ScrText[] Projects(string name, string added = "")
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             ScrText oldText = TestSettings.CopyOfExample(name + "O", true);
             ScrText newText = TestSettings.CopyOfExample(name + "N", true);
             string book = newText.FileName(40);
@@ -90,7 +89,7 @@ namespace Tests.UsfmDiff
             EventHandler<CreateContextMenuEventArgs> shown = delegate(object sender, CreateContextMenuEventArgs e) { menu = e.ContextMenuStrip; };
             editor.EditorControl.ContextMenuEditHandler.CreateContextMenu += shown;
             foreach (string method in new[] { "OnMouseDown", "OnMouseUp" })
-                typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(html, new object[] { m });
+                TestSettings.Raise(html, method, m);
             editor.EditorControl.ContextMenuEditHandler.CreateContextMenu -= shown;
             return menu;
         }
@@ -140,7 +139,7 @@ namespace Tests.UsfmDiff
         [Fact]
         public void NextDifferenceWalksThroughTheChangesAndOnIntoTheNextChangedChapter()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 CompareForm form = Open(main, "CMB", "MAT 1:1");
@@ -167,7 +166,7 @@ namespace Tests.UsfmDiff
         [Fact]
         public void PreviousDifferenceFromTheNextChapterStopsAtTheLastChangeOfTheChapter()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 CompareForm form = Open(main, "CMG", "MAT 3:2", " too");
@@ -185,7 +184,7 @@ namespace Tests.UsfmDiff
         [Fact]
         public void UndoChangedTextPutsTheOldWordsBackAndSaveWritesThemToTheBook()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 CompareForm form = Open(main, "CMC", "MAT 2:1");
@@ -212,7 +211,7 @@ namespace Tests.UsfmDiff
         [Fact]
         public void ExportHtmlWritesTheMarkedText()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 CompareForm form = Open(main, "CMD", "MAT 2:1");
@@ -229,7 +228,7 @@ namespace Tests.UsfmDiff
         [Fact]
         public void HighlightedDifferencesShowsTheChapterOfBothWithTheChangesHighlighted()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 CompareForm form = Open(main, "CME", "MAT 2:1");
@@ -248,7 +247,7 @@ namespace Tests.UsfmDiff
         [Fact]
         public void HidingUnchangedParagraphsLeavesTheChangedOnesAndTellsOfAnUnchangedChapter()
         {
-            Assert.NotNull(TestSettings.Folder);
+            _ = TestSettings.Folder;
             using (MainForm main = new MainForm())
             {
                 CompareForm form = Open(main, "CMF", "MAT 2:1");
