@@ -83,7 +83,7 @@ namespace Tests.Paratext
             }
         }
 
-        public static IEnumerable<Control> Descendants(Control control)
+        static IEnumerable<Control> Descendants(Control control)
         {
             foreach (Control child in control.Controls)
             {
