@@ -74,8 +74,8 @@ namespace Library
         protected override void OnKeyUp(KeyEventArgs e)
         {
             base.OnKeyUp(e);
-            Keys released = e.KeyCode == Keys.ControlKey ? Keys.Control : e.KeyCode == Keys.ShiftKey ? Keys.Shift : e.KeyCode == Keys.Menu ? Keys.Alt : Keys.None;
-            if (!uiTimer.Enabled && released == modifierKey) Close();
+            Keys modifierKeyCode = modifierKey == Keys.Control ? Keys.ControlKey : modifierKey == Keys.Shift ? Keys.ShiftKey : Keys.Menu;
+            if (!uiTimer.Enabled && e.KeyCode == modifierKeyCode) Close();
         }
 
         private void SwitcherPopup_KeyDown(object sender, KeyEventArgs e)
