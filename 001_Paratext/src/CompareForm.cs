@@ -58,7 +58,6 @@ namespace Paratext
 			diff.Setup(newText, oldText, newText, newText.Editable ? newText : null, mainForm.Reference, true, true, false,
 				MainForm.ViewSource.GetViewByName("Diff"));
 			diff.ReferenceChanged += delegate { mainForm.Reference = diff.Reference; };
-			FollowMainForm();
 			DialogRestorer.Register(this);
 		}
 

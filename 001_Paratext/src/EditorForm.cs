@@ -56,7 +56,6 @@ namespace Paratext
 
 			editor.LoadText(scrText, MainForm.ViewSource.GetViewByName("Standard"), mainForm.Reference, true);
 			editor.ReferenceChanged += delegate { mainForm.Reference = editor.Reference; };
-			FollowMainForm();
 			DialogRestorer.Register(this);
 		}
 

@@ -17,6 +17,7 @@ namespace Paratext
 		protected ProjectForm(MainForm mainForm)
 		{
 			this.mainForm = mainForm;
+			mainForm.ReferenceChanged += mainForm_ReferenceChanged;
 		}
 
 		/// <summary>Shows the reference the main window moved to.</summary>
@@ -24,12 +25,6 @@ namespace Paratext
 
 		/// <summary>Asks to save the changes; true when the user cancels.</summary>
 		protected abstract bool PromptAndSave();
-
-		/// <summary>Follows the main window's reference from now on.</summary>
-		protected void FollowMainForm()
-		{
-			mainForm.ReferenceChanged += mainForm_ReferenceChanged;
-		}
 
 		/// <summary>A menu item with its shortcut, which the window answers itself.</summary>
 		protected ToolStripMenuItem Item(string text, Keys shortcut, Action command)
