@@ -223,7 +223,7 @@ td {
 		{
 			get { return (selectedIndex != -1 ? items[selectedIndex] : null); }
 			// IndexOf gives -1 for an item that is not in the list, which clears the selection.
-			set { SetSelectedIndex(items.IndexOf(value)); }
+			set { SelectedIndex = items.IndexOf(value); }
 		}
 		
 		#region Event Handlers

@@ -48,6 +48,23 @@ namespace Tests.Paratext
         }
 
         [Fact]
+        public void SelectedItemSetBeforeTheDocumentIsReadyIsMarkedOnceItIs()
+        {
+            using (Form form = new Form())
+            {
+                HtmlListControl list = new HtmlListControl();
+                list.Items.AddRange(new[] { "Genesis", "Exodus" });
+                list.SelectedItem = "Exodus";
+                form.Controls.Add(list);
+                form.Show();
+                for (int i = 0; i < 100 && list.HtmlEditor.HtmlDocument2 == null; i++)
+                    Application.DoEvents();
+                Application.DoEvents();
+                Assert.Equal(new[] { "unselected:Genesis", "selected:Exodus" }, Rows(list));
+            }
+        }
+
+        [Fact]
         public void KeysAndClicksMoveTheSelection()
         {
             using (Form form = new Form())

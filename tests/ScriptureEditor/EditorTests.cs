@@ -148,6 +148,26 @@ namespace Tests.ScriptureEditor
         }
 
         [Fact]
+        public void APopupIsPlacedAtTheOffsetFromItsParentsCorner()
+        {
+            using (Form form = new Form())
+            {
+                Panel parent = new Panel { Location = new System.Drawing.Point(50, 40) };
+                form.Controls.Add(parent);
+                form.Show();
+                // The window manager places the window first.
+                for (int i = 0; i < 10; i++, System.Threading.Thread.Sleep(20))
+                    Application.DoEvents();
+                System.Drawing.Point expected = parent.PointToScreen(new System.Drawing.Point(10, 20));
+                Label label = new Label { Size = new System.Drawing.Size(20, 10) };
+                PopupForm.Display(label, parent, 10, 20, null);
+                Form popup = label.FindForm();
+                Assert.Equal(expected, popup.Location);
+                popup.Close();
+            }
+        }
+
+        [Fact]
         public void EnterOffersParagraphMarkersAndStartsTheParagraphChosen()
         {
             _ = TestSettings.Folder;

@@ -74,6 +74,26 @@ namespace Tests.ScriptureEditor
         }
 
         [Fact]
+        public void ANoteBuiltAsHtmlOpensInTheDialogWithItsOwnParts()
+        {
+            _ = TestSettings.Folder;
+            using (MainForm main = new MainForm())
+            {
+                EditorForm editor = EditorTests.Open(main, "NTF", true, "MAT 2:3");
+                EditorTests.Select(editor, "he was troubled,", false);
+                string html = (string)typeof(NoteEditForm).Assembly.GetType("Paratext.ScriptureEditor.NoteUtils")
+                    .GetMethod("CreateNoteHtml").Invoke(null, new object[] { "f", "+", "\\ft Or alarmed" });
+                ((IHTMLTxtRange)EditorTests.Html(editor).HtmlDocument2.GetSelection().createRange()).pasteHTML(html);
+                string parts = null;
+                OnDialog<NoteEditForm>(form => parts = form.NoteMarker + "|" + form.Caller + "|" + form.Contents);
+                Mouse(editor, "OnMouseUp", "troubled,");
+                Assert.Equal("f|+|\\ft Or alarmed", parts);
+                editor.Editor.Revert();
+                editor.Close();
+            }
+        }
+
+        [Fact]
         public void EnterInTheNoteInsertsNothing()
         {
             _ = TestSettings.Folder;

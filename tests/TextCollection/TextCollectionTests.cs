@@ -259,7 +259,17 @@ namespace Tests.TextCollection
             using (MainForm main = new MainForm())
             {
                 TextCollectionForm form = Open(main, "MAT 2:1", "TCL", "TCM");
-                ContextMenu(form, "TCM", "Zoom In");
+                System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+                // A decimal comma in the culture still gives a size the stylesheet reads.
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                try
+                {
+                    ContextMenu(form, "TCM", "Zoom In");
+                }
+                finally
+                {
+                    System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+                }
                 Assert.Equal(1.1, form.Collection.Items[1].Zoom, 6);
                 Assert.Equal(1.0, form.Collection.Items[0].Zoom);
                 Assert.Contains("font-size: 13.2pt", Multi(form).HtmlEditor.GetDocumentSource());
@@ -281,6 +291,8 @@ namespace Tests.TextCollection
                 Assert.Equal(new[] { "TCN", "TCP", "TCO" }, Names(form));
                 ContextMenu(form, "TCN", "Move Down");
                 Assert.Equal(new[] { "TCP", "TCN", "TCO" }, Names(form));
+                // The text shown in full stays shown as it moves.
+                Assert.Equal("TCN", Single(form).ScriptureText.Name);
                 ContextMenu(form, "TCO", "Move Down");
                 Assert.Equal(new[] { "TCP", "TCN", "TCO" }, Names(form));
                 form.Close();
@@ -294,8 +306,11 @@ namespace Tests.TextCollection
             using (MainForm main = new MainForm())
             {
                 TextCollectionForm form = Open(main, "MAT 2:1", "TCQ", "TCR", "TCS");
+                Click(form, "TCR", MouseButtons.Left);
                 ContextMenu(form, "TCQ", "Close");
                 Assert.Equal(new[] { "TCR", "TCS" }, Names(form));
+                // Closing a text above the one shown in full keeps that one shown.
+                Assert.Equal("TCR", Single(form).ScriptureText.Name);
                 // Closing the last text while it is shown in full shows the text before it.
                 Click(form, "TCS", MouseButtons.Left);
                 ContextMenu(form, "TCS", "Close");

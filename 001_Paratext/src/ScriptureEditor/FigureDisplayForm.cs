@@ -99,6 +99,7 @@ namespace Paratext.ScriptureEditor
 		{
 			if (disposing)
 			{
+				if (uiPictureBox.Image != null) uiPictureBox.Image.Dispose();
 				if (components != null)
 				{
 					components.Dispose();

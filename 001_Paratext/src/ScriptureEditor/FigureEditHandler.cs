@@ -44,6 +44,7 @@ namespace Paratext.ScriptureEditor
                     propertiesForm.LoadData(value);
                     if (propertiesForm.ShowDialog() == DialogResult.OK)
                         (node as IHTMLElement).innerText = propertiesForm.SaveData();
+                    propertiesForm.Dispose();
                     return S_OK; // Don't let the original handler handle these events
                 }
             }

@@ -94,10 +94,10 @@ namespace Paratext.ScriptureEditor
             {
                 onlyconnect.IHTMLTxtRange previousCharacters =
                     (onlyconnect.IHTMLTxtRange) htmlEditor.HtmlDocument2.GetSelection().createRange();
-                // Extends the range two characters back from the selection's start; the test below
-                // matches when those read as a line break followed by a backslash.
-                previousCharacters.moveStart("character", -2);
-                if ("\r\n\\".Equals(previousCharacters.text))
+                // Extends the range one character back from the selection's start (the backslash
+                // is not typed yet); the test below matches when that reads as a line break.
+                previousCharacters.moveStart("character", -1);
+                if ("\r\n".Equals(previousCharacters.text))
                 {
                     if (paraMarkerItemSource != null)
                     {
@@ -109,6 +109,7 @@ namespace Paratext.ScriptureEditor
                         MarkerDropdownControl.ShowDropdown(editorControl as UsfmEditorControl, scriptureEditorControl,
                             paraMarkerItemSource.GetMarkerItems(editorControl as UsfmEditorControl));
                     }
+                    else return 1; // no dropdown: the backslash is typed as it is
                 }
                 else if (charMarkerItemSource != null)
                 {
@@ -117,9 +118,10 @@ namespace Paratext.ScriptureEditor
                     MarkerDropdownControl.ShowDropdown(editorControl as UsfmEditorControl, scriptureEditorControl,
                         charMarkerItemSource.GetMarkerItems(editorControl as UsfmEditorControl));
                 }
+                else return 1; // no dropdown: the backslash is typed as it is
 
-                // The typed backslash is always cancelled, even when no dropdown was shown; the
-                // dropdown writes its own backslash.
+                // The typed backslash is cancelled once a dropdown is shown; the dropdown writes
+                // its own backslash.
                 return 0; //disable action
             }
 

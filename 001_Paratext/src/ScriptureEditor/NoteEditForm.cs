@@ -792,7 +792,7 @@ namespace Paratext.ScriptureEditor
 
 			// The span shows "*" and stores the parts in comments; contents and full USFM are
 			// escaped, and the "usfm:" prefix is the one the Selection getter rejects.
-			return string.Format(@"<span class=""caller"">*<!--note--><!--{0}--><!--{1}--><!--{2}--><!--usfm:1:{3}--></span>",
+			return string.Format(@"<span class=""caller"">*<!--{0}--><!--{1}--><!--{2}--><!--usfm:1:{3}--></span>",
 					noteMarker, caller, Paratext.FormattedEditor.XsltExtensions.EscapeComment(contents), Paratext.FormattedEditor.XsltExtensions.EscapeComment(usfm));
 		}
 	}

@@ -18,8 +18,8 @@ namespace Paratext.ScriptureEditor
 		public static void Display (Control control, Control parent, int x, int y, EventHandler formClosed)
 		{
 			// The x and y offsets are added to the screen point computed from the parent.
-			int newX = parent .PointToScreen (parent .Location).X + x;
-			int newY = parent .PointToScreen (parent .Location).Y + y;
+			int newX = parent .PointToScreen (Point.Empty).X + x;
+			int newY = parent .PointToScreen (Point.Empty).Y + y;
 			PopupForm form = new PopupForm (control);
 			form.Location = new Point (newX, newY);
 			// Location is set before the checks so Right and Bottom reflect the form's size; for

@@ -170,6 +170,7 @@ namespace Paratext.ScriptureEditor
         public void RemoveAnnotationSource(AnnotationSource annotationSource)
         {
             annotationSources.Remove(annotationSource);
+            annotationSource.AnnotationsChanged -= annotationSource_AnnotationsChanged;
         }
 
         /// <summary>
@@ -502,7 +503,10 @@ namespace Paratext.ScriptureEditor
                 if (--copySourceCount <= 0)
                     MessageBox.Show(Localizer.Str("Copy to clipboard failed"));
                 else
+                {
+                    copySourceTimer.Tick += copySourceTimer_Tick;
                     copySourceTimer.Start();
+                }
             }
         }
 

@@ -106,7 +106,7 @@ namespace Paratext.ScriptureEditor
 
 		public override string ToString()
 		{
-			return VerseRef.ToString() + ": " + SelectedText + "[" + StartPosition.ToString() + "]";
+			return VerseRef + ": " + SelectedText + "[" + StartPosition.ToString() + "]";
 		}
 	}
 }

@@ -291,8 +291,8 @@ namespace Paratext.ScriptureEditor
                 if (stream == null)
                     return null;
 
-                TextReader reader = new StreamReader(stream);
-                return reader.ReadToEnd();
+                using (TextReader reader = new StreamReader(stream))
+                    return reader.ReadToEnd();
             }
             catch (System.IO.FileNotFoundException)
             {

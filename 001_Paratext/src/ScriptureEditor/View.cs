@@ -76,9 +76,9 @@ namespace Paratext.ScriptureEditor
                 // The resource ScriptureBase.css is looked up under the namespace of
                 // ScriptureView. It is read again on every access and not cached.
                 Assembly CodeBase = Assembly.GetExecutingAssembly();
-                TextReader reader = new StreamReader(CodeBase.GetManifestResourceStream(
-                    typeof(ScriptureView), "ScriptureBase.css"));
-                return reader.ReadToEnd();
+                using (TextReader reader = new StreamReader(CodeBase.GetManifestResourceStream(
+                    typeof(ScriptureView), "ScriptureBase.css")))
+                    return reader.ReadToEnd();
             }
         }
 

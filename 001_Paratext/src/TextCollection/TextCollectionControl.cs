@@ -108,6 +108,7 @@ namespace Paratext.TextCollection
 			{
 				// Reload clamps curItem if the removal left it pointing past the end.
 				items.RemoveAt(itemNum);
+				if (itemNum < curItem) curItem--;
 				Reload();
 			});
 			e.ContextMenuStrip.Items.Add(close);
@@ -137,6 +138,7 @@ namespace Paratext.TextCollection
 					// [B,A,C].
 					items.Insert(itemNum - 1, items[itemNum]);
 					items.RemoveAt(itemNum + 1);
+					if (curItem == itemNum) curItem--; else if (curItem == itemNum - 1) curItem++;
 					Reload();
 				}
 			});
@@ -150,6 +152,7 @@ namespace Paratext.TextCollection
 					// example, [A,B,C] with itemNum 0 becomes [A,B,A,C], then [B,A,C].
 					items.Insert(itemNum + 2, items[itemNum]);
 					items.RemoveAt(itemNum);
+					if (curItem == itemNum) curItem++; else if (curItem == itemNum + 1) curItem--;
 					Reload();
 				}
 			});
@@ -275,7 +278,7 @@ namespace Paratext.TextCollection
 				writer.WriteAttributeString("fontname", defaultFont);
 				// Font size is the text's default size times the item zoom; for example, 10 at
 				// zoom 1.21 gives 12.1.
-				writer.WriteAttributeString("fontsize", (defaultFontSize * item.Zoom).ToString());
+				writer.WriteAttributeString("fontsize", (defaultFontSize * item.Zoom).ToString(System.Globalization.CultureInfo.InvariantCulture));
 				writer.WriteString(verseText);
 				writer.WriteEndElement();
 
