@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using ElleTro.Library.Progress;
@@ -55,6 +56,38 @@ namespace Tests.ProgressTests
         {
             Assert.Throws<ProgressCancelledException>(() =>
                 ProgressUtils.Execute("Cancelled", CancelModes.Cancelable, () => { Progress.Mgr.Cancel(); }));
+        }
+
+        [Fact]
+        public void InvokerReportsACancelThatAbortedTheWork()
+        {
+            bool? cancelled = null;
+            Thread caller = new Thread(() =>
+            {
+                ProgressInvoker invoker = new ProgressInvoker(null, () => Progress.Mgr.Cancel());
+                invoker.Run();
+                cancelled = invoker.Cancelled;
+            });
+            caller.Start();
+            caller.Join();
+            Assert.True(cancelled);
+        }
+
+        [Fact]
+        public void PopupIsDisposedOnceTheWorkEndsInBothModes()
+        {
+            Form onSameThread = null;
+            ProgressPopup.ExecuteOnSameThread("Counting", CancelModes.NonCancelable, () => onSameThread = Application.OpenForms.OfType<ProgressPopup>().Single());
+            Assert.True(onSameThread.IsDisposed);
+
+            Form behindWorker = null;
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) => behindWorker = behindWorker ?? Application.OpenForms.OfType<ProgressPopup>().FirstOrDefault();
+                timer.Start();
+                ProgressPopup.Execute("Working", CancelModes.NonCancelable, () => Thread.Sleep(600));
+            }
+            Assert.True(behindWorker.IsDisposed);
         }
 
         [Fact]

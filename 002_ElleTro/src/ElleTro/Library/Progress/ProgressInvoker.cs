@@ -41,8 +41,10 @@ namespace ElleTro.Library.Progress
 			}
 			catch(ThreadAbortException)
 			{
-				// An abort raised by the manager's Cancel lands here and counts as cancellation.
+				// An abort raised by the manager's Cancel lands here and counts as cancellation; the
+				// reset keeps it from being raised again, so Run returns to its caller.
 				this.cancelled = true;
+				Thread.ResetAbort();
 			}
 			finally
 			{

@@ -116,10 +116,10 @@ namespace ElleTro.Library.Progress
         /// throwing a ProgressCanceledException</summary>
         public static void ExecuteOnSameThread(string title, CancelModes cancelMode, ThreadStart action)
         {
-            var popup = new ProgressPopup(action, cancelMode, title);
             // ShowDialog returns only after the Shown handler has run the action and closed the
             // popup, so the cancel check below sees the final state.
-            popup.ShowDialog();
+            using (var popup = new ProgressPopup(action, cancelMode, title))
+                popup.ShowDialog();
             if (Progress.Mgr.Cancelled)
                 throw new ProgressCancelledException();
         }
@@ -253,7 +253,8 @@ namespace ElleTro.Library.Progress
             // fills 53 pixels. The blue channel is 140 plus 16 times the distance of n % 12 from
             // 6, pulsing from 236 at n 0 down to 140 at n 6 and back.
             if (Mgr != null)
-                e.Graphics.FillRectangle(new SolidBrush(Color.FromArgb(0, 0, 140 + (Math.Abs(n % 12 - 6) * 16))), 0, 0, (int)(uiDefinitePanel.Width * Mgr.AbsValue), uiDefinitePanel.Height);
+                using (var brush = new SolidBrush(Color.FromArgb(0, 0, 140 + (Math.Abs(n % 12 - 6) * 16))))
+                    e.Graphics.FillRectangle(brush, 0, 0, (int)(uiDefinitePanel.Width * Mgr.AbsValue), uiDefinitePanel.Height);
         }
 
         /// <summary>
@@ -367,8 +368,8 @@ namespace ElleTro.Library.Progress
 
                     // ShowDialog blocks until the popup's timer sees Completed, or sees the
                     // manager's thread no longer alive, and closes it.
-                    var popup = new ProgressPopup(this, title);
-                    popup.ShowDialog();
+                    using (var popup = new ProgressPopup(this, title))
+                        popup.ShowDialog();
                     // A ThreadAbortException surfacing from the worker is reported to the caller
                     // as cancellation.
                     try
@@ -395,6 +396,7 @@ namespace ElleTro.Library.Progress
                 {
                     if (owner != null)
                         owner.Cursor = oldCursor;
+                    actionCompletedEvent.Close();
                 }
             }
 
