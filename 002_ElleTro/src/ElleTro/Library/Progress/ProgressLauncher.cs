@@ -52,10 +52,10 @@ namespace ElleTro.Library.Progress
                 thread.Start();
             }
             
-            // Waits up to 5 seconds for RunAction to publish the manager.
-            this.actionStartedEvent.WaitOne(5000, false);
+            // Waits for RunAction to publish the manager, or to end without doing so.
+            WaitHandle.WaitAny(new WaitHandle[] { this.actionStartedEvent, this.actionCompletedEvent });
 
-            // A null here means the worker had not reached its mgr assignment within the timeout.
+            // A null here means the worker ended before its mgr assignment.
             if (mgr == null)
                 throw new InvalidOperationException("Worker thread died unexpectedly");
         }
@@ -114,6 +114,8 @@ namespace ElleTro.Library.Progress
                     this.cleanedup = true;
                     if (exception != null)
                         throw exception;
+                    if (mgr.Cancelled)
+                        throw new ProgressCancelledException();
                     return true;
                 }
             }
