@@ -33,6 +33,9 @@ namespace Tests.Utilities
             Assert.Equal("two\nlines", reread.Read("Notes", "text"));
             Assert.Null(reread.Read("General", "vowels"));
             Assert.Equal(new[] { "font", "size" }, reread.ReadSection("General").Select(p => p.Key));
+
+            ini.Write("Paths", "folder", @"C:\new\root\");
+            Assert.Equal(@"C:\new\root\", ini.Read("Paths", "folder"));
         }
 
         [Fact]

@@ -2,14 +2,15 @@
  * Reads and edits an INI-style file kept in memory as its list of raw lines. Comments, blank lines
  * and layout survive every edit. A section starts at a trimmed line in square brackets and runs
  * until the next such line. A key line is any line that contains '=' and does not start with '#'.
- * Carriage returns and line feeds in values are stored as the two-character escapes \r and \n and
- * turned back on read. Load or the path constructor fills the list, Write, WriteSection, Read and
- * ReadSection work on it, and Save writes it back as UTF-8.
+ * Backslashes, carriage returns and line feeds in values are stored as the two-character escapes
+ * \\, \r and \n and turned back on read. Load or the path constructor fills the list, Write,
+ * WriteSection, Read and ReadSection work on it, and Save writes it back as UTF-8.
  */
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace Utilities
 {
@@ -212,8 +213,9 @@ namespace Utilities
         /// <returns></returns>
         private string FormatLine(string key, string value)
         {
-            // value must not be null. Only CR and LF are escaped, and the key is written as given.
-            return key + "=" + value.Replace("\r", "\\r").Replace("\n", "\\n");
+            // value must not be null. Only backslash, CR and LF are escaped, and the key is written
+            // as given.
+            return key + "=" + value.Replace("\\", "\\\\").Replace("\r", "\\r").Replace("\n", "\\n");
         }
 
         /// <summary>
@@ -266,7 +268,8 @@ namespace Utilities
             if (parts.Length <= 1)
                 return null;
 
-            return parts[1].Replace("\\r", "\r").Replace("\\n", "\n");
+            // One pass, so a stored \\n gives back a backslash and an n, not a line feed.
+            return Regex.Replace(parts[1], @"\\([\\rn])", m => m.Groups[1].Value == "r" ? "\r" : m.Groups[1].Value == "n" ? "\n" : "\\");
         }
     }
 }
