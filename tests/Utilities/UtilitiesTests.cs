@@ -55,6 +55,27 @@ namespace Tests.Utilities
         }
 
         [Fact]
+        public void LogTraceListenerTakesABareFileName()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            string current = Environment.CurrentDirectory;
+            Directory.CreateDirectory(folder);
+            Environment.CurrentDirectory = folder;
+            try
+            {
+                LogTraceListener log = new LogTraceListener("log.txt", 200);
+                log.WriteLine("started");
+                log.Close();
+                Assert.Equal("started" + Environment.NewLine, File.ReadAllText(Path.Combine(folder, "log.txt")));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void MRUCacheComputesOnceAndForgetsTheLeastRecentlyUsed()
         {
             List<int> computed = new List<int>();

@@ -34,8 +34,8 @@ namespace Utilities
             this.logFilePath = logFilePath;
             this.maxLen = maxLen;
 
-            if (!Directory.Exists(Path.GetDirectoryName(logFilePath)))
-                Directory.CreateDirectory(Path.GetDirectoryName(logFilePath));
+            if (!Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(logFilePath))))
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(logFilePath)));
 
             size = 0;
             if (File.Exists(logFilePath))
@@ -99,7 +99,10 @@ namespace Utilities
         public override void Close()
         {
             base.Close();
-            logWriter.Close();
+            lock (syncHandle)
+            {
+                logWriter.Close();
+            }
         }
 
         /// <summary>
@@ -108,7 +111,10 @@ namespace Utilities
         public override void Flush()
         {
             base.Flush();
-            logWriter.Flush();
+            lock (syncHandle)
+            {
+                logWriter.Flush();
+            }
         }
 
         /// <summary>
