@@ -125,7 +125,7 @@ namespace Utilities
             // Print("{0}+{1}", 2, 3) appends "2+3" with no line break.
             if (p.Length == 1)
             {
-                Output.AppendLine(p[0].ToString());
+                Output.AppendLine(Convert.ToString(p[0]));
             }
             else
             {
@@ -160,8 +160,10 @@ namespace Utilities
                 try
                 {
                     // The empty catch skips any assembly whose Location can't be read, so one such
-                    // assembly doesn't stop the rest from being referenced.
-                    param.ReferencedAssemblies.Add(assembly.Location);
+                    // assembly doesn't stop the rest from being referenced. An assembly loaded from
+                    // memory, such as an earlier snippet, has an empty Location and is skipped too.
+                    if (assembly.Location != "")
+                        param.ReferencedAssemblies.Add(assembly.Location);
                 }
                 catch
                 {
@@ -169,7 +171,7 @@ namespace Utilities
             }
 
             // compile the passed code and evaluate it.
-            Microsoft.CSharp.CSharpCodeProvider codeProvider = new Microsoft.CSharp.CSharpCodeProvider();
+            using (Microsoft.CSharp.CSharpCodeProvider codeProvider = new Microsoft.CSharp.CSharpCodeProvider())
             {
                 CompilerResults results = codeProvider.CompileAssemblyFromSource(param, code);
 
