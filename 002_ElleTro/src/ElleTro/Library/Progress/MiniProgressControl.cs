@@ -68,11 +68,11 @@ namespace ElleTro.Library.Progress
 			//First do the text
 			String txt = (mgr != null) ? mgr.Text : "";
 			// Title and manager text are joined with a colon only when both are non-empty.
-			if (txt != "" && title != "")
+			if (txt != "" && !String.IsNullOrEmpty(title))
 			{
 				uiStatus.Text = title + ": " + txt;
 			}
-			else if (title != "")
+			else if (!String.IsNullOrEmpty(title))
 			{
 				uiStatus.Text = title;
 			}
@@ -109,7 +109,8 @@ namespace ElleTro.Library.Progress
 			{
 				// Width scales by AbsValue, so 0.5 fills half the panel; blue is 140 + |n%12 −
 				// 6|·16, giving 236 at n=0, 140 at n=6 and 236 again at n=12.
-				e.Graphics.FillRectangle(new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(0, 0, 140 + Math.Abs((n % 12) - 6) * 16)), 0, 0, (Int32)(uiDefinitePanel.Width * mgr.AbsValue), uiDefinitePanel.Height);
+				using (System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(0, 0, 140 + Math.Abs((n % 12) - 6) * 16)))
+					e.Graphics.FillRectangle(brush, 0, 0, (Int32)(uiDefinitePanel.Width * mgr.AbsValue), uiDefinitePanel.Height);
 			}
 		}
 
