@@ -33,6 +33,9 @@ namespace Tests.Utilities
             Assert.Equal("two\nlines", reread.Read("Notes", "text"));
             Assert.Null(reread.Read("General", "vowels"));
             Assert.Equal(new[] { "font", "size" }, reread.ReadSection("General").Select(p => p.Key));
+
+            ini.Write("Paths", "folder", @"C:\new\root\");
+            Assert.Equal(@"C:\new\root\", ini.Read("Paths", "folder"));
         }
 
         [Fact]
@@ -49,6 +52,27 @@ namespace Tests.Utilities
             Assert.True(data.Length <= 200);
             Assert.DoesNotContain("line 00", data);
             Assert.EndsWith("line 39" + Environment.NewLine, data);
+        }
+
+        [Fact]
+        public void LogTraceListenerTakesABareFileName()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            string current = Environment.CurrentDirectory;
+            Directory.CreateDirectory(folder);
+            Environment.CurrentDirectory = folder;
+            try
+            {
+                LogTraceListener log = new LogTraceListener("log.txt", 200);
+                log.WriteLine("started");
+                log.Close();
+                Assert.Equal("started" + Environment.NewLine, File.ReadAllText(Path.Combine(folder, "log.txt")));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+                Directory.Delete(folder, true);
+            }
         }
 
         [Fact]
