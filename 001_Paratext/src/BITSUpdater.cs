@@ -257,7 +257,9 @@ namespace Paratext
                     return Status.Restart;
                 }
 
-                // Job was cancelled. Remove it so we can restart it
+                // Job failed or was cancelled. Cancel a failed job, then remove it so we can restart it
+                if (job.State == JobState.Error)
+                    job.Cancel();
                 if (job.State == JobState.Cancelled)
                 {
                     ErrorReporter.Default.ReportMessage("Update job cancelled", job.Error.Description);
@@ -436,14 +438,18 @@ namespace Paratext
                             // Elevation required: run through the shell
                             if (cwe.NativeErrorCode == 740)
                             {
-                                Process process = new Process();
-                                ProcessStartInfo pi = process.StartInfo;
-                                pi.FileName = ptwUpdatePath;
-                                pi.WorkingDirectory = Path.GetDirectoryName(msiFile);
-                                pi.UseShellExecute = true;
-                                pi.Arguments = args;
-                                process.Start();
-                                process.WaitForExit();
+                                using (Process process = new Process())
+                                {
+                                    ProcessStartInfo pi = process.StartInfo;
+                                    pi.FileName = ptwUpdatePath;
+                                    pi.WorkingDirectory = Path.GetDirectoryName(msiFile);
+                                    pi.UseShellExecute = true;
+                                    pi.Arguments = args;
+                                    process.Start();
+                                    process.WaitForExit();
+                                    if (process.ExitCode != 0)
+                                        throw new ApplicationException(String.Format("Failed update {0}: exit code {1}", msiFile, process.ExitCode));
+                                }
                             }
                             else
                             {

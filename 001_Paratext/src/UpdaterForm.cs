@@ -65,8 +65,8 @@ namespace Paratext
 
 					ProgressUtils.InvokeOnUIThread(() =>
 					{
-						UpdaterForm form = new UpdaterForm(updates);
-						form.ShowDialog();
+						using (UpdaterForm form = new UpdaterForm(updates))
+							form.ShowDialog();
 					});
 				}
 				catch(Exception)
@@ -92,8 +92,8 @@ namespace Paratext
 					return true;
 				}
 
-				UpdaterForm form = new UpdaterForm(updates);
-				form.ShowDialog();
+				using (UpdaterForm form = new UpdaterForm(updates))
+					form.ShowDialog();
 				return true;
 			}
 			catch (Exception e)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Paratext;
@@ -123,6 +124,38 @@ namespace Tests.Paratext
             Assert.Equal(new[] { "Software Updates" }, shown);
             Assert.Equal(new[] { "ScrChecks-7.1.msi", "UpdateInfo.xml" }, files);
             Assert.Equal(new[] { "7.1" }, written.Updates.Select(u => u.Version));
+        }
+
+        [Fact]
+        public void ADownloadThatFailsIsReportedAndStartsAgainAtTheNextCheck()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "updates-" + Guid.NewGuid().ToString("N"));
+            List<string> shown = new List<string>();
+            List<BITSUpdater.Status> statuses = new List<BITSUpdater.Status>();
+            // As at a new start of the program: no restart is pending from an earlier download.
+            typeof(BITSUpdater).GetField("restartNeeded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            using (FeedServer server = new FeedServer())
+            {
+                SetupFeed(server.AddFeed("feed.xml", Older, Newer));
+                // The update's file is missing on the server.
+                lock (server.Files)
+                    server.Files.Remove("ScrChecks-7.1.msi");
+                BITSUpdater.Setup("failing " + folder, folder);
+                TestSettings.AnswerMessageBoxes(null, () =>
+                {
+                    DateTime started = DateTime.Now;
+                    BITSUpdater.Status status;
+                    while ((status = BITSUpdater.Update()) == BITSUpdater.Status.Downloading && DateTime.Now < started.AddSeconds(10))
+                        Thread.Sleep(100);
+                    statuses.Add(status);
+                    statuses.Add(BITSUpdater.Update());
+                }, shown);
+                BITSUpdater.Cancel();
+            }
+            Directory.Delete(folder, true);
+
+            Assert.Equal(new[] { BITSUpdater.Status.Error, BITSUpdater.Status.Downloading }, statuses.ToArray());
+            Assert.Equal(new[] { "Update job cancelled" }, shown);
         }
 
         /// <summary>The processes whose environment holds the marker, by id, with their command lines.</summary>
