@@ -219,6 +219,8 @@ namespace Paratext
                 process.WaitForExit(ub);
                 if (process.HasExited)
                     return;
+                if (ElleTro.Library.Progress.Progress.Mgr.Cancelled)
+                    break;
                 accum += ub;
                 if (accum > timeout)
                 {
@@ -226,8 +228,6 @@ namespace Paratext
                         return; // back to the old way which allowed your program to run forever if it continuously returned some output
                     accum = 0;
                     gotOutput = false;
-                    if (ElleTro.Library.Progress.Progress.Mgr.Cancelled)
-                        break;
                 }
             }
             throw new ProgressCancelledException();
@@ -269,6 +269,8 @@ namespace Paratext
         /// <summary>You can use this to avoid direct use of the PP API. Set process.StandardInput all to your liking in here.</summary>
         public virtual void SetupRun(string args, Dictionary<string, string> Environment)
         {
+            if (process != null)
+                process.Dispose();
             process = new Process();
 
             StringDictionary sd = process.StartInfo.EnvironmentVariables;

@@ -55,9 +55,9 @@ namespace Paratext
         }
 
         /// <summary>
-        /// Any exception during the search, such as an unreadable folder, is swallowed and reported
-        /// as the same "Could not find executable" error. The cached path is reset to null, so the
-        /// next read searches again.
+        /// An unreadable folder beneath the application's base directory is skipped; any other
+        /// exception during the search is swallowed and reported as the same "Could not find
+        /// executable" error. The cached path is reset to null, so the next read searches again.
         /// </summary>
         internal void FindExecutable()
         {
@@ -95,7 +95,14 @@ namespace Paratext
                 path = Path.Combine(directory,fname);
                 if (File.Exists(path))
                     return path;
-                path = FindBeneath(directory,fname);
+                try
+                {
+                    path = FindBeneath(directory,fname);
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    path = null;
+                }
                 if (path != null)
                     return path;
             }

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Threading;
+using ElleTro.Library.Progress;
 using Paratext;
 using Xunit;
 
@@ -41,6 +43,34 @@ namespace Tests.Paratext
             ApplicationException timedOut = Assert.Throws<ApplicationException>(() => runner.Run("-c \"sleep 10\"", 600));
 
             Assert.StartsWith("Timed out", timedOut.Message);
+            Assert.True(watch.ElapsedMilliseconds < 5000);
+        }
+
+        [Fact]
+        public void RunWithoutAWaitStopsWhenTheProgressIsCancelled()
+        {
+            ExeRunner runner = Shell();
+            ProgressManager progress = null;
+            Exception stopped = null;
+            Stopwatch watch = Stopwatch.StartNew();
+            Thread worker = new Thread(() =>
+            {
+                progress = Progress.Mgr;
+                try
+                {
+                    runner.Run("-c \"sleep 10\"");
+                }
+                catch (Exception e)
+                {
+                    stopped = e;
+                }
+            });
+            worker.Start();
+            Thread.Sleep(1000);
+            progress.Cancel();
+            worker.Join();
+
+            Assert.IsType<ProgressCancelledException>(stopped);
             Assert.True(watch.ElapsedMilliseconds < 5000);
         }
 
