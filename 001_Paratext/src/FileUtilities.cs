@@ -197,7 +197,9 @@ namespace Paratext
                                                     | ShellFileOperationFlags.FOF_SILENT);
                     // Any nonzero result falls back to FileInfo.Delete. If that fails, its
                     // exception reaches the catch below, which shows a message and returns false.
-                    if( SHFileOperation(ref fileOperation ) != 0 )
+                    int result = SHFileOperation(ref fileOperation );
+                    Marshal.FreeHGlobal(fileOperation.pFrom);
+                    if( result != 0 )
                     {
                         // Just do the old fashioned way (this one actually deletes it rather than to the recycle bin)
                         fi.Delete();
@@ -1079,9 +1081,10 @@ namespace Paratext
 			baseDirectory = Path.GetFullPath(baseDirectory).TrimEnd('\\', '/');
 			fullPath = Path.GetFullPath(fullPath);
 
-			// StartsWith here is case-sensitive. A path equal to the base passes this check but
-			// then throws from Substring, because the start index is past the end.
-			if (!fullPath.StartsWith(baseDirectory))
+			// The base must be followed by a separator, so a sibling folder whose name starts
+			// with the base's name is not under it, and letter case is ignored. A path equal to
+			// the base fails this check too.
+			if (!fullPath.StartsWith(baseDirectory + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
 				throw new ArgumentException("FullPath must be under BaseDirectory here.");
 
 			return fullPath.Substring(baseDirectory.Length + 1);

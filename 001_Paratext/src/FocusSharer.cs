@@ -242,8 +242,9 @@ namespace Paratext
 
 		#region Other Methods
 		/// <summary>
-		/// Returns "" when the parsed reference is not valid or its book number is 87 or more,
-		/// which stops SendLibronixVerseRef before any COM call. Numbers below 40 pass through
+		/// Returns "" when the text does not parse as a reference, or the parsed reference is not
+		/// valid or its book number is 87 or more, which stops SendLibronixVerseRef before any COM
+		/// call. Numbers below 40 pass through
 		/// unchanged, 40 to 66 shift up by 21, and 67 to 86 are mapped one by one. For example,
 		/// book 45, chapter 3, verse 16 gives "bible.66.3.16", and book 79 becomes book 55.
 		/// </summary>
@@ -253,7 +254,14 @@ namespace Paratext
 
 			VerseRef reference = new VerseRef();
 			reference.Versification = ScrVers.English; // This version is unencumbered
-			reference.Parse(data);
+			try
+			{
+				reference.Parse(data);
+			}
+			catch (VerseRefException)
+			{
+				return "";
+			}
 			if (!reference.Valid)
 				return "";
 

@@ -3,7 +3,7 @@
  * UTF-8 text file keyed by form name and control path, and hides and disables the ones the file
  * marks with an asterisk while safe mode is on. SetupForm must run for a form first: it walks the
  * control tree, copies the unsafe flags from the file onto the found items, applies them, and
- * rewrites that form's entries in the file. The form's Load and FormClosed events keep the list of
+ * rewrites that form's entries in the file. The form's Load and Disposed events keep the list of
  * live forms current, so changing SafeMode re-reads the file and reapplies the flags to every
  * loaded form.
  */
@@ -30,12 +30,12 @@ namespace Paratext
         private string dataPath;
         private bool safeMode = false;
         /// <summary>
-        /// Forms whose Load event has fired and that have not yet closed; only these are updated
-        /// when SafeMode changes.
+        /// Forms whose Load event has fired and that have not yet been disposed; only these are
+        /// updated when SafeMode changes.
         /// </summary>
         private List<Form> loadedForms = new List<Form>();
         /// <summary>
-        /// The controls found on each form by SetupForm, kept until the form closes so later
+        /// The controls found on each form by SetupForm, kept until the form is disposed so later
         /// updates reuse them instead of walking the tree again.
         /// </summary>
         private Dictionary<Form, List<ControlItem>> formItemMap = new Dictionary<Form, List<ControlItem>>();
@@ -50,10 +50,12 @@ namespace Paratext
         {
             // A form joins the list only after Load, so a SafeMode change before then leaves it
             // alone; its first state comes from the UpdateForm call below.
-            form.Load += delegate(object sender, EventArgs e) { loadedForms.Add(form); };
+            // A dialog closed and shown again loads again, and is listed once.
+            form.Load += delegate(object sender, EventArgs e) { if (!loadedForms.Contains(form)) loadedForms.Add(form); };
             // Dropping the map entry releases the form's items and makes IsControlBlocked return
-            // false for that form.
-            form.FormClosed += delegate(object sender, FormClosedEventArgs e) { loadedForms.Remove(form); formItemMap.Remove(form); };
+            // false for that form. A closed dialog that is not disposed can be shown again, so it
+            // keeps both.
+            form.Disposed += delegate(object sender, EventArgs e) { loadedForms.Remove(form); formItemMap.Remove(form); };
             // SetupForm must be called once per form: a second call while the form is still mapped
             // makes Dictionary.Add in UpdateForm throw.
             UpdateForm(form, true);

@@ -145,6 +145,25 @@ namespace Tests.Paratext
         }
 
         [Fact]
+        public void AReferenceTextThatIsNoVerseIsSharedAsGivenWhenTheLibraryIsFollowedToo()
+        {
+            _ = TestSettings.Folder;
+            Registry.CurrentUser.CreateSubKey(FocusKey).Close();
+            FocusSharer.Instance.SendToLibronix = true;
+            try
+            {
+                FocusSharer.Instance.ReferenceString = "chapter 2 verse.3.";
+            }
+            finally
+            {
+                FocusSharer.Instance.SendToLibronix = false;
+            }
+
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(FocusKey))
+                Assert.Equal("chapter 2 verse.3.", key.GetValue(""));
+        }
+
+        [Fact]
         public void SafeModeHidesTheItemsMarkedInItsFileAndShowsThemAgain()
         {
             string folder = TestSettings.Folder;
@@ -178,6 +197,43 @@ namespace Tests.Paratext
             Assert.True(shown);
             Assert.Contains("*MainForm menu/project/deleteProject ", File.ReadAllText(dataFile));
             Assert.Contains("MainForm menu/tools/safeMode ", File.ReadAllText(dataFile));
+        }
+
+        [Fact]
+        public void SafeModeReachesADialogShownTwice()
+        {
+            string dataFile = Path.Combine(TestSettings.Folder, "DialogSafeMode.txt");
+            File.WriteAllText(dataFile, "*DeleteBooksForm buttons/delete Delete\r\n");
+            FunctionalityLimiter before = FunctionalityLimiter.Default;
+            FunctionalityLimiter limiter = new FunctionalityLimiter(dataFile, false);
+            FunctionalityLimiter.Default = limiter;
+            try
+            {
+                using (DeleteBooksForm form = new DeleteBooksForm(TestSettings.Example()))
+                {
+                    Button delete = (Button)form.Controls.Find("delete", true).Single();
+                    for (int shown = 0; shown < 2; shown++)
+                        TestSettings.AnswerMessageBoxes(null, () => form.ShowDialog(), null, typeof(DeleteBooksForm));
+                    limiter.SafeMode = true;
+
+                    Assert.True(limiter.IsControlBlocked(form, delete));
+                    Assert.False(delete.Enabled);
+                }
+            }
+            finally
+            {
+                FunctionalityLimiter.Default = before;
+            }
+        }
+
+        [Fact]
+        public void RelativeFileNameTakesOnlyPathsInsideTheBaseFolder()
+        {
+            string root = Path.GetTempPath();
+            string project = Path.Combine(root, "PRJ");
+
+            Assert.Equal(Path.Combine("MAT", "41MAT.SFM"), FileUtilities.RelativeFileName(project, Path.Combine(root, "prj", "MAT", "41MAT.SFM")));
+            Assert.Throws<ArgumentException>(() => FileUtilities.RelativeFileName(project, Path.Combine(root, "PRJ2", "41MAT.SFM")));
         }
     }
 }
