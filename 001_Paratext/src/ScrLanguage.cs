@@ -162,7 +162,7 @@ namespace Paratext
 		{
 			get
 			{
-				var size = 10; int.TryParse(GetParameterValue("General.size"), out size);
+				int size; if (!int.TryParse(GetParameterValue("General.size"), out size)) size = 10;
 				return size;
 			}
 

@@ -717,16 +717,15 @@ namespace Paratext
 		}
 
 		/// <summary>
-		/// Parsed from the language engine's General.size value; a non-numeric value makes
-		/// int.Parse throw.
+		/// The language engine's font size; a missing or non-numeric General.size value gives its
+		/// default, 10.
 		/// </summary>
 		public int DefaultFontSize
 		{
 			get
 			{
 				LoadLanguage();
-				string ds = languageEngine.GetParameterValue("General.size");
-				return int.Parse(ds);
+				return languageEngine.FontSize;
 			}
 		}
 
@@ -1164,6 +1163,7 @@ namespace Paratext
 						{
 							offset += cb;
 						}
+						inputStream.Dispose();
 						return outData;
 					});
 				}
@@ -1175,7 +1175,11 @@ namespace Paratext
 				if (!File.Exists(bookFilename))
 				{
 					if (BooksPresentSet.IsSelected(vref.BookNum))
-						BooksPresentSet.Remove(vref.BookNum);
+					{
+						BookSet booksPresent = BooksPresentSet;
+						booksPresent.Remove(vref.BookNum);
+						BooksPresentSet = booksPresent;
+					}
 					return "";
 				}
 				data = File.ReadAllBytes(bookFilename);

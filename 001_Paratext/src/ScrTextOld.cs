@@ -578,7 +578,11 @@ namespace Paratext
 				// BooksPresent values in Settings.xml and .ssf files
 				// corresponding to empty actual text.
 				if (BooksPresentSet.IsSelected(vref.BookNum))
-					BooksPresentSet.Remove(vref.BookNum);
+				{
+					BookSet booksPresent = BooksPresentSet;
+					booksPresent.Remove(vref.BookNum);
+					BooksPresentSet = booksPresent;
+				}
 				return "";
 			}
 		}

@@ -115,6 +115,29 @@ namespace Tests.Paratext
         }
 
         [Fact]
+        public void ALanguageFileWithoutASizeGivesTheDefaultSize()
+        {
+            File.WriteAllText(Path.Combine(TestSettings.Folder, "NoSize.lds"), "[General]\r\nname=NoSize\r\nfont=DejaVu Sans\r\n");
+            ScrText scrText = TestSettings.CopyOfExample("NSZ", true);
+            scrText.Language = "NoSize";
+
+            Assert.Equal(10, new ScrLanguage("NoSize").FontSize);
+            Assert.Equal(10, scrText.DefaultFontSize);
+            ScrTextCollection.Remove(scrText);
+        }
+
+        [Fact]
+        public void ABookWhoseFileIsGoneIsNoLongerPresent()
+        {
+            ScrText scrText = TestSettings.CopyOfExample("GON", true);
+            File.Delete(scrText.FileName(41));
+
+            Assert.Equal("", scrText.GetText(new VerseRef("MRK 1:1"), true, true));
+            Assert.Equal(new[] { 40 }, scrText.BooksPresentSet.SelectedBookNumbers());
+            ScrTextCollection.Remove(scrText);
+        }
+
+        [Fact]
         public void ABookIsReadFromAZippedProject()
         {
             string folder = TestSettings.Folder;
