@@ -86,8 +86,8 @@ namespace Paratext
 			{
 				 //Find the hyphenated words file. It is assumed to be in the directory containing the scripture files.
 				
-				StreamReader r = File.OpenText(Path.Combine(scrText.Directory, "hyphenatedWords.txt"));
-				hyphenatedWordsFile= r.ReadToEnd();
+				using (StreamReader r = File.OpenText(Path.Combine(scrText.Directory, "hyphenatedWords.txt")))
+					hyphenatedWordsFile= r.ReadToEnd();
 			}
 			catch (Exception e)
 			{
@@ -122,42 +122,42 @@ namespace Paratext
 				// Each setting line takes a quoted value with no whitespace and affects only the
 				// word lines after it. For example, a SoftHyphen line must come before the words
 				// written with that hyphen.
-				m = Regex.Match(s, "\\s*SoftHyphen\\s*=\\s*\"(\\S+)\"(?i)");
+				m = Regex.Match(s, "(?i)\\s*SoftHyphen\\s*=\\s*\"(\\S+)\"");
 				if (m.Success)
 				{
 					softHyphen =  m.Groups[1].Value.ToString();
 					continue;
 				}
 				
-				m = Regex.Match(s, "\\s*SoftHyphenOut\\s*=\\s*\\u0022(\\S+)\\u0022(?i)");
+				m = Regex.Match(s, "(?i)\\s*SoftHyphenOut\\s*=\\s*\\u0022(\\S+)\\u0022");
 				if (m.Success)
 				{
 					softHyphenOut =  m.Groups[1].Value.ToString();
 					continue;
 				}
 
-				m = Regex.Match(s, "\\s*HardHyphen\\s*=\\s*\\u0022(\\S+)\\u0022(?i)");
+				m = Regex.Match(s, "(?i)\\s*HardHyphen\\s*=\\s*\\u0022(\\S+)\\u0022");
 				if (m.Success)
 				{
 					hardHyphen =  m.Groups[1].Value.ToString();
 					continue;
 				}
 				
-				// Replaces the allowed marker list with the quoted value, minus backslashes, and
-				// recomputes every paragraph marker's flag.
-				m = Regex.Match(s, "\\s*HyphenatedMarkers\\s*=\\s*\\u0022(\\S+)\\u0022(?i)");
+				// Replaces the allowed marker list with the quoted value, each backslash read as a
+				// separator, and recomputes every paragraph marker's flag.
+				m = Regex.Match(s, "(?i)\\s*HyphenatedMarkers\\s*=\\s*\\u0022(\\S+)\\u0022");
 				if (m.Success)
 				{
 					hyphMarkers.Clear();
 					string hm = m.Groups[1].ToString();
-					hm = hm.Replace("\\", "");
+					hm = hm.Replace("\\", " ");
 					hyphMarkers.AddRange(hm.Split(" \r\n".ToCharArray(), StringSplitOptions.RemoveEmptyEntries));
 					SetHyphenatedMarkers(hyphMarkers, paragraphMarkers);
 					continue;
 				}
 				
 				//get the specified wordPattern if supplied --- this action must be followed by one that uses wordPattern
-				m = Regex.Match(s, "\\s*WordPattern\\s*=\\s*\\u0022(\\S+)\\u0022(?i)");
+				m = Regex.Match(s, "(?i)\\s*WordPattern\\s*=\\s*\\u0022(\\S+)\\u0022");
 				MatchEvaluator meval = new MatchEvaluator(UndoEscape);
 				if (m.Success)
 				{

@@ -119,7 +119,7 @@ namespace Paratext
 					// A bad line shows an error, but the loop goes on, and the rule below is still
 					// added with whichever parts were set before the failure; MapText's catch
 					// passes over any rule that throws.
-					MessageBox.Show(NetLoc.Localizer.Str("There is a problem with an expression in the changes table.\n") + changesTable + "\n\n" + e.Message,
+					MessageBox.Show(NetLoc.Localizer.Str("There is a problem with an expression in the changes table.\n") + changeLine + "\n\n" + e.Message,
 						"Changes Table Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				}
 

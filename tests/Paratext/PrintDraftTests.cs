@@ -25,6 +25,18 @@ namespace Tests.Paratext
         }
 
         [Fact]
+        public void HyphenatedMarkersWrittenTogetherEachAllowHyphenation()
+        {
+            ScrText scrText = TestSettings.CopyOfExample("HMK", true);
+            string words = Path.Combine(scrText.Directory, "hyphenatedWords.txt");
+            File.WriteAllText(words, "HyphenatedMarkers=\"\\q\\p\"\r\n" + File.ReadAllText(words));
+            Hyphenator hyphenator = new Hyphenator();
+            hyphenator.AddWordsFromFile(scrText);
+
+            Assert.Contains("the gen\u00ADe\u00ADal\u00ADo\u00ADgy of Jesus", hyphenator.Hyphenate(scrText, new VerseRef("MAT 1:1"), false));
+        }
+
+        [Fact]
         public void MapTextAppliesTheProjectsChangesTable()
         {
             TextMapper mapper = new TextMapper();
