@@ -387,7 +387,8 @@ namespace Paratext
 		private Encoding encodingNoExceptions;
 
 		/// <summary>
-		/// Creates a codec from a codepage number or from a TECkit file, if that file exists.
+		/// Creates a codec from a codepage number or from a TECkit file; a file that does not exist
+		/// throws FileNotFoundException.
 		/// </summary>
 		/// <param name="encodingName">Either an integer value (a codepage) or a file name, eg, 'manni.tec'.</param>
 		/// <param name="directory">The directory the encoding name lives in, if it is not an integer and not in the project directory.</param>
@@ -411,6 +412,7 @@ namespace Paratext
 				tecKit = new TECKit(tecKitFile, false);
 				return;
 			}
+			throw new FileNotFoundException("Encoding not found: " + tecKitFile, tecKitFile);
 		}
 
 		/// <summary>

@@ -151,10 +151,10 @@ namespace Paratext.UsfmDiff
 						this.CloseNoteStyle();
 						this.CloseParaStyle();
 						break;
-					case UsfmTokenType.Verse:
 					case UsfmTokenType.Character:
 						this.CloseCharStyle();
 						break;
+					case UsfmTokenType.Verse:
 					case UsfmTokenType.Note:
 						this.CloseCharStyle();
 						this.CloseNoteStyle();
