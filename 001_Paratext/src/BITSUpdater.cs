@@ -438,18 +438,18 @@ namespace Paratext
                             // Elevation required: run through the shell
                             if (cwe.NativeErrorCode == 740)
                             {
-                                using (Process process = new Process())
-                                {
-                                    ProcessStartInfo pi = process.StartInfo;
-                                    pi.FileName = ptwUpdatePath;
-                                    pi.WorkingDirectory = Path.GetDirectoryName(msiFile);
-                                    pi.UseShellExecute = true;
-                                    pi.Arguments = args;
-                                    process.Start();
-                                    process.WaitForExit();
-                                    if (process.ExitCode != 0)
-                                        throw new ApplicationException(String.Format("Failed update {0}: exit code {1}", msiFile, process.ExitCode));
-                                }
+                                Process process = new Process();
+                                ProcessStartInfo pi = process.StartInfo;
+                                pi.FileName = ptwUpdatePath;
+                                pi.WorkingDirectory = Path.GetDirectoryName(msiFile);
+                                pi.UseShellExecute = true;
+                                pi.Arguments = args;
+                                process.Start();
+                                process.WaitForExit();
+                                int exitCode = process.ExitCode;
+                                process.Dispose();
+                                if (exitCode != 0)
+                                    throw new ApplicationException(String.Format("Failed update {0}: exit code {1}", msiFile, exitCode));
                             }
                             else
                             {

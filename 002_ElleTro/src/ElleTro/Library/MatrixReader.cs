@@ -27,22 +27,21 @@ namespace ElleTro.Library {
       if (!File.Exists(path))
         return null;
       // Read the dimensions of the matrix from the first line of the file.
-      using (StreamReader reader = new StreamReader(path)) {
-        string line;
-        string[] pieces;
-        line = reader.ReadLine();
+      StreamReader reader = new StreamReader(path);
+      string line;
+      string[] pieces;
+      line = reader.ReadLine();
+      pieces = line.Split(',');
+      int rows = int.Parse(pieces[0]);
+      int cols = int.Parse(pieces[1]);
+      double[,] results = new double[rows, cols];
+      while ((line = reader.ReadLine()) != null) {
         pieces = line.Split(',');
-        int rows = int.Parse(pieces[0]);
-        int cols = int.Parse(pieces[1]);
-        double[,] results = new double[rows, cols];
-        while ((line = reader.ReadLine()) != null) {
-          pieces = line.Split(',');
-          results[int.Parse(pieces[0], NumberFormatInfo.InvariantInfo), int.Parse(pieces[1], NumberFormatInfo.InvariantInfo)] =
-            double.Parse(pieces[2], NumberFormatInfo.InvariantInfo);
-        }
-        reader.Close();
-        return results;
+        results[int.Parse(pieces[0], NumberFormatInfo.InvariantInfo), int.Parse(pieces[1], NumberFormatInfo.InvariantInfo)] =
+          double.Parse(pieces[2], NumberFormatInfo.InvariantInfo);
       }
+      reader.Close();
+      return results;
     }
   }
 }
