@@ -144,10 +144,12 @@ namespace Paratext.ScriptureEditor
 
 			// The XHTML-to-USFM transform is passed to Setup only when editable; the USFX-to-XHTML
 			// transform is always used for display.
-			xslXhtmlToUsfm = UsfmEditorControl.LoadXsltFromString(new IO.StreamReader(
-				Assembly.GetExecutingAssembly().GetManifestResourceStream("Paratext.ScriptureEditor.NoteFormattedXHtmlToUsfm.xslt")).ReadToEnd());
-			xslUsfxToXhtml = UsfmEditorControl.LoadXsltFromString(new IO.StreamReader(
-				Assembly.GetExecutingAssembly().GetManifestResourceStream("Paratext.ScriptureEditor.NoteUsfxToFormattedXHtml.xslt")).ReadToEnd());
+			using IO.StreamReader xhtmlToUsfmReader = new IO.StreamReader(
+				Assembly.GetExecutingAssembly().GetManifestResourceStream("Paratext.ScriptureEditor.NoteFormattedXHtmlToUsfm.xslt"));
+			xslXhtmlToUsfm = UsfmEditorControl.LoadXsltFromString(xhtmlToUsfmReader.ReadToEnd());
+			using IO.StreamReader usfxToXhtmlReader = new IO.StreamReader(
+				Assembly.GetExecutingAssembly().GetManifestResourceStream("Paratext.ScriptureEditor.NoteUsfxToFormattedXHtml.xslt"));
+			xslUsfxToXhtml = UsfmEditorControl.LoadXsltFromString(usfxToXhtmlReader.ReadToEnd());
 
 			// Base scripture CSS followed by the CSS of every annotation source in the list at
 			// this point, one per line.

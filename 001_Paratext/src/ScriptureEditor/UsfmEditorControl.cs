@@ -157,7 +157,7 @@ namespace Paratext.ScriptureEditor
 		{
 			// The path is taken relative to the AppDomain base directory, not the working
 			// directory.
-			StreamReader stylestm = new StreamReader(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, filename));
+			using StreamReader stylestm = new StreamReader(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, filename));
 			XslCompiledTransform xslSheet = new XslCompiledTransform();
 			// Enables the XSLT document() function and embedded script. The null resolver given to
 			// Load means imports and includes are not resolved.

@@ -69,8 +69,10 @@ namespace Paratext.TextCollection
 
 			XslCompiledTransform t = new XslCompiledTransform();
 			// The XSLT and CSS are manifest resources looked up relative to this type's namespace.
-			t.Load(XmlReader.Create(Assembly.GetExecutingAssembly().GetManifestResourceStream(this.GetType(), "TextCollectionForward.xslt")));
-			string css = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(this.GetType(), "TextCollectionCss.css")).ReadToEnd();
+			using XmlReader xsltReader = XmlReader.Create(Assembly.GetExecutingAssembly().GetManifestResourceStream(this.GetType(), "TextCollectionForward.xslt"), new XmlReaderSettings { CloseInput = true });
+			t.Load(xsltReader);
+			using StreamReader cssReader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(this.GetType(), "TextCollectionCss.css"));
+			string css = cssReader.ReadToEnd();
 			// The multi pane gets an empty edit handler list and is then made read-only; it only
 			// displays verses.
 			uiMultiResource.Setup(css, t, null, null, new List<EditHandler>(), false);

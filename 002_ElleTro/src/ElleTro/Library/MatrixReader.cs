@@ -27,7 +27,7 @@ namespace ElleTro.Library {
       if (!File.Exists(path))
         return null;
       // Read the dimensions of the matrix from the first line of the file.
-      StreamReader reader = new StreamReader(path);
+      using StreamReader reader = new StreamReader(path);
       string line;
       string[] pieces;
       line = reader.ReadLine();
