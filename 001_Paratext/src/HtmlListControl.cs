@@ -280,10 +280,10 @@ td {
 		{
 			if (e.EventType == "keydown")
 			{
-				if (e.keyCode == 40) {ChangeSelectedIndex(1); return S_OK;}
-				else if (e.keyCode == 38) {ChangeSelectedIndex(-1); return S_OK;}
-				else if (e.keyCode == 34) {ChangeSelectedIndex(10); return S_OK;}
-				else if (e.keyCode == 33) {ChangeSelectedIndex(-10); return S_OK;}
+				if (e.keyCode == (int)Keys.Down) {ChangeSelectedIndex(1); return S_OK;}
+				else if (e.keyCode == (int)Keys.Up) {ChangeSelectedIndex(-1); return S_OK;}
+				else if (e.keyCode == (int)Keys.PageDown) {ChangeSelectedIndex(10); return S_OK;}
+				else if (e.keyCode == (int)Keys.PageUp) {ChangeSelectedIndex(-10); return S_OK;}
 			}
 			else if (e.EventType == "mousedown")
 			{

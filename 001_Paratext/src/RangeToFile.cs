@@ -364,8 +364,7 @@ namespace Paratext
 				return ChapterStatus.allOk;
 			}
 
-			ChapterStatus retVal = ScanForChapterOffsets(this.data, chapterOffsets, ref badChapterNumber);
-			return retVal;
+			return ScanForChapterOffsets(this.data, chapterOffsets, ref badChapterNumber);
 		}
 
 		/// <summary>
@@ -422,7 +421,7 @@ namespace Paratext
 					{
 						if (offsets[ch - 1] == (int)ChapterStatus.notFound)
 						{
-							offsets[ch - 1] = -4;
+							offsets[ch - 1] = (int)ChapterStatus.outOfOrder;
 							if (retVal == ChapterStatus.allOk)
 							{
 								retVal = ChapterStatus.outOfOrder;
@@ -431,7 +430,7 @@ namespace Paratext
 						}
 						else
 						{
-							offsets[ch - 1] = -3;
+							offsets[ch - 1] = (int)ChapterStatus.duplicate;
 							retVal = ChapterStatus.duplicate;
 							badChapter = ch;
 						}

@@ -22,7 +22,7 @@ namespace Paratext.FormattedEditor
 		{
 			if (e.EventType != "keypress")
 				return S_FALSE;
-			if ((e.keyCode == 13 && !allowsEnter) || (e.keyCode == '\\' && !allowsBackslash))
+			if ((e.keyCode == '\r' && !allowsEnter) || (e.keyCode == '\\' && !allowsBackslash))
 				return S_OK;
 			return S_FALSE;
 		}

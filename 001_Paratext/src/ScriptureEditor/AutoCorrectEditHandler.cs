@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Paratext;
 using Paratext.FormattedEditor;
 using onlyconnect;
+using System.Windows.Forms;
 
 namespace Paratext.ScriptureEditor
 {
@@ -23,7 +24,7 @@ namespace Paratext.ScriptureEditor
 
         public override int PreHandleEvent(int inEvtDispId, IHTMLEventObj e)
         {
-            if (e.EventType != "keydown" || e.keyCode != 32 /* space */)
+            if (e.EventType != "keydown" || e.keyCode != (int)Keys.Space)
                 return S_FALSE;
             ApplyCorrections();
             return S_FALSE;
@@ -31,7 +32,7 @@ namespace Paratext.ScriptureEditor
 
         public override int PostEditorEventNotify(int inEvtDispId, IHTMLEventObj e)
         {
-            if (e.EventType != "keypress" || e.keyCode == 8 /* delete */)
+            if (e.EventType != "keypress" || e.keyCode == (int)Keys.Back)
                 return S_FALSE;
             ApplyCorrections();
             return S_FALSE;

@@ -49,7 +49,7 @@ namespace Paratext.ScriptureEditor
                 }
             }
 
-            if (e.EventType == "keypress" && e.keyCode == 32 /* space */)
+            if (e.EventType == "keypress" && e.keyCode == (int)Keys.Space)
             {
                 // The space bar has been pressed, so check if the preceding text is \fig, in which case properties popup
                 // should be shown to insert image.

@@ -41,14 +41,14 @@ namespace Paratext.ScriptureEditor
         public override int PreHandleEvent(int inEvtDispId, onlyconnect.IHTMLEventObj e)
         {
             if (!enabled)
-                return 1; // allow default handling
+                return S_FALSE; // allow default handling
             // Enter is intercepted only when a paragraph source is set; otherwise it goes to
             // default handling.
             if (e.EventType.Equals("keypress") && paraMarkerItemSource != null)
             {
                 onlyconnect.IHTMLSelectionObject selection = htmlEditor.HtmlDocument2.GetSelection();
                 onlyconnect.IHTMLTxtRange textRange2 = (onlyconnect.IHTMLTxtRange) selection.createRange();
-                if (e.keyCode == 13) // Enter key
+                if (e.keyCode == (int)Keys.Enter)
                 {
                     // This is the character just before the end of the selection, found by
                     // collapsing a duplicate to its end and moving its start back one.
@@ -85,7 +85,7 @@ namespace Paratext.ScriptureEditor
                     // paragraph marker is inserted there.
                     MarkerDropdownControl.ShowDropdown(editorControl as UsfmEditorControl, scriptureEditorControl,
                         paraMarkerItemSource.GetMarkerItems(editorControl as UsfmEditorControl));
-                    return 0; // Disable default action, a new line has been started
+                    return S_OK; // Disable default action, a new line has been started
                 }
             }
 
@@ -109,7 +109,7 @@ namespace Paratext.ScriptureEditor
                         MarkerDropdownControl.ShowDropdown(editorControl as UsfmEditorControl, scriptureEditorControl,
                             paraMarkerItemSource.GetMarkerItems(editorControl as UsfmEditorControl));
                     }
-                    else return 1; // no dropdown: the backslash is typed as it is
+                    else return S_FALSE; // no dropdown: the backslash is typed as it is
                 }
                 else if (charMarkerItemSource != null)
                 {
@@ -118,14 +118,14 @@ namespace Paratext.ScriptureEditor
                     MarkerDropdownControl.ShowDropdown(editorControl as UsfmEditorControl, scriptureEditorControl,
                         charMarkerItemSource.GetMarkerItems(editorControl as UsfmEditorControl));
                 }
-                else return 1; // no dropdown: the backslash is typed as it is
+                else return S_FALSE; // no dropdown: the backslash is typed as it is
 
                 // The typed backslash is cancelled once a dropdown is shown; the dropdown writes
                 // its own backslash.
-                return 0; //disable action
+                return S_OK; //disable action
             }
 
-            return 1; // allow default handling
+            return S_FALSE; // allow default handling
         }
     }
 }

@@ -29,16 +29,16 @@ namespace Paratext.ScriptureEditor
                 // default handling.
                 if (e.keyCode == (int) Keys.Up && e.CtrlKey && !e.ShiftKey && !e.AltKey)
                 {
-                    return 0; //Prevent any further handling of this event
+                    return S_OK; //Prevent any further handling of this event
                 }
 
                 if (e.keyCode == (int) Keys.Down && e.CtrlKey && !e.ShiftKey && !e.AltKey)
                 {
-                    return 0; //Prevent any further handling of this event
+                    return S_OK; //Prevent any further handling of this event
                 }
             }
 
-            return 1; //Allow other handling of this event
+            return S_FALSE; //Allow other handling of this event
         }
     }
 }

@@ -646,12 +646,12 @@ namespace Paratext.ScriptureEditor
 		{
 			// Only a mouseup on a caller span opens the editor; every other event passes through
 			// with the same return value.
-			if (e.EventType.Equals("mouseup") && NoteUtils.IsElementCaller((IHTMLElement)e.SrcElement))
+			if (e.EventType.Equals("mouseup") && NoteUtils.IsElementCaller(e.SrcElement))
 			{
-				NoteUtils.ShowNodeEditForm((IHTMLElement)e.SrcElement, scriptureEditor);
+				NoteUtils.ShowNodeEditForm(e.SrcElement, scriptureEditor);
 			}
 
-			return 1;
+			return S_FALSE;
 		}
 	}
 

@@ -224,14 +224,14 @@ namespace Paratext.ScriptureEditor
 
 		public override int PreHandleEvent (int inEvtDispId, IHTMLEventObj e)
 		{
-			// A Tab keypress (code 9) jumps to the next editable element, or the previous one with
-			// Shift, and returns 0 so the key goes no further.
-			if (e.EventType == "keypress" && e.keyCode == 9)
+			// A Tab keypress jumps to the next editable element, or the previous one with
+			// Shift, and returns S_OK so the key goes no further.
+			if (e.EventType == "keypress" && e.keyCode == (int)Keys.Tab)
 			{
 				IHTMLTxtRange range = HtmlUtilities.GetSelection (editorControl .HtmlEditor .HtmlDocument2 );
 				if (range == null)
 				{
-					return 0;
+					return S_OK;
 				}
 				if (e.ShiftKey)
 				{
@@ -241,7 +241,7 @@ namespace Paratext.ScriptureEditor
 				{
 					MoveToNextEditableRange (range);
 				}
-				return 0;
+				return S_OK;
 			}
 			return HandleEvent (e);
 		}
@@ -253,25 +253,25 @@ namespace Paratext.ScriptureEditor
 
 		int HandleEvent (IHTMLEventObj e)
 		{
-			// Returning 0 consumes a key and 1 lets it proceed; Tab keydown is consumed so only
+			// S_OK consumes a key and S_FALSE lets it proceed; Tab keydown is consumed so only
 			// the keypress path handles it.
-			if (e .EventType == "keydown" && e.keyCode == 9)
+			if (e .EventType == "keydown" && e.keyCode == (int)Keys.Tab)
 			{
-				return 0;
+				return S_OK;
 			}
 
-			if (e.EventType == "keydown" && e.keyCode == 46 && editable)
+			if (e.EventType == "keydown" && e.keyCode == (int)Keys.Delete && editable)
 			{
 				IHTMLTxtRange range = HtmlUtilities.GetSelection (editorControl .HtmlEditor .HtmlDocument2 );
 				if (range == null)
 				{
-					return 1;
+					return S_FALSE;
 				}
 				// A non-empty selection is let through unchecked; only a collapsed caret is
 				// tested.
 				if (range .text != null)
 				{
-					return 1;
+					return S_FALSE;
 				}
 				IHTMLTxtRange end = range .duplicate ();
 				// Extending one character forward checks whether Delete would cross out of the
@@ -279,7 +279,7 @@ namespace Paratext.ScriptureEditor
 				end .moveEnd ("character", 1);
 				if (!IsRangeEditable (end))
 				{
-					return 0;
+					return S_OK;
 				}
 			}
 			if (e.EventType == "keydown" && e.keyCode == (int)Keys.Back && editable)
@@ -287,38 +287,38 @@ namespace Paratext.ScriptureEditor
 				IHTMLTxtRange range = HtmlUtilities.GetSelection (editorControl .HtmlEditor .HtmlDocument2	);
 				if (range == null)
 				{
-					return 1;
+					return S_FALSE;
 				}
 				if (range .text != null)
 				{
-					return 1;
+					return S_FALSE;
 				}
 				IHTMLTxtRange start = range .duplicate ();
 				start .moveStart ("character", -1);
 				if (!IsRangeEditable (start))
 				{
-					return 0;
+					return S_OK;
 				}
 			}
 			if (editable)
 			{
-				return 1;
+				return S_FALSE;
 			}
-			// Outside editable text only arrow keys (37 to 40) pass, so the user can still
+			// Outside editable text only arrow keys pass, so the user can still
 			// navigate; other keydowns and keypresses are consumed.
 			if (e.EventType == "keydown")
 			{
-				if ((e.keyCode >= 37) && (e.keyCode <= 40))
+				if ((e.keyCode >= (int)Keys.Left) && (e.keyCode <= (int)Keys.Down))
 				{
-					return 1;
+					return S_FALSE;
 				}
-				return 0;
+				return S_OK;
 			}
 			else if (e.EventType == "keypress")
 			{
-				return 0;
+				return S_OK;
 			}
-			return 1;
+			return S_FALSE;
 		}
 
 		public override void Unbind ()

@@ -163,9 +163,8 @@ namespace Paratext.TextCollection
 
 		private void HtmlEditor_HtmlKeyPress(object sender, HtmlKeyPressEventArgs e)
 		{
-			// keyCode 13 is Enter. Only the multi pane is rebuilt, since the single pane already
-			// shows the new reference.
-			if (e.HtmlEventObject.keyCode == 13)
+			// Only the multi pane is rebuilt, since the single pane already shows the new reference.
+			if (e.HtmlEventObject.keyCode == (int)Keys.Enter)
 			{
 				if (!uiSingleResource.Reference.Equals(verseRef))
 				{
