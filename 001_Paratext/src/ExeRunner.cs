@@ -185,7 +185,7 @@ namespace Paratext
         public virtual void Run(string workingDirectory, string args, int WaitMilliseconds)
         {
             this.WaitMilliseconds = WaitMilliseconds;
-            Run(workingDirectory, args, (Dictionary<string, string>)null);
+            Run(workingDirectory, args, null);
         }
 
         public virtual void Run(string args, int WaitMilliseconds)

@@ -125,21 +125,21 @@ namespace Paratext
 				m = Regex.Match(s, "(?i)\\s*SoftHyphen\\s*=\\s*\"(\\S+)\"");
 				if (m.Success)
 				{
-					softHyphen =  m.Groups[1].Value.ToString();
+					softHyphen =  m.Groups[1].Value;
 					continue;
 				}
 				
 				m = Regex.Match(s, "(?i)\\s*SoftHyphenOut\\s*=\\s*\\u0022(\\S+)\\u0022");
 				if (m.Success)
 				{
-					softHyphenOut =  m.Groups[1].Value.ToString();
+					softHyphenOut =  m.Groups[1].Value;
 					continue;
 				}
 
 				m = Regex.Match(s, "(?i)\\s*HardHyphen\\s*=\\s*\\u0022(\\S+)\\u0022");
 				if (m.Success)
 				{
-					hardHyphen =  m.Groups[1].Value.ToString();
+					hardHyphen =  m.Groups[1].Value;
 					continue;
 				}
 				
@@ -161,7 +161,7 @@ namespace Paratext
 				MatchEvaluator meval = new MatchEvaluator(UndoEscape);
 				if (m.Success)
 				{
-					wordPatternSupplied =  m.Groups[1].Value.ToString();
+					wordPatternSupplied =  m.Groups[1].Value;
 					string test = "A";
 					Convert.ToChar(test);
 					//hackHack for 4-digit hex - should find more general solution

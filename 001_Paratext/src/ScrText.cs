@@ -1029,7 +1029,7 @@ namespace Paratext
 				SetParameterValue("Language", "English");
 			try
 			{
-				languageEngine = (ScrLanguage)ScrTextCollection.GetLanguage(Language);
+				languageEngine = ScrTextCollection.GetLanguage(Language);
 			}
 			catch (Exception)
 			{
@@ -1037,7 +1037,7 @@ namespace Paratext
 				// English, both in the engine and in the stored parameter.
 				MessageBox.Show(string.Format(Localizer.Str("{0}: Could not load language {1}. Switching to English."),
 					Name, Language));
-				languageEngine = (ScrLanguage)ScrTextCollection.GetLanguage("English");
+				languageEngine = ScrTextCollection.GetLanguage("English");
 				SetParameterValue("Language", "English");
 			}
 		}

@@ -168,14 +168,14 @@ namespace Paratext
 
 			// The third argument sets the direction: 1 maps forward from inForm to outForm; 0 maps
 			// backward with the forms swapped, which builds the reverse converter.
-			int result = TECkit_CreateConverter(table, table.Length, (byte)1, inForm, outForm, out converterAddress);
+			int result = TECkit_CreateConverter(table, table.Length, 1, inForm, outForm, out converterAddress);
 			if (result != 0)
 			{
 				// The prefixes (a) to (e) show which of the five creation steps failed; the native
 				// result code follows the file name.
 				throw new Exception(String.Format("(a) " + msgInvalidTeckitTable, fileName, result.ToString()));
 			}
-			result = TECkit_CreateConverter(table, table.Length, (byte)0, outForm, inForm, out reverseConverterAddress);
+			result = TECkit_CreateConverter(table, table.Length, 0, outForm, inForm, out reverseConverterAddress);
 			if (result != 0)
 			{
 				throw new Exception(String.Format("(b) " + msgInvalidTeckitTable, fileName, result.ToString()));
@@ -204,7 +204,7 @@ namespace Paratext
 				{
 					throw new Exception(String.Format("(d) " + msgInvalidTeckitTable, fileName, result.ToString()));
 				}
-				result = TECkit_CreateConverter(compiled, compiledLength, (byte)0, outForm, inForm, out reverseConverterAddress);
+				result = TECkit_CreateConverter(compiled, compiledLength, 0, outForm, inForm, out reverseConverterAddress);
 				if (result != 0)
 				{
 					throw new Exception(String.Format("(e) " + msgInvalidTeckitTable, fileName, result.ToString()));
@@ -261,7 +261,7 @@ namespace Paratext
 
 			int numBytesParsed;
 			int numOutBytes;
-			int result = TECkit_ConvertBuffer(this.converterAddress, inBuffer, inBuffer.Length, out numBytesParsed, buffer, buffer.Length, out numOutBytes, (byte)1);
+			int result = TECkit_ConvertBuffer(this.converterAddress, inBuffer, inBuffer.Length, out numBytesParsed, buffer, buffer.Length, out numOutBytes, 1);
 			// When the output buffer is full, the buffer doubles and the whole conversion restarts
 			// with another reset. This repeats until the output fits.
 			if ((result & kStatusMask_Basic) == kStatus_OutputBufferFull)
@@ -324,7 +324,7 @@ namespace Paratext
 
 			int numBytesParsed;
 			int numOutBytes;
-			int result = TECkit_ConvertBuffer(this.reverseConverterAddress, utf16BytesText, utf16BytesText.Length, out numBytesParsed, buffer, buffer.Length, out numOutBytes, (byte)1);
+			int result = TECkit_ConvertBuffer(this.reverseConverterAddress, utf16BytesText, utf16BytesText.Length, out numBytesParsed, buffer, buffer.Length, out numOutBytes, 1);
 			if ((result & kStatusMask_Basic) == kStatus_OutputBufferFull)
 			{
 				buffer = new byte[buffer.Length * 2];

@@ -57,11 +57,11 @@ namespace Paratext.ScriptureEditor
             usfmEditorControl.DisableReformat();
             MarkerDropdownControl markerDropdownControl = new MarkerDropdownControl();
             markerDropdownControl.Setup(usfmEditorControl, scriptureEditorControl, markerItems);
-            // The selection is cast through object to the mshtml metrics interface to read its
+            // The selection is cast to the mshtml metrics interface to read its
             // pixel offsets. The popup's top is the range's top plus its bounding height, which
             // puts it just below the line.
             mshtml.IHTMLTextRangeMetrics range =
-                (object) GetSelectionRange(usfmEditorControl) as mshtml.IHTMLTextRangeMetrics;
+                GetSelectionRange(usfmEditorControl) as mshtml.IHTMLTextRangeMetrics;
             PopupForm.Display(markerDropdownControl, usfmEditorControl.HtmlEditor, range.offsetLeft,
                 range.offsetTop + range.boundingHeight, delegate { usfmEditorControl.EnableReformat(); });
             return true;
@@ -118,8 +118,7 @@ namespace Paratext.ScriptureEditor
         {
             // Each call builds a new range from the current selection, so callers can move it
             // without moving the caret until they call select().
-            onlyconnect.IHTMLTxtRange range = editorControl.HtmlEditor.HtmlDocument2.GetSelection().createRange() as onlyconnect.IHTMLTxtRange;
-            return range;
+            return editorControl.HtmlEditor.HtmlDocument2.GetSelection().createRange() as onlyconnect.IHTMLTxtRange;
         }
 
         private void uiMarkerGrid_KeyDown(object sender, KeyEventArgs e)
@@ -252,7 +251,7 @@ namespace Paratext.ScriptureEditor
 
                 // A duplicate is used so that markerRange keeps its own position while this copy
                 // is written and collapsed.
-                onlyconnect.IHTMLTxtRange range = markerRange.duplicate() as onlyconnect.IHTMLTxtRange;
+                onlyconnect.IHTMLTxtRange range = markerRange.duplicate();
 
                 // Selected text is wrapped only when the tag has an end marker. With marker "k",
                 // selection "word" and an end marker "k*", the text becomes "\k word\k*".

@@ -31,7 +31,7 @@ namespace Paratext.ScriptureEditor
 		int oldSelStart;
 
 		public PartiallyEditableEditHandler (UsfmEditorControl editorControl) :
-			base ((Paratext.FormattedEditor.FormattedEditorControl)editorControl)
+			base (editorControl)
 		{
 		}
 

@@ -119,7 +119,7 @@ namespace Paratext.ScriptureEditor
 
         private Font GetToolTipFont()
         {
-            return new Font(usfmEditorControl.ScriptureText.DefaultFont, (float)usfmEditorControl.ScriptureText.DefaultFontSize);
+            return new Font(usfmEditorControl.ScriptureText.DefaultFont, usfmEditorControl.ScriptureText.DefaultFontSize);
         }
 
         private void toolTip_Draw(object sender, DrawToolTipEventArgs e)
