@@ -856,13 +856,11 @@ namespace Paratext
         /// </summary>
         public static string ScanFileForEncoding(string fileSpec)
         {
-            string ret = "";
             using (StreamReader sr = new StreamReader(fileSpec))
             {
                 string text = sr.ReadToEnd();
-                ret = ScanTextForForEncoding(text);
+                return ScanTextForForEncoding(text);
             }
-            return ret;
         }
 
 

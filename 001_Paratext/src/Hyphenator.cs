@@ -240,7 +240,6 @@ namespace Paratext
 		public string Hyphenate(ScrText scrText, VerseRef vref, bool mappedText)
 		{
 			string s;
-			string sHyphenated = "";
 			if (mappedText) //read the print draft copy of the book
 			{
 				// Reads a draft copy: "D:\proj\GEN.SFM" becomes
@@ -298,8 +297,7 @@ namespace Paratext
 					sSplit[i] = HyphenateNonMarkerText(sSplit[i], wordPattern);
 				}
 			}
-			sHyphenated = String.Join("", sSplit);
-			return sHyphenated;
+			return String.Join("", sSplit);
 		}
 
 		/// <summary>
@@ -309,18 +307,15 @@ namespace Paratext
 		/// </summary>
 		private string HyphenateNonMarkerText(string text, string wordPattern)
 		{
-			string val = "";
 			string[] sSplit = Regex.Split(text, wordPattern);
 			for (int i= 1; i < sSplit.Length; i+=2)
 			{
 				if (hyphDict.ContainsKey(sSplit[i]))
 				{	
-					val = hyphDict[sSplit[i]];	
-					sSplit[i] = val;
+					sSplit[i] = hyphDict[sSplit[i]];
 				}
 			}
-			string newSent = String.Join("", sSplit);
-			return newSent;
+			return String.Join("", sSplit);
 		}
 		
 		public string WordPattern

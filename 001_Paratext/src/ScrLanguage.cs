@@ -143,8 +143,7 @@ namespace Paratext
 		{
 			var section = name.Split('.')[0];
 			var key = name.Split('.')[1];
-			var value = ldsfile.Read(section, key) ?? "";
-			return value;
+			return ldsfile.Read(section, key) ?? "";
 		}
 
 		public void SetParameterValue(string name, string value)
@@ -241,8 +240,7 @@ namespace Paratext
 				var chars = from x in ldsfile.ReadSection("Characters").Where(x => x.Key.StartsWith("Chr"))
 							orderby SafeParse(x.Key.Substring(3))
 							select x.Value;
-				string chrs = String.Join("\r\n", chars) + "\r\n";
-				return chrs;
+				return String.Join("\r\n", chars) + "\r\n";
 			}
 
 			set

@@ -1065,8 +1065,7 @@ namespace Paratext
 			for (; offset < text.Length && !Char.IsWhiteSpace(text[offset])
 				&& text[offset] != '\\'; offset++) ;
 
-			string retVal = text.Substring(start, offset - start);
-			return retVal;
+			return text.Substring(start, offset - start);
 		}
 
 		public string GetVerseText(VerseRef vref, bool doMapIn)

@@ -459,8 +459,7 @@ namespace Paratext
             // other type is left as generated.
             if (valueType.IsEnum)
             {
-                ColumnReclassSpec reclass = new ColumnReclassSpec(name, typeof(SimpleGridEnumComboColumn));
-                return reclass;
+                return new ColumnReclassSpec(name, typeof(SimpleGridEnumComboColumn));
             }
             else
             {
@@ -504,8 +503,7 @@ namespace Paratext
                 throw new ApplicationException(
                     "Can only create columns from subclasses of DataGridViewColumn.");
             }
-            DataGridViewColumn result = (DataGridViewColumn)Activator.CreateInstance(proposedColumnClass);
-            return result;
+            return (DataGridViewColumn)Activator.CreateInstance(proposedColumnClass);
         }
 
         /// <summary>

@@ -137,7 +137,6 @@ namespace Paratext
         /// </summary>
         private void SetupColumnWidth()
         {
-            int width = this.Width;
             int max = 0;
             int strWidth = 0;
             // The column must be in a grid here, since the Graphics comes from its DataGridView.

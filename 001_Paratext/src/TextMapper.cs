@@ -45,10 +45,8 @@ namespace Paratext
 
 		public List<RegexReplacement> ReadMap(string changesFile, Encoding encoding)
 		{
-			List<RegexReplacement> replacements = new List<RegexReplacement>();
 			string[] changes = File.ReadAllLines(changesFile, encoding);
-			replacements = InputMap(changes);
-			return replacements;
+			return InputMap(changes);
 		}
 
 		private List<RegexReplacement> InputMap(string[] changes)

@@ -186,8 +186,7 @@ namespace Paratext
 			{
 				if (response.StatusCode == HttpStatusCode.NoContent)
 					return null;
-				string tmp = reader.ReadToEnd();
-				return tmp;
+				return reader.ReadToEnd();
 			}
 		}
 

@@ -29,7 +29,6 @@ namespace Paratext.ScriptureEditor
         {
             if (e.EventType == "mouseup")
             {
-                IHTMLElement elem = e.SrcElement;
                 IHTMLDOMNode node = e.SrcElement as IHTMLDOMNode;
                 if (node.childNodes.length == 0)
                     return S_FALSE;

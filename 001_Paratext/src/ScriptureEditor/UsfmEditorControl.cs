@@ -236,10 +236,7 @@ namespace Paratext.ScriptureEditor
 
 		protected override string ConvertSourceToXhtml(object source)
 		{
-			{
-				string usfm = source as string;
-				return ConvertUsfmToXhtml(usfm);
-			}
+			return ConvertUsfmToXhtml(source as string);
 		}
 
 		public string ConvertUsfmToXhtml(string usfm)
