@@ -124,7 +124,7 @@ namespace Paratext.UsfmDiff
 
 				// When true, the token indicates a paragraph(-like) token that acts as a paragraph
 				// only when there isn't an open note. If there is an open note then it is a character(-like) token
-				bool cAlyzeAsP = false;
+				bool treatAsPara = false;
 
 				if (token.Type == UsfmTokenType.Unknown)
 				{
@@ -132,7 +132,7 @@ namespace Paratext.UsfmDiff
 					// then we're going to assume that every unknown token is a paragraph-like token.
 					if (this.noteMarker == null && this.GetCloseTag(diffTokens, i) == null)
 					{
-						cAlyzeAsP = true;
+						treatAsPara = true;
 					}
 				}
 
@@ -182,7 +182,7 @@ namespace Paratext.UsfmDiff
 						}
 						break;
 					case UsfmTokenType.Unknown:
-						if (cAlyzeAsP)
+						if (treatAsPara)
 						{
 							this.CloseCharStyle();
 							this.CloseNoteStyle();
@@ -269,7 +269,7 @@ namespace Paratext.UsfmDiff
 						break;
 					case UsfmTokenType.Unknown:
 						// there's not much to do for an unknown element that doesn't close/end another sytle, all we can do is record it as a char
-						if (cAlyzeAsP)
+						if (treatAsPara)
 						{
 							this.paraMarker = token.Marker;
 							xmlw.WriteStartElement("para");

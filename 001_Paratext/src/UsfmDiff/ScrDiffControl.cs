@@ -525,15 +525,15 @@ public class ScrDiffControl :
   /// Backing delegate for ReferenceChanged. The Synchronized accessors lock on this instance while
   /// a handler is added or removed.
   /// </summary>
-  private EventHandler er;
+  private EventHandler referenceChanged;
   public event EventHandler ReferenceChanged
   { 
     [System.Runtime.CompilerServices.MethodImpl(
       System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-    add { er += value; }
+    add { referenceChanged += value; }
     [System.Runtime.CompilerServices.MethodImpl(
       System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-    remove { er -= value; }
+    remove { referenceChanged -= value; }
   }
 
   /// <summary>
@@ -755,16 +755,16 @@ public class ScrDiffControl :
       uiScrEditor1.EditorControl.HtmlEditor.HtmlDocument2);
     if (selection == null)
       return false;
-    onlyconnect.IHTMLElement nextElement = 
+    onlyconnect.IHTMLElement previousElement = 
       HtmlUtilities.GetPreviousElement(selection);
-    if (nextElement == null)
+    if (previousElement == null)
       return false;
 
     // A diffid comment before the caret, as after a chapter's last change, is a change of its own.
-    bool seenTextNode = ((onlyconnect.IHTMLDOMNode)nextElement).nodeType == 8 &&
-      ((onlyconnect.IHTMLDOMNode)nextElement).nodeValue.ToString().StartsWith("diffid:");
+    bool seenTextNode = ((onlyconnect.IHTMLDOMNode)previousElement).nodeType == 8 &&
+      ((onlyconnect.IHTMLDOMNode)previousElement).nodeValue.ToString().StartsWith("diffid:");
     foreach (onlyconnect.IHTMLDOMNode node in HtmlUtilities.ReverseDOM(
-      nextElement as onlyconnect.IHTMLDOMNode, seenTextNode))
+      previousElement as onlyconnect.IHTMLDOMNode, seenTextNode))
     {
       if (node.nodeType == 3)
         seenTextNode = true;
@@ -823,8 +823,8 @@ public class ScrDiffControl :
         ignoreReferenceChanges = false;
       }
     }
-    if (er != null)
-      er(this, EventArgs.Empty);
+    if (referenceChanged != null)
+      referenceChanged(this, EventArgs.Empty);
   }
 
   /// <summary>
