@@ -327,10 +327,10 @@ namespace Paratext
 			{
 				if (ignoreDiacritics && CharacterCategorizer.IsDiacritic(c))
 					continue; // skip over diacritics.
-				string uselc;
+				string charPattern;
 				if (matchCase)
 				{
-					uselc = Regex.Escape(c.ToString());
+					charPattern = Regex.Escape(c.ToString());
 				}
 				else
 				{
@@ -340,16 +340,16 @@ namespace Paratext
 					char lcChar = CharacterCategorizer.ToLower(c);
 					if (ucChar != lcChar)
 					{
-						uselc = String.Format("[{0}{1}]", Regex.Escape(ucChar.ToString()), Regex.Escape(lcChar.ToString()));
+						charPattern = String.Format("[{0}{1}]", Regex.Escape(ucChar.ToString()), Regex.Escape(lcChar.ToString()));
 					}
 					else
 					{
-						uselc = Regex.Escape(lcChar.ToString());
+						charPattern = Regex.Escape(lcChar.ToString());
 					}
 				}
 
 				// Compose regex from scratch
-				regex.Append(uselc);
+				regex.Append(charPattern);
 				// Ignore diacritics.
 				if (ignoreDiacritics)
 				{
@@ -641,13 +641,13 @@ namespace Paratext
 				char punctuationBreaker = GetParameterValue("General.separator").Length > 0 ? GetParameterValue("General.separator")[0] : '/';
 				int i = 0;
 				string wordForming = "";
-				string caseInsenstiveLowers = "";
-				string caseInsenstiveUppers = "";
+				string caseInsensitiveLowers = "";
+				string caseInsensitiveUppers = "";
 				while (true)
 				{
 					i++;
-					string section = "Chr" + i.ToString("D2");
-					string value = GetParameterValue("Characters." + section);
+					string key = "Chr" + i.ToString("D2");
+					string value = GetParameterValue("Characters." + key);
 					if (value == "")
 						break;
 
@@ -670,8 +670,8 @@ namespace Paratext
 							if (char.ToUpper(lower) != upper)
 							{
 								// They are in fact different cases.
-								caseInsenstiveUppers += lower;
-								caseInsenstiveLowers += upper;
+								caseInsensitiveUppers += lower;
+								caseInsensitiveLowers += upper;
 							}
 
 						}
@@ -681,7 +681,7 @@ namespace Paratext
 				string wordMedialPunctuation = GetParameterValue("Punctuation.medial");
 				wordMedialPunctuation += " \u200C \u200D"; // non-joiner and joiner are formatting not punct, but handled like this
 				string diacritics = GetParameterValue("Punctuation.diacritics");
-				characterCategorizer = new CharacterCategorizer(wordForming, wordMedialPunctuation, diacritics, caseInsenstiveLowers, caseInsenstiveUppers);
+				characterCategorizer = new CharacterCategorizer(wordForming, wordMedialPunctuation, diacritics, caseInsensitiveLowers, caseInsensitiveUppers);
 				return characterCategorizer;
 			}
 		}

@@ -59,7 +59,7 @@ namespace Paratext
 		    VerseRef foundVerseRef = null;
 			// When verseRef carries a segment, the comparisons below include the segment;
 			// otherwise segments are ignored.
-			bool multiVerse = verseRef.Segment.Length > 0;
+			bool hasSegment = verseRef.Segment.Length > 0;
 		    // One reference is reused for every verse marker and only its Verse is overwritten, so
 		    // a match must be cloned before the loop changes it again.
 		    var checkRef = new VerseRef(verseRef.Book, verseRef.Chapter, "0", scrText.Versification);
@@ -78,7 +78,7 @@ namespace Paratext
 						foundVerseRef = checkRef.Clone();
 						break;
 					}
-					if (multiVerse)
+					if (hasSegment)
 						compare = checkRef.BBBCCCVVVS().CompareTo(verseRef.BBBCCCVVVS());
 					else
 						compare = checkRef.BBBCCCVVV().CompareTo(verseRef.BBBCCCVVV());
@@ -157,10 +157,10 @@ namespace Paratext
 
         public VerseUsfm GetVerseUsfm(VerseRef verseRef, bool doMapIn, bool exact)
         {
-            var node = GetVerseTokens(verseRef, doMapIn, exact);
-            if (node == null)
+            var verseTokens = GetVerseTokens(verseRef, doMapIn, exact);
+            if (verseTokens == null)
                 return null;
-            return node.ToVerseUsfm();
+            return verseTokens.ToVerseUsfm();
         }
 
         public IEnumerable<VerseUsfm> VerseUsfm(string usfm, int bookNum)

@@ -189,10 +189,10 @@ namespace Paratext
 						ScrJustificationType.scCenter,
 						ScrJustificationType.scRight,
 						ScrJustificationType.scBoth};
-					int langIndex = new List<string>(justTexts).IndexOf(anEntry.Text.ToLower());
-					if (langIndex == -1)
+					int index = new List<string>(justTexts).IndexOf(anEntry.Text.ToLower());
+					if (index == -1)
 						throw new Exception(qTag.Marker + ": " + Localizer.Str("Invalid \\Justification") + " [" + anEntry.Text + "]");
-					qTag.JustificationType = justTypes[langIndex];
+					qTag.JustificationType = justTypes[index];
 				}
 				else if (anEntry.Marker == "bold")
 					qTag.Bold = true;
@@ -233,10 +233,10 @@ namespace Paratext
 						ScrStyleType.scCharacterStyle, 
 						ScrStyleType.scParagraphStyle, 
 						ScrStyleType.scNoteStyle};
-					int langIndex = new List<string>(styleTypes).IndexOf(anEntry.Text.ToLower());
-					if (langIndex == -1)
+					int index = new List<string>(styleTypes).IndexOf(anEntry.Text.ToLower());
+					if (index == -1)
 						throw new Exception(qTag.Marker + ": " + Localizer.Str(@"Invalid \Styletype [" + anEntry.Text + "]"));
-					qTag.StyleType = styleValues[langIndex];
+					qTag.StyleType = styleValues[index];
 				}
 				else
                     throw new Exception(qTag.Marker + ": " + Localizer.Str(@"Invalid marker"));
@@ -326,10 +326,10 @@ namespace Paratext
 				qTag.AddTextProperty(TextProperties.scChapter);
 			if (text == "versenumber")
 				qTag.AddTextProperty(TextProperties.scVerse);
-			int langIndex = new List<string>(texts).IndexOf(text);
-			if (langIndex == -1)
+			int index = new List<string>(texts).IndexOf(text);
+			if (index == -1)
 				throw new Exception(qTag.Marker + ": " + Localizer.Str(@"Invalid \TextType [" + text + "]"));
-			qTag.TextType = values[langIndex];
+			qTag.TextType = values[index];
 		}
 
 		/// <summary>
@@ -357,10 +357,10 @@ namespace Paratext
 			{
 				if (property.Trim() == "")
 					continue;
-				int langIndex = new List<string>(texts).IndexOf(property);
-				if (langIndex == -1)
+				int index = new List<string>(texts).IndexOf(property);
+				if (index == -1)
 					throw new Exception(qTag.Marker + ": " + Localizer.Str(@"Invalid \TextProperties") + " [" + property + "]");
-				qTag.AddTextProperty(values[langIndex]);
+				qTag.AddTextProperty(values[index]);
 			}
 			// Nonpublishable wins, so "publishable nonpublishable" leaves only the nonpublishable
 			// flag set.

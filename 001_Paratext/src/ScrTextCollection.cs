@@ -131,13 +131,13 @@ namespace Paratext
 			names.Sort();
 
 			// load each text in our Paratext settings directory (at HKLM; root/settings)
-			foreach (string name_ in names)
+			foreach (string projectName in names)
 			{
-				if (name_.Length >= 1)
+				if (projectName.Length >= 1)
 				{
 					// Comparisons use the lowercased name; the project is opened, and
 					// byChapterProjects keeps it, under the name as found on disk.
-					string lowerCase = name_.ToLower();
+					string lowerCase = projectName.ToLower();
 					// skip the special original language texts and temp texts
 					if (lowerCase != "lxx"
 						&& lowerCase != "grk"
@@ -156,14 +156,14 @@ namespace Paratext
 
 						try
 						{
-							ScrText scrText = new ScrText(name_);
+							ScrText scrText = new ScrText(projectName);
 
 							if (IsValid(scrText, lowerCase))
 							{
 								// Chapter-per-file projects are held aside and only reach scrTexts
 								// through UpgradeByChapterProject.
 								if (scrText.FiledByChapter)
-									byChapterProjects.Add(name_);
+									byChapterProjects.Add(projectName);
 								else
 									scrTexts[scrText.Name] = scrText;
 							}
@@ -218,8 +218,8 @@ namespace Paratext
 		{
 			// If conversion throws, the name stays in the pending list; on success Add raises the
 			// collection-changed event before the name is removed.
-			ScrText srcText = ScrText.ConvertFromByChapter(name);
-			Add(srcText);
+			ScrText scrText = ScrText.ConvertFromByChapter(name);
+			Add(scrText);
 			byChapterProjects.Remove(name);
 		}
 
@@ -241,7 +241,7 @@ namespace Paratext
 
 			// The 11 is the length of "<Directory>", so "<Directory>C:\old</Directory>" yields
 			// "C:\old".
-			string start = text.Substring(startTag + 11, endTag - startTag - 11);
+			string oldDir = text.Substring(startTag + 11, endTag - startTag - 11);
 			// Maps the file name to its folder name under the settings folder; for example, both
 			// syr7 and sya7 map to "syr".
 			switch (name)
@@ -267,13 +267,13 @@ namespace Paratext
 			string newDir = Path.Combine(SettingsDirectory, name);
 			// The file is rewritten only when its current folder is missing, the new folder
 			// exists, and the two paths differ.
-			if (Directory.Exists(start))
+			if (Directory.Exists(oldDir))
 				return;
 
 			if (!Directory.Exists(newDir))
 				return;
 
-			if (start == newDir)
+			if (oldDir == newDir)
 				return;
 
 			// Only the text between the tags is replaced; the rest of the file is written back

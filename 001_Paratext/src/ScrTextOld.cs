@@ -547,11 +547,11 @@ namespace Paratext
 		public event EventHandler<TextChangedEventArgs> TextChanged
 		{
 			// Add and remove are synchronized so handlers can be attached from several threads;
-			// PutText reads ef directly when raising the event.
+			// PutText reads textChanged directly when raising the event.
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			add { ef += value; }
+			add { textChanged += value; }
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
-			remove { ef -= value; }
+			remove { textChanged -= value; }
 		}
 		#endregion
 
@@ -660,8 +660,8 @@ namespace Paratext
 			reference.Parse(vref.ToString());
 			sctext.PutText(reference, chapter == null ? 0 : 1, doMapOut ? 1 : 0, usfm);
 			// Raised only after the COM write returns, so a write that throws raises no event.
-			if (ef != null)
-				ef(this, new TextChangedEventArgs(vref.Book, chapter, textLock));
+			if (textChanged != null)
+				textChanged(this, new TextChangedEventArgs(vref.Book, chapter, textLock));
 		}
 
 		public bool RightToLeft
@@ -874,7 +874,7 @@ namespace Paratext
 		/// null.
 		/// </summary>
 		private string directory;
-		private EventHandler<TextChangedEventArgs> ef;
+		private EventHandler<TextChangedEventArgs> textChanged;
 		private Dictionary<string, ScrTag> tagCache = new Dictionary<string, ScrTag>();
 		private Dictionary<string, SCTag> scTagCache = new Dictionary<string,SCTag>();
 		/// <summary>

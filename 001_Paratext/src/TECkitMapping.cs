@@ -461,10 +461,10 @@ namespace Paratext
 			// Reserves one char per input byte and then trims the string to the number of chars
 			// actually produced.
 			char[] target = new char[data.Length];
-			int utf8BytesUsed, targetCharsMade;
+			int bytesUsed, targetCharsMade;
 			bool completed;
 			decoder.Convert(data, 0, data.Length, target, 0, target.Length,
-				true, out utf8BytesUsed, out targetCharsMade,
+				true, out bytesUsed, out targetCharsMade,
 				out completed);
 			return new string(target).Substring(0, targetCharsMade);
 		}

@@ -7,7 +7,7 @@ using System;
 namespace Paratext
 {
 	/// <summary>
-	/// Argument to the event TextChangedHandler.OnTextChanged.
+	/// Argument to the event IGetText.TextChanged.
 	/// </summary>
 	public class TextChangedEventArgs : EventArgs
 	{
