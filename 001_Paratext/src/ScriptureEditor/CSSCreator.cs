@@ -28,20 +28,20 @@ namespace Paratext.ScriptureEditor
         /// </summary>
         public string CreateCSS(ScrText scrText, double zoom)
         {
-            var usfmBuilder = new StringBuilder();
+            var cssBuilder = new StringBuilder();
             // Read once and used for every tag, so left and right justification and margins are
             // all mirrored the same way.
             bool isRTL = scrText.LanguageEngine.RightToLeft;
 
             // .usfm is the base class for all usfm tags
-            usfmBuilder.AppendLine(".usfm {");
-            usfmBuilder.AppendFormat(" font-family:\"{0}\";\n", scrText.DefaultFont);
+            cssBuilder.AppendLine(".usfm {");
+            cssBuilder.AppendFormat(" font-family:\"{0}\";\n", scrText.DefaultFont);
             // InvariantCulture keeps a dot as the decimal separator, because a comma from some
             // locales would make the CSS value invalid.
-            usfmBuilder.AppendFormat(CultureInfo.InvariantCulture, " font-size:{0}pt;\n", scrText.DefaultFontSize * zoom);
+            cssBuilder.AppendFormat(CultureInfo.InvariantCulture, " font-size:{0}pt;\n", scrText.DefaultFontSize * zoom);
             if (isRTL)
-                usfmBuilder.AppendLine("direction: rtl;");
-            usfmBuilder.AppendLine("}");
+                cssBuilder.AppendLine("direction: rtl;");
+            cssBuilder.AppendLine("}");
 
 
             int styleNum = 0;
@@ -59,30 +59,30 @@ namespace Paratext.ScriptureEditor
 
                 // When XMLTag is empty the marker names the class, so each tag gets exactly one
                 // selector.
-                usfmBuilder.AppendFormat(".usfm_{0} {{ \n", tag.XMLTag.Length > 0 ? tag.XMLTag : tag.Marker);
+                cssBuilder.AppendFormat(".usfm_{0} {{ \n", tag.XMLTag.Length > 0 ? tag.XMLTag : tag.Marker);
 
                 if (tag.Bold)
-                    usfmBuilder.AppendLine(" font-weight:bold;");
+                    cssBuilder.AppendLine(" font-weight:bold;");
 
                 if (tag.ColorValue != Color.Black) /* default paratext color */
-                    usfmBuilder.AppendFormat(" color:{0};\n", ColorTranslator.ToHtml(tag.ColorValue));
+                    cssBuilder.AppendFormat(" color:{0};\n", ColorTranslator.ToHtml(tag.ColorValue));
 
                 // FormatScaledInt turns the stored thousandths of an inch into zoomed inches.
                 if (tag.FirstLineIndent != 0) /* need to convert paratext unit (1000ths of an inch) to inches */
-                    usfmBuilder.AppendFormat(" text-indent:{0}in;\n", FormatScaledInt(tag.FirstLineIndent, zoom));
+                    cssBuilder.AppendFormat(" text-indent:{0}in;\n", FormatScaledInt(tag.FirstLineIndent, zoom));
 
                 if (tag.Fontname.Length > 0)
-                    usfmBuilder.AppendFormat(" font-family:\"{0}\";\n", tag.Fontname);
+                    cssBuilder.AppendFormat(" font-family:\"{0}\";\n", tag.Fontname);
 
                 // A size of 12 maps to 100%, and the zoom factor then multiplies that percentage.
                 if (tag.FontSize > 0) /* paratext fonts are in units of 12pt, convert to a percent */
-                    usfmBuilder.AppendFormat(CultureInfo.InvariantCulture, " font-size:{0}%;\n", tag.FontSize * 100 / 12 * zoom);
+                    cssBuilder.AppendFormat(CultureInfo.InvariantCulture, " font-size:{0}%;\n", tag.FontSize * 100 / 12 * zoom);
 
                 if (tag.SmallCaps)
-                    usfmBuilder.AppendLine(" font-variant: small-caps;");
+                    cssBuilder.AppendLine(" font-variant: small-caps;");
 
                 if (tag.Italic)
-                    usfmBuilder.AppendLine(" font-style:italic;");
+                    cssBuilder.AppendLine(" font-style:italic;");
 
                 // Justification types other than these four add no text-align, so the element
                 // keeps its inherited alignment.
@@ -92,21 +92,21 @@ namespace Paratext.ScriptureEditor
                     // text-align:right and stays on the reading-start side.
                     case ScrJustificationType.scLeft:
                         if (!isRTL)
-                            usfmBuilder.AppendLine(" text-align:left;");
+                            cssBuilder.AppendLine(" text-align:left;");
                         else
-                            usfmBuilder.AppendLine(" text-align:right;");
+                            cssBuilder.AppendLine(" text-align:right;");
                         break;
                     case ScrJustificationType.scRight:
                         if (!isRTL)
-                            usfmBuilder.AppendLine(" text-align:right;");
+                            cssBuilder.AppendLine(" text-align:right;");
                         else
-                            usfmBuilder.AppendLine(" text-align:left;");
+                            cssBuilder.AppendLine(" text-align:left;");
                         break;
                     case ScrJustificationType.scCenter:
-                        usfmBuilder.AppendLine(" text-align:center;");
+                        cssBuilder.AppendLine(" text-align:center;");
                         break;
                     case ScrJustificationType.scBoth:
-                        usfmBuilder.AppendLine(" text-align:justify;");
+                        cssBuilder.AppendLine(" text-align:justify;");
                         break;
                 }
 
@@ -117,9 +117,9 @@ namespace Paratext.ScriptureEditor
                 if (tag.LeftMargin > 0)
                 {
                     if (!isRTL)
-                        usfmBuilder.AppendFormat(" margin-left:{0}in;\n", FormatScaledInt(tag.LeftMargin, zoom));
+                        cssBuilder.AppendFormat(" margin-left:{0}in;\n", FormatScaledInt(tag.LeftMargin, zoom));
                     else
-                        usfmBuilder.AppendFormat(" margin-right:{0}in;\n", FormatScaledInt(tag.LeftMargin, zoom));
+                        cssBuilder.AppendFormat(" margin-right:{0}in;\n", FormatScaledInt(tag.LeftMargin, zoom));
                 }
 
                 switch (tag.LineSpacing)
@@ -127,10 +127,10 @@ namespace Paratext.ScriptureEditor
                     case 0: //Leave this case as normal space
                         break;
                     case 1:
-                        usfmBuilder.AppendLine(" line-height:1.5;");
+                        cssBuilder.AppendLine(" line-height:1.5;");
                         break;
                     case 2:
-                        usfmBuilder.AppendLine(" line-height:2;");
+                        cssBuilder.AppendLine(" line-height:2;");
                         break;
                     default: //Case is 3 or greater, leave as normal space also
                         break;
@@ -139,45 +139,45 @@ namespace Paratext.ScriptureEditor
                 if (tag.RightMargin > 0)
                 {
                     if (!isRTL)
-                        usfmBuilder.AppendFormat(" margin-right:{0}in;\n", FormatScaledInt(tag.RightMargin, zoom));
+                        cssBuilder.AppendFormat(" margin-right:{0}in;\n", FormatScaledInt(tag.RightMargin, zoom));
                     else
-                        usfmBuilder.AppendFormat(" margin-left:{0}in;\n", FormatScaledInt(tag.RightMargin, zoom));
+                        cssBuilder.AppendFormat(" margin-left:{0}in;\n", FormatScaledInt(tag.RightMargin, zoom));
                 }
 
                 if (tag.SpaceAfter > 0)
-                    usfmBuilder.AppendFormat(CultureInfo.InvariantCulture, " margin-bottom:{0}pt;\n", tag.SpaceAfter * zoom);
+                    cssBuilder.AppendFormat(CultureInfo.InvariantCulture, " margin-bottom:{0}pt;\n", tag.SpaceAfter * zoom);
 
                 if (tag.SpaceBefore > 0)
-                    usfmBuilder.AppendFormat(CultureInfo.InvariantCulture, " margin-top:{0}pt;\n", tag.SpaceBefore * zoom);
+                    cssBuilder.AppendFormat(CultureInfo.InvariantCulture, " margin-top:{0}pt;\n", tag.SpaceBefore * zoom);
 
                 if (tag.Subscript)
                 {
                     // These are written after the earlier font-size and line-height, and in CSS a
                     // later declaration in the same rule wins, so 0.66em and zero line height
                     // override them.
-                    usfmBuilder.AppendLine(" line-height: 0;");
-                    usfmBuilder.AppendLine(" vertical-align: text-bottom;");
-                    usfmBuilder.AppendLine(" font-size: 0.66em;");
+                    cssBuilder.AppendLine(" line-height: 0;");
+                    cssBuilder.AppendLine(" vertical-align: text-bottom;");
+                    cssBuilder.AppendLine(" font-size: 0.66em;");
                 }
 
                 if (tag.Superscript)
                 {
-                    usfmBuilder.AppendLine(" line-height: 0;");
-                    usfmBuilder.AppendLine(" vertical-align: text-top;");
-                    usfmBuilder.AppendLine(" font-size: 0.66em;");
+                    cssBuilder.AppendLine(" line-height: 0;");
+                    cssBuilder.AppendLine(" vertical-align: text-top;");
+                    cssBuilder.AppendLine(" font-size: 0.66em;");
                 }
 
                 if (tag.Underline)
-                    usfmBuilder.AppendLine(" text-decoration:underline;");
+                    cssBuilder.AppendLine(" text-decoration:underline;");
 
                 if (tag.SmallCaps)
-                    usfmBuilder.AppendLine(" font-variant:smallcaps;");
+                    cssBuilder.AppendLine(" font-variant:smallcaps;");
 
-                usfmBuilder.AppendLine("}");
-                usfmBuilder.AppendLine("");
+                cssBuilder.AppendLine("}");
+                cssBuilder.AppendLine("");
             }
 
-            return usfmBuilder.ToString();
+            return cssBuilder.ToString();
         }
 
         /// <summary>

@@ -282,9 +282,9 @@ namespace Paratext.ScriptureEditor
                 if (nextCharSpace)
                 {
                     // Moves the caret one character on, past the space that was already there.
-                    onlyconnect.IHTMLTxtRange range2 = GetSelectionRange(usfmEditorControl);
-                    range2.move("character", 1);
-                    range2.select();
+                    onlyconnect.IHTMLTxtRange caret = GetSelectionRange(usfmEditorControl);
+                    caret.move("character", 1);
+                    caret.select();
                 }
             }
             finally

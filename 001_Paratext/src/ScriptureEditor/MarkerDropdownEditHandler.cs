@@ -47,16 +47,16 @@ namespace Paratext.ScriptureEditor
             if (e.EventType.Equals("keypress") && paraMarkerItemSource != null)
             {
                 onlyconnect.IHTMLSelectionObject selection = htmlEditor.HtmlDocument2.GetSelection();
-                onlyconnect.IHTMLTxtRange textRange2 = (onlyconnect.IHTMLTxtRange) selection.createRange();
+                onlyconnect.IHTMLTxtRange selectionRange = (onlyconnect.IHTMLTxtRange) selection.createRange();
                 if (e.keyCode == (int)Keys.Enter)
                 {
                     // This is the character just before the end of the selection, found by
                     // collapsing a duplicate to its end and moving its start back one.
-                    onlyconnect.IHTMLTxtRange previousCharacterRange = textRange2.duplicate();
+                    onlyconnect.IHTMLTxtRange previousCharacterRange = selectionRange.duplicate();
                     previousCharacterRange.collapse(false);
                     previousCharacterRange.moveStart("character", -1);
                     string previousCharacter = previousCharacterRange.text;
-                    onlyconnect.IHTMLTxtRange nextCharacterRange = textRange2.duplicate();
+                    onlyconnect.IHTMLTxtRange nextCharacterRange = selectionRange.duplicate();
                     nextCharacterRange.collapse(false);
                     nextCharacterRange.moveEnd("character", 1);
                     string nextCharacter = nextCharacterRange.text;
@@ -70,15 +70,15 @@ namespace Paratext.ScriptureEditor
                     if (nextCharacter == null || !nextCharacter.Equals(" "))
                         replaceContent += " ";
                     // Replaces the current selection with the built text.
-                    textRange2.text = replaceContent;
+                    selectionRange.text = replaceContent;
                     if (replaceContent.EndsWith(" "))
                     {
                         // Place the caret before the trailing space
-                        textRange2.collapse(false);
+                        selectionRange.collapse(false);
                         // Steps back over the trailing space, so the caret sits at the start of
                         // the new line and the chosen marker lands before that space.
-                        textRange2.move("character", -1);
-                        textRange2.select();
+                        selectionRange.move("character", -1);
+                        selectionRange.select();
                     }
 
                     // The dropdown reads the selection at this new caret position, so the chosen

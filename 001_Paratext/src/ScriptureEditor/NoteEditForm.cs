@@ -648,7 +648,7 @@ namespace Paratext.ScriptureEditor
 			// with the same return value.
 			if (e.EventType.Equals("mouseup") && NoteUtils.IsElementCaller(e.SrcElement))
 			{
-				NoteUtils.ShowNodeEditForm(e.SrcElement, scriptureEditor);
+				NoteUtils.ShowNoteEditForm(e.SrcElement, scriptureEditor);
 			}
 
 			return S_FALSE;
@@ -693,7 +693,7 @@ namespace Paratext.ScriptureEditor
 			return elem.tagName == "SPAN" && elem.className != null && elem.className.StartsWith("caller");
 		}
 
-		public static void ShowNodeEditForm(IHTMLElement elem, ScriptureEditorControl scriptureEditor)
+		public static void ShowNoteEditForm(IHTMLElement elem, ScriptureEditorControl scriptureEditor)
 		{
 			// Get the node elements of interest.
 			IHTMLDOMNode span = elem as IHTMLDOMNode;

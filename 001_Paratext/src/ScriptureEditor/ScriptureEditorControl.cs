@@ -451,20 +451,20 @@ namespace Paratext.ScriptureEditor
             var usfm = uiUsfmEditorControl.Usfm;
 
             string usfx;
-            string postXhtml;
+            string processedUsfx;
             string xhtml;
             string roundtrippedUsfm;
 
             // The round trip works on the current editor contents, whereas the first section of
             // the report prints loadedUsfm, the text as last loaded or saved.
-            uiUsfmEditorControl.RoundtripUsfm(usfm, out usfx, out postXhtml, out xhtml, out roundtrippedUsfm);
+            uiUsfmEditorControl.RoundtripUsfm(usfm, out usfx, out processedUsfx, out xhtml, out roundtrippedUsfm);
 
             b.AppendLine("USFM------------------------------------");
             b.AppendLine(loadedUsfm);
             b.AppendLine("USFX------------------------------------");
             b.AppendLine(usfx);
             b.AppendLine("Processed USFX--------------------------");
-            b.AppendLine(postXhtml);
+            b.AppendLine(processedUsfx);
             b.AppendLine("XHTML-----------------------------------");
             b.AppendLine(xhtml);
             b.AppendLine("HTML-----------------------------------");
@@ -1417,12 +1417,12 @@ namespace Paratext.ScriptureEditor
                         return;
 
                     // Find the first non-zero verse ref element after the start element.
-                    IHTMLElement startLensElem = null;
+                    IHTMLElement stopElem = null;
                     foreach (IHTMLDOMNode node in HtmlUtilities.ForwardDOM(startElem as IHTMLDOMNode, false))
                     {
                         if (node.nodeType == 1 && GetReferenceForElement(node as IHTMLElement) != null)
                         {
-                            startLensElem = node as IHTMLElement;
+                            stopElem = node as IHTMLElement;
                             break;
                         }
                     }
@@ -1430,9 +1430,9 @@ namespace Paratext.ScriptureEditor
                     // The callback is passed only when there is text to match, so the note editor
                     // can open only for a non-empty selection.
                     if (value.SelectedText == "")
-                        uiUsfmEditorControl.SelectUsfmSelection(value, startElem, 0, startLensElem, null);
+                        uiUsfmEditorControl.SelectUsfmSelection(value, startElem, 0, stopElem, null);
                     else
-                        uiUsfmEditorControl.SelectUsfmSelection(value, startElem, 0, startLensElem,
+                        uiUsfmEditorControl.SelectUsfmSelection(value, startElem, 0, stopElem,
                             SelectionInUsfmRange);
                 });
             }
@@ -1446,7 +1446,7 @@ namespace Paratext.ScriptureEditor
             IHTMLElement parentElement = usfmRangeNode.parentNode as IHTMLElement;
             if (NoteUtils.IsElementCaller(parentElement))
             {
-                NoteUtils.ShowNodeEditForm(parentElement, this);
+                NoteUtils.ShowNoteEditForm(parentElement, this);
             }
         }
 

@@ -281,10 +281,10 @@ namespace Paratext.ScriptureEditor
         {
             try
             {
-                Assembly CodeBase = Assembly.GetExecutingAssembly();
+                Assembly assembly = Assembly.GetExecutingAssembly();
                 // The prefix and the file name are joined directly, so a prefix has to end with a
                 // dot, as the standard one does.
-                Stream stream = CodeBase.GetManifestResourceStream(path + name);
+                Stream stream = assembly.GetManifestResourceStream(path + name);
 
                 // A missing resource gives a null stream, which is mapped to null just like a
                 // missing file.

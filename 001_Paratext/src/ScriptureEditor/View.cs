@@ -75,8 +75,8 @@ namespace Paratext.ScriptureEditor
             {
                 // The resource ScriptureBase.css is looked up under the namespace of
                 // ScriptureView. It is read again on every access and not cached.
-                Assembly CodeBase = Assembly.GetExecutingAssembly();
-                using (TextReader reader = new StreamReader(CodeBase.GetManifestResourceStream(
+                Assembly assembly = Assembly.GetExecutingAssembly();
+                using (TextReader reader = new StreamReader(assembly.GetManifestResourceStream(
                     typeof(ScriptureView), "ScriptureBase.css")))
                     return reader.ReadToEnd();
             }
