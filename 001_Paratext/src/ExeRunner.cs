@@ -212,16 +212,16 @@ namespace Paratext
             // progress manager reports cancellation, which ends in ProgressCancelledException.
             int timeout = WaitMilliseconds > 0 ? WaitMilliseconds : int.MaxValue; // if you don't set wait milliseconds, we'll just wait indefinitely
             int accum = 0;
-            int ub = 500;
+            int pollInterval = 500;
 
             while (true)
             {
-                process.WaitForExit(ub);
+                process.WaitForExit(pollInterval);
                 if (process.HasExited)
                     return;
                 if (ElleTro.Library.Progress.Progress.Mgr.Cancelled)
                     break;
-                accum += ub;
+                accum += pollInterval;
                 if (accum > timeout)
                 {
                     if (!gotOutput)

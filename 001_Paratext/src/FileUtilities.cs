@@ -859,12 +859,12 @@ namespace Paratext
             using (StreamReader sr = new StreamReader(fileSpec))
             {
                 string text = sr.ReadToEnd();
-                return ScanTextForForEncoding(text);
+                return ScanTextForEncoding(text);
             }
         }
 
 
-        public static string ScanTextForForEncoding(string text)
+        public static string ScanTextForEncoding(string text)
         {
             // Group 2 is the word after "encoding" or "codepage" and '='. The word must be
             // followed by whitespace, so "encoding = utf8 " gives "utf8", but the same marker at
@@ -914,16 +914,16 @@ namespace Paratext
             {
                 // Passing -1 means the whole file: the count becomes the file length from
                 // FileInfo.Length, cast to int.
-                int bytesToRead2 = bytesToRead;
+                int byteCount = bytesToRead;
                 if (bytesToRead == -1)
                 {
                     System.IO.FileInfo fi = new FileInfo(fileSpec);
-                    bytesToRead2 = (int)fi.Length;
+                    byteCount = (int)fi.Length;
                 }
                 inputTextFile = new SCRIPTURETEXTFILELib.SCTextFileClass();
                 inputTextFile.OpenTextFile(fileSpec);
                 inputTextFile.Encoding = encoding;
-                text = inputTextFile.Read(bytesToRead2);
+                text = inputTextFile.Read(byteCount);
             }
             catch
             {

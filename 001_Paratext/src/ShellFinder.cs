@@ -67,9 +67,9 @@ namespace Paratext
                 if (executableFullPath != null)
                     return;
 
-                foreach (string semiDelimitedPaths in IterateSearchPaths())
+                foreach (string folder in IterateSearchPaths())
                 {
-                    executableFullPath = Path.Combine(semiDelimitedPaths, ExecutableName);
+                    executableFullPath = Path.Combine(folder, ExecutableName);
                     if (File.Exists(ExecutableFullPath))
                         return;
                 }
@@ -114,14 +114,14 @@ namespace Paratext
         {
             if (!String.IsNullOrEmpty(ExtraPath))
             {
-                foreach (string semiDelimitedPaths in PathSplit(ExtraPath))
-                    yield return semiDelimitedPaths; // in case ExtraPath could be precisely for the executable we're looking for, or in the case of a MDI app, all Debug[ release
+                foreach (string folder in PathSplit(ExtraPath))
+                    yield return folder; // in case ExtraPath could be precisely for the executable we're looking for, or in the case of a MDI app, all Debug[ release
             }
 
             if (SearchSystemPath)
             {
-                foreach (string semiDelimitedPaths in PathSplit(Environment.GetEnvironmentVariable("path")))
-                    yield return semiDelimitedPaths;
+                foreach (string folder in PathSplit(Environment.GetEnvironmentVariable("path")))
+                    yield return folder;
             }
         }
 

@@ -62,18 +62,18 @@ namespace Paratext
 		/// </summary>
 		private void zip_InsertDisk(int lDiskNumber, ref bool bDiskInserted)
 		{
-			DialogResult drsponse;
+			DialogResult response;
 			if (lDiskNumber == 0) 
 			{
 				if  (zip.CurrentOperation == xcdCurrentOperation.xcdCurrentOperCreatingFile)
 				{
-					drsponse = MessageBox.Show(Localizer.Str(
+					response = MessageBox.Show(Localizer.Str(
 						"Please insert a blank diskette."), "", 
 						MessageBoxButtons.OKCancel);
 				}
 				else
 				{
-					drsponse = MessageBox.Show(
+					response = MessageBox.Show(
 						Localizer.Str("This zip file is part of a multidisk zip " +
 						"file. Please insert the last disk of the set."), "",
 						MessageBoxButtons.OKCancel);
@@ -81,12 +81,12 @@ namespace Paratext
 			}
 			else
 			{
-				drsponse = MessageBox.Show(Localizer.Str("Please insert disk #") +
+				response = MessageBox.Show(Localizer.Str("Please insert disk #") +
 					lDiskNumber.ToString(), "", MessageBoxButtons.OKCancel);
 			}
 			// Only OK reports the disk as inserted; Cancel, or closing the box, which also returns
 			// Cancel, reports it missing.
-			bDiskInserted = ( drsponse == DialogResult.OK );
+			bDiskInserted = ( response == DialogResult.OK );
 		}
 
 		/// <summary>Calls internal Dispose method</summary>
@@ -136,8 +136,8 @@ namespace Paratext
 			// ListAll(null) yields every entry, and the filter then keeps names by its result: for
 			// entries a.txt and b.usx with a filter true only for names ending in .usx, just b.usx
 			// is extracted, written and counted, so 1 is returned.
-			var allMembers = this.ListAll(null).Where(m => filter(m.FileName)).ToList();
-			var extractedMembers = this.Extract(allMembers, null);
+			var matchingMembers = this.ListAll(null).Where(m => filter(m.FileName)).ToList();
+			var extractedMembers = this.Extract(matchingMembers, null);
 			// Files are written in list order; an exception from one write leaves the files
 			// already written in place.
 			extractedMembers.ForEach(member => WriteMember(member, destFolder));
