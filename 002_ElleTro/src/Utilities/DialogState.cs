@@ -76,17 +76,15 @@ namespace Utilities
             inner.Height -= inset;
             inner.Width -= inset * 2;
             inner.X += inset;
-            bool innerleft = inner.Contains(p);
+            bool leftOk = inner.Contains(p);
 
             p = new Point(location.X + form.Width, location.Y);
             inner = Screen.GetWorkingArea(p);
             inner.Height -= inset;
             inner.Width -= inset * 2;
             inner.X += inset;
-            bool innerright = inner.Contains(p);
+            bool rightOk = inner.Contains(p);
 
-            bool leftOk = innerleft;
-            bool rightOk = innerright;
             if (leftOk || rightOk)
             {
                 // One top corner on screen is enough. For example, location (10,100) fails the

@@ -26,14 +26,12 @@ namespace Utilities {
 
             // Only unquoted paths made of word characters, dots and slashes match, so quoted URLs
             // or names with hyphens are left as written.
-            string result = CssUrlRE.Replace(css, replacement);
-            return result;
+            return CssUrlRE.Replace(css, replacement);
         }
 
         public static string PatchCssFile(string filename) {
             string css = File.ReadAllText(filename, Encoding.UTF8);
-            css = PatchCssString(css);
-            return css;
+            return PatchCssString(css);
         }
 
         /// <summary>

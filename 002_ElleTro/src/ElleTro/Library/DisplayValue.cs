@@ -131,22 +131,20 @@ namespace ElleTro.Library
 
         public int LookupDisplayIndex(object display)
         {
-            int index = this.FindIndex(delegate(DisplayValue dv)
+            return this.FindIndex(delegate(DisplayValue dv)
             {
                 // object.Equals copes with nulls and uses the stored object's Equals, so a boxed
                 // int 1 doesn't match a long 1.
                 return object.Equals(dv.Display, display);
             });
-            return index;
         }
 
         public int LookupValueIndex(object value)
         {
-            int index = this.FindIndex(delegate(DisplayValue dv)
+            return this.FindIndex(delegate(DisplayValue dv)
             {
                 return object.Equals(dv.Value, value);
             });
-            return index;
         }
 
         /// <summary>
