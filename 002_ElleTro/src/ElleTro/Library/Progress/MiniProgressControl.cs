@@ -20,11 +20,11 @@ namespace ElleTro.Library.Progress
 		{
 			InitializeComponent();
 			//Use a list so we can cycle the lights easily
-			progress.Add(uiSquare1);
-			progress.Add(uiSquare2);
-			progress.Add(uiSquare3);
-			progress.Add(uiSquare4);
-			progress.Add(uiSquare5);
+			squares.Add(uiSquare1);
+			squares.Add(uiSquare2);
+			squares.Add(uiSquare3);
+			squares.Add(uiSquare4);
+			squares.Add(uiSquare5);
 		}
 		#endregion
 
@@ -89,8 +89,8 @@ namespace ElleTro.Library.Progress
 				uiIndefinitePanel.Visible = true;
 				// With n=7, n % 5 is 2, so only uiSquare3 turns dark blue and the rest turn
 				// silver.
-				for (Int32 i = 0; i < progress.Count; i++)
-					progress[i].BackColor = ((n % progress.Count) == (Int32)i) ? System.Drawing.Color.DarkBlue : System.Drawing.Color.Silver;
+				for (Int32 i = 0; i < squares.Count; i++)
+					squares[i].BackColor = ((n % squares.Count) == i) ? System.Drawing.Color.DarkBlue : System.Drawing.Color.Silver;
 			}
 			else if (mgr != null)
 			{
@@ -380,7 +380,7 @@ namespace ElleTro.Library.Progress
 		/// Tick counter shared by the marquee and the bar's pulse; it is never reset.
 		/// </summary>
 		private Int32 n = 0;
-		private List<Panel> progress = new List<Panel>();
+		private List<Panel> squares = new List<Panel>();
 		private ProgressManager mgr;
 		private String title;
 		private System.ComponentModel.IContainer components;

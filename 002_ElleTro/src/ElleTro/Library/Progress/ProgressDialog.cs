@@ -51,7 +51,7 @@ namespace ElleTro.Library.Progress
         /// <summary>
         /// Set when the manager detaches; the next timer tick closes the dialog.
         /// </summary>
-        private volatile bool managerUnregisted;
+        private volatile bool managerUnregistered;
         private TableLayoutPanel tableLayoutPanel1;
 
         /// <summary>
@@ -72,10 +72,10 @@ namespace ElleTro.Library.Progress
             string title,
             IWin32Window win,
             ThreadPriority priority,
-            ThreadStart dlgt)
+            ThreadStart action)
         {
             // Only the title and the delegate are passed on; win and priority are not used here.
-            ProgressUtils.Execute(title, CancelModes.Abortable, dlgt);
+            ProgressUtils.Execute(title, CancelModes.Abortable, action);
         }
 
 		/// <summary>
@@ -211,7 +211,7 @@ namespace ElleTro.Library.Progress
 		{
             // The close is left to the timer because this may run on the worker thread; the flag
             // is raised before the manager is cleared.
-            this.managerUnregisted = true;
+            this.managerUnregistered = true;
 			this.manager = null;
 		}
 
@@ -261,7 +261,7 @@ namespace ElleTro.Library.Progress
             }
 
             // The close comes after the last values have been applied.
-            if (this.managerUnregisted)
+            if (this.managerUnregistered)
                 this.Close();
         }
 

@@ -15,14 +15,14 @@ namespace ElleTro.Library.Progress
      [Obsolete()]
 	public class ProgressInvoker
 	{
-		private ThreadStart dlgt;
+		private ThreadStart action;
 		private ProgressDisplay display;
 		private volatile bool cancelled;
 
-        public ProgressInvoker(ProgressDisplay display, ThreadStart dlgt)
+        public ProgressInvoker(ProgressDisplay display, ThreadStart action)
 		{
             this.display = display;
-			this.dlgt = dlgt;
+			this.action = action;
 			this.cancelled = false;
 		}
 
@@ -37,7 +37,7 @@ namespace ElleTro.Library.Progress
 			{
                 Progress.Mgr.Reset();
                 Progress.Mgr.SetDisplay(this.display);
-				dlgt();
+				action();
 			}
 			catch(ThreadAbortException)
 			{

@@ -17,7 +17,7 @@ namespace ElleTro.Library.Progress
     {
         private volatile ProgressManager mgr;
         private CancelModes CancelMode;
-        private ThreadStart dlgt;
+        private ThreadStart runner;
         private ThreadStart action;
         private ManualResetEvent actionStartedEvent = new ManualResetEvent(false);
         private ManualResetEvent actionCompletedEvent = new ManualResetEvent(false);
@@ -40,15 +40,15 @@ namespace ElleTro.Library.Progress
 
         public void Start()
         {
-            this.dlgt = new ThreadStart(this.RunAction);
+            this.runner = new ThreadStart(this.RunAction);
 
             if (useAsyncDelegates)
             {
-                this.ar = dlgt.BeginInvoke(null, null);
+                this.ar = runner.BeginInvoke(null, null);
             }
             else
             {
-                thread = new Thread(dlgt);
+                thread = new Thread(runner);
                 thread.Start();
             }
             
@@ -63,7 +63,7 @@ namespace ElleTro.Library.Progress
         private volatile Exception exception;
 
         /// <summary>
-        /// Waits for the specified duration for dlgt to finish.  Returns true if the
+        /// Waits for the specified duration for runner to finish.  Returns true if the
         /// delegate completed.  Returns false if it is still running.  Throws
         /// ProgressCancelledException if the operation was cancelled.
         /// Other exceptions are rethrown.
@@ -85,7 +85,7 @@ namespace ElleTro.Library.Progress
                     {
                         // In this mode RunAction rethrows, so EndInvoke delivers the worker's
                         // exception to the caller.
-                        dlgt.EndInvoke(ar);
+                        runner.EndInvoke(ar);
                     }
                     else
                     {

@@ -38,7 +38,7 @@ namespace ElleTro.Library.Progress
         /// The five indefinite-mode squares in left-to-right order; RedrawPopup lights the one at
         /// index n modulo the count.
         /// </summary>
-        readonly List<Panel> progress = new List<Panel>();
+        readonly List<Panel> squares = new List<Panel>();
         /// <summary>
         /// Set only by the background-mode constructor; when null the popup is in same-thread mode
         /// and reads Progress.Mgr instead.
@@ -71,11 +71,11 @@ namespace ElleTro.Library.Progress
             uiIndefinitePanel.Visible = launcher.Mgr == null || launcher.Mgr.AbsValue < 0;
             uiCancel.Visible = launcher.CancelMode != CancelModes.NonCancelable;
 
-            progress.Add(uiSquare1);
-            progress.Add(uiSquare2);
-            progress.Add(uiSquare3);
-            progress.Add(uiSquare4);
-            progress.Add(uiSquare5);
+            squares.Add(uiSquare1);
+            squares.Add(uiSquare2);
+            squares.Add(uiSquare3);
+            squares.Add(uiSquare4);
+            squares.Add(uiSquare5);
         }
         
         /// <summary>
@@ -99,11 +99,11 @@ namespace ElleTro.Library.Progress
             uiIndefinitePanel.Visible = true;
             uiCancel.Visible = cancelMode != CancelModes.NonCancelable;
 
-            progress.Add(uiSquare1);
-            progress.Add(uiSquare2);
-            progress.Add(uiSquare3);
-            progress.Add(uiSquare4);
-            progress.Add(uiSquare5);
+            squares.Add(uiSquare1);
+            squares.Add(uiSquare2);
+            squares.Add(uiSquare3);
+            squares.Add(uiSquare4);
+            squares.Add(uiSquare5);
         }
 
         //
@@ -209,13 +209,13 @@ namespace ElleTro.Library.Progress
         {
             // Title "Saving" with manager text "file 3" gives "Saving: file 3"; an empty title
             // shows the text alone and an empty text shows the title alone.
-            var u = Mgr != null ? Mgr.Text : "";
-            if (u != "" && title != "")
-                uiStatus.Text = title + ": " + u;
+            var managerText = Mgr != null ? Mgr.Text : "";
+            if (managerText != "" && title != "")
+                uiStatus.Text = title + ": " + managerText;
             else if (title != "")
                 uiStatus.Text = title;
             else
-                uiStatus.Text = u;
+                uiStatus.Text = managerText;
 
             // A negative AbsValue means no fraction is known. With n at 7 and five squares, 7 % 5
             // is 2, so only the third square is dark blue. When Mgr is null neither branch runs
@@ -224,8 +224,8 @@ namespace ElleTro.Library.Progress
             {
                 uiDefinitePanel.Visible = false;
                 uiIndefinitePanel.Visible = true;
-                for (var i = 0; i < progress.Count; i++)
-                    progress[i].BackColor = (n % progress.Count) == i ? Color.DarkBlue : Color.Silver;
+                for (var i = 0; i < squares.Count; i++)
+                    squares[i].BackColor = (n % squares.Count) == i ? Color.DarkBlue : Color.Silver;
             }
             else if (Mgr != null)
             {

@@ -68,7 +68,7 @@ namespace ElleTro.Library.Progress
             this.Text = "ProgressPopup2";
             this.UseWaitCursor = true;
             this.Load += new System.EventHandler(this.ProgressPopupForm_Load);
-            this.Shown += new System.EventHandler(this.ProgressPopup2_Shown);
+            this.Shown += new System.EventHandler(this.ProgressPopupForm_Shown);
             this.ResumeLayout(false);
             this.PerformLayout();
 

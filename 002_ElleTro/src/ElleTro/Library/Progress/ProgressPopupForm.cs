@@ -75,7 +75,7 @@ namespace ElleTro.Library.Progress
 
         #endregion
 
-        private void ProgressPopup2_Shown(object sender, EventArgs e)
+        private void ProgressPopupForm_Shown(object sender, EventArgs e)
         {
             if (action != null)
             {
